@@ -1,0 +1,9 @@
+namespace RevitPlugin.Revit.Helpers
+{
+    /// <summary>
+    /// WebClientHelper has no members.
+    /// </summary>
+    class WebClientHelper
+    {
+    }
+}
