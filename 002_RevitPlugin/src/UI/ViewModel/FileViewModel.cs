@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Media.Imaging;
 using Egnyte.Api.Files;
-using RevitPlugin.Models;
 using RevitPlugin.UI.Models;
 using RevitPlugin.UI.ViewModel.Helpers;
 using RevitPlugin.Utility;

@@ -3,12 +3,9 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using Egnyte.Api.Exceptions;
-using RevitPlugin.Enums;
-using RevitPlugin.Models;
 using RevitPlugin.UI.ViewModel.Helpers;
-using RevitPlugin.UI.Views;
+using RevitPlugin.UI.View;
 using RevitPlugin.Utility;
-using RevitPlugin.Models.Connection;
 
 namespace RevitPlugin.UI.ViewModel
 {

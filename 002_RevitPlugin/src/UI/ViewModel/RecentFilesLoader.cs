@@ -1,5 +1,3 @@
-using RevitPlugin.Enums;
-using RevitPlugin.Models;
 using RevitPlugin.UI.ViewModel.Helpers;
 using RevitPlugin.Utility;
 using System.Collections.Generic;
