@@ -35,6 +35,10 @@ namespace Autodesk.Revit.DB
         [JsonProperty("activeViewId", NullValueHandling = NullValueHandling.Ignore)]
         internal ElementId activeViewId;
 
+        /// <summary>The ids the user has selected.</summary>
+        [JsonProperty("selection")]
+        internal List<ElementId> selection;
+
         [JsonProperty("elements", Order = 100, ObjectCreationHandling = ObjectCreationHandling.Replace)]
         private List<Element> ElementList
         {

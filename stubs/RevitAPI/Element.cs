@@ -74,6 +74,9 @@ namespace Autodesk.Revit.DB
         [JsonProperty("ownerViewId")]
         internal ElementId ownerViewId;
 
+        [JsonProperty("pinned", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        internal bool pinned;
+
         [JsonProperty("parameters")]
         internal List<Parameter> parameters = new List<Parameter>();
 
@@ -87,6 +90,8 @@ namespace Autodesk.Revit.DB
         public ElementId DemolishedPhaseId => phaseDemolished ?? ElementId.InvalidElementId;
         public ElementId OwnerViewId => ownerViewId ?? ElementId.InvalidElementId;
         public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
+
+        public bool Pinned { get => pinned; set { Document?.CheckModifiable(); pinned = value; } }
 
         public ElementId GetTypeId() => typeId ?? ElementId.InvalidElementId;
 

@@ -51,6 +51,7 @@ namespace Autodesk.Revit.UI
 
         public Document Document { get; }
         public Application Application => Document.Application;
+        public Selection.Selection Selection => new Selection.Selection(Document);
 
         public override bool Equals(object obj) => obj is UIDocument other && other.Document == Document;
         public override int GetHashCode() => Document.GetHashCode();
@@ -114,5 +115,18 @@ namespace Autodesk.Revit.UI
         public UIApplication Application { get; }
         public IDictionary<string, string> JournalData { get; set; } = new Dictionary<string, string>();
         public View View => Application.ActiveUIDocument?.Document.ActiveView;
+    }
+}
+
+namespace Autodesk.Revit.UI.Selection
+{
+    /// <summary>The user's selection in a document (the model file's "selection").</summary>
+    public partial class Selection
+    {
+        private readonly Document document;
+        internal Selection(Document document) { this.document = document; }
+
+        public ICollection<ElementId> GetElementIds() => (document.selection ?? new List<ElementId>()).Where(id => document.GetElement(id) != null).ToList();
+        public void SetElementIds(ICollection<ElementId> elementIds) => document.selection = elementIds.ToList();
     }
 }
