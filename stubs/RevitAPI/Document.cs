@@ -109,10 +109,14 @@ namespace Autodesk.Revit.DB
         {
             if (File.Exists(filepath) && !options.OverwriteExistingFile && !SamePath(filepath, PathName))
                 throw new InvalidOperationException("The file already exists: " + filepath);
+            OnSavingAs(filepath, options);
             Write(filepath);
             PathName = Path.GetFullPath(filepath);
             title = null;
         }
+
+        /// <summary>Lets another part add to a save as (the worksharing options).</summary>
+        partial void OnSavingAs(string filepath, SaveAsOptions options);
 
         public bool Close() => Close(true);
 

@@ -50,7 +50,7 @@ namespace Autodesk.Revit.UI
         public UIDocument(Document document) { Document = document ?? throw new ArgumentNullException(nameof(document)); }
 
         public Document Document { get; }
-        public Application Application => Document.Application;
+        public UIApplication Application => new UIApplication(Document.Application);
         public Selection.Selection Selection => new Selection.Selection(Document);
 
         public override bool Equals(object obj) => obj is UIDocument other && other.Document == Document;

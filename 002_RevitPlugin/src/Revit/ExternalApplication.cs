@@ -274,7 +274,6 @@ namespace RevitPlugin.Revit
                 LargeImage = GetIcon(StringResources.saveIcon32)
             };
 
-            // This button is built but never added to either pulldown.
             PushButtonData logOutPushButton = new PushButtonData("cmdClickLogOut", "Log Out", thisAssemblyPath, "RevitPlugin.Revit.Commands.LogOut")
             {
                 LargeImage = GetIcon(StringResources.logOut),
@@ -286,6 +285,7 @@ namespace RevitPlugin.Revit
             pullDownButton_Account.LargeImage = GetIcon(StringResources.edIcon32);
             pullDownButton_Account.AddPushButton(openPushButton);
             pullDownButton_Account.AddPushButton(SavePushButton);
+            pullDownButton_Account.AddPushButton(logOutPushButton);
         }
 
         /// <summary>

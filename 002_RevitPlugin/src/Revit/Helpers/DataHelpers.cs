@@ -17,6 +17,7 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using Application = Autodesk.Revit.ApplicationServices.Application;
+using Extensions = RevitPlugin.Utility.Extensions;
 
 
 namespace RevitPlugin.Revit.Helpers

@@ -9,8 +9,6 @@ using RevitPlugin.UI.View;
 using RevitPlugin.UI.ViewModel;
 using RevitPlugin.Utility;
 using RevitPlugin.Validators;
-using Schema = Autodesk.Revit.DB.ExtensibleStorage.Schema;
-using Color = Autodesk.Revit.DB.Color;
 using System.Management;
 using System;
 using System.Collections.Generic;

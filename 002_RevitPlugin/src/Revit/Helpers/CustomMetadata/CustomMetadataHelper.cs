@@ -141,7 +141,7 @@ namespace RevitPlugin.Revit.Helpers.CustomMetadata
         /// Creates the namespace on first use, then replaces the whole stored value with a PUT; any
         /// LinkFilePaths already stored are lost unless passed in linkFiles.
         /// </summary>
-        public bool SetValue(bool isCentral, string centralPath, string linkFolder, List<string> linkFiles = null)
+        public bool SetValue(bool isCentral, string centralPath, string linkFolder = "", List<string> linkFiles = null)
         {
             try
             {

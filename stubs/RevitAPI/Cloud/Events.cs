@@ -1,0 +1,315 @@
+// Stand-in for the host's (Revit's) API, cloud storage part: the application events beyond the
+// core ones (changes, synchronizing, failures, family loading, views, dialog boxes, idling) and the
+// postable commands with the add-in's command bindings. A posted command runs at the next idle:
+// through its binding when an add-in has one, else as the host's own (synchronize, reload latest,
+// relinquish); the host's other commands open windows nobody sits at here and do nothing.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Events;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Events;
+
+[assembly: InternalsVisibleTo("RevitPlugin.Tests")]
+
+namespace Autodesk.Revit.ApplicationServices
+{
+    public partial class Application
+    {
+        internal readonly List<RevitCommandId> postedCommands = new List<RevitCommandId>();
+        internal readonly Dictionary<string, AddInCommandBinding> commandBindings = new Dictionary<string, AddInCommandBinding>();
+        internal EventHandler<IdlingEventArgs> idling;
+        internal EventHandler<DialogBoxShowingEventArgs> dialogBoxShowing;
+        internal EventHandler<ViewActivatingEventArgs> viewActivating;
+        internal EventHandler<ViewActivatedEventArgs> viewActivated;
+        internal EventHandler<ApplicationClosingEventArgs> applicationClosing;
+
+        public event EventHandler<ApplicationInitializedEventArgs> ApplicationInitialized;
+        public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
+        public event EventHandler<DocumentSynchronizingWithCentralEventArgs> DocumentSynchronizingWithCentral;
+        public event EventHandler<DocumentSynchronizedWithCentralEventArgs> DocumentSynchronizedWithCentral;
+        public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing;
+        public event EventHandler<FamilyLoadingIntoDocumentEventArgs> FamilyLoadingIntoDocument;
+        public event EventHandler<FamilyLoadedIntoDocumentEventArgs> FamilyLoadedIntoDocument;
+
+        internal void RaiseApplicationInitialized() => ApplicationInitialized?.Invoke(this, new ApplicationInitializedEventArgs());
+
+        internal void RaiseDocumentChanged(DocumentChangedEventArgs args) => DocumentChanged?.Invoke(this, args);
+
+        /// <summary>Lets the add-ins look at a transaction's failures; false when one asks for a rollback.</summary>
+        internal bool RaiseFailuresProcessing(Document document, IList<FailureMessage> failures, string transactionName)
+        {
+            var args = new FailuresProcessingEventArgs(new FailuresAccessor(document, failures, transactionName));
+            FailuresProcessing?.Invoke(this, args);
+            return args.GetProcessingResult() != FailureProcessingResult.ProceedWithRollBack;
+        }
+
+        internal bool RaiseFamilyLoading(Document document, string familyName, string familyPath)
+        {
+            var args = new FamilyLoadingIntoDocumentEventArgs(document, familyName, familyPath);
+            FamilyLoadingIntoDocument?.Invoke(this, args);
+            return !args.IsCancelled();
+        }
+
+        internal void RaiseFamilyLoaded(Document document, string familyName, RevitAPIEventStatus status)
+            => FamilyLoadedIntoDocument?.Invoke(this, new FamilyLoadedIntoDocumentEventArgs(document, familyName, status));
+
+        internal bool RaiseSynchronizing(Document document)
+        {
+            var args = new DocumentSynchronizingWithCentralEventArgs(document);
+            DocumentSynchronizingWithCentral?.Invoke(this, args);
+            return !args.IsCancelled();
+        }
+
+        internal void RaiseSynchronized(Document document, RevitAPIEventStatus status)
+            => DocumentSynchronizedWithCentral?.Invoke(this, new DocumentSynchronizedWithCentralEventArgs(document, status));
+
+        /// <summary>Shows a host dialog: the add-ins may answer it (OverrideResult); else its default answer.</summary>
+        internal int RaiseDialogBoxShowing(DialogBoxShowingEventArgs args)
+        {
+            dialogBoxShowing?.Invoke(new UIApplication(this), args);
+            return args.OverriddenResult;
+        }
+
+        /// <summary>The host is idle: runs the posted commands, then the Idling handlers.</summary>
+        internal void RaiseIdling()
+        {
+            var uiApplication = new UIApplication(this);
+            List<RevitCommandId> posted = postedCommands.ToList();
+            postedCommands.Clear();
+            foreach (RevitCommandId id in posted)
+            {
+                if (commandBindings.TryGetValue(id.Name, out AddInCommandBinding binding) && binding.HasExecuted)
+                    binding.RaiseExecuted(uiApplication);
+                else if (id.Command.HasValue)
+                    RunHostCommand(id.Command.Value);
+                else
+                    RunRibbonCommand(uiApplication, id.Name);
+            }
+            idling?.Invoke(uiApplication, new IdlingEventArgs());
+        }
+
+        /// <summary>An add-in's button ("CustomCtrl_%CustomCtrl_%tab%panel%button"): runs its command.</summary>
+        private void RunRibbonCommand(UIApplication uiApplication, string name)
+        {
+            string[] parts = name.Split('%');
+            PushButton button = parts.Length == 5
+                ? ribbonPanels.Where(p => p.Tab == parts[2] && p.Name == parts[3]).SelectMany(p => p.PushButtons).FirstOrDefault(b => b.Name == parts[4])
+                : null;
+            if (button == null) throw new ArgumentException("No command " + name + ".");
+            var command = (IExternalCommand)Activator.CreateInstance(Assembly.LoadFrom(button.AssemblyName).GetType(button.ClassName, true));
+            string message = "";
+            Console.WriteLine("[Command] " + button.ClassName + ": " + command.Execute(new ExternalCommandData(uiApplication), ref message, new ElementSet()));
+        }
+
+        private void RunHostCommand(PostableCommand command)
+        {
+            Document document = activeDocument;
+            Console.WriteLine("[Command] " + command);
+            if (document == null || !document.IsWorkshared) return;
+            switch (command)
+            {
+                case PostableCommand.SynchronizeNow:
+                    document.SynchronizeWithCentral(new TransactWithCentralOptions(), new SynchronizeWithCentralOptions());
+                    break;
+                case PostableCommand.ReloadLatest:
+                    document.ReloadLatest(new ReloadLatestOptions());
+                    break;
+                case PostableCommand.Relinquish:
+                case PostableCommand.RelinquishAll:
+                    WorksharingUtils.RelinquishOwnership(document, new RelinquishOptions(true), new TransactWithCentralOptions());
+                    break;
+            }
+        }
+    }
+
+    public partial class ControlledApplication
+    {
+        public event EventHandler<ApplicationInitializedEventArgs> ApplicationInitialized { add => Application.ApplicationInitialized += value; remove => Application.ApplicationInitialized -= value; }
+        public event EventHandler<DocumentChangedEventArgs> DocumentChanged { add => Application.DocumentChanged += value; remove => Application.DocumentChanged -= value; }
+        public event EventHandler<DocumentSynchronizingWithCentralEventArgs> DocumentSynchronizingWithCentral { add => Application.DocumentSynchronizingWithCentral += value; remove => Application.DocumentSynchronizingWithCentral -= value; }
+        public event EventHandler<DocumentSynchronizedWithCentralEventArgs> DocumentSynchronizedWithCentral { add => Application.DocumentSynchronizedWithCentral += value; remove => Application.DocumentSynchronizedWithCentral -= value; }
+        public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing { add => Application.FailuresProcessing += value; remove => Application.FailuresProcessing -= value; }
+        public event EventHandler<FamilyLoadingIntoDocumentEventArgs> FamilyLoadingIntoDocument { add => Application.FamilyLoadingIntoDocument += value; remove => Application.FamilyLoadingIntoDocument -= value; }
+        public event EventHandler<FamilyLoadedIntoDocumentEventArgs> FamilyLoadedIntoDocument { add => Application.FamilyLoadedIntoDocument += value; remove => Application.FamilyLoadedIntoDocument -= value; }
+    }
+}
+
+namespace Autodesk.Revit.UI
+{
+    public enum PostableCommand
+    {
+        Relinquish, RelinquishAll, LoadLastSaved, ReloadLatest, SynchronizeNow, RestoreDeletedElements,
+        Workset, OpenWorksets, EditingRequests, Undo, Redo, RestoreBackup,
+    }
+
+    public partial class RevitCommandId
+    {
+        private RevitCommandId(string name, PostableCommand? command) { Name = name; Command = command; }
+        internal PostableCommand? Command { get; }
+        public string Name { get; }
+        public bool CanHaveBinding => Command.HasValue;
+
+        public static RevitCommandId LookupPostableCommandId(PostableCommand postableCommand) => new RevitCommandId("ID_" + postableCommand, postableCommand);
+
+        /// <summary>A host command by its name ("ID_SynchronizeNow"), or an add-in's button.</summary>
+        public static RevitCommandId LookupCommandId(string name)
+            => new RevitCommandId(name, Enum.TryParse(name.StartsWith("ID_") ? name.Substring(3) : "", out PostableCommand c) ? c : (PostableCommand?)null);
+    }
+
+    /// <summary>An add-in's handler in place of a host command.</summary>
+    public partial class AddInCommandBinding
+    {
+        internal AddInCommandBinding(RevitCommandId id) { RevitCommandId = id; }
+        public RevitCommandId RevitCommandId { get; }
+        public event EventHandler<ExecutedEventArgs> Executed;
+        internal bool HasExecuted => Executed != null;
+        internal void RaiseExecuted(UIApplication sender) => Executed?.Invoke(sender, new ExecutedEventArgs(sender.ActiveUIDocument?.Document));
+    }
+
+    public partial class UIApplication
+    {
+        public event EventHandler<IdlingEventArgs> Idling { add => Application.idling += value; remove => Application.idling -= value; }
+
+        public void PostCommand(RevitCommandId commandId) => Application.postedCommands.Add(commandId);
+
+        public AddInCommandBinding CreateAddInCommandBinding(RevitCommandId revitCommandId) => Bind(Application, revitCommandId);
+
+        public void RemoveAddInCommandBinding(RevitCommandId revitCommandId) => Application.commandBindings.Remove(revitCommandId.Name);
+
+        internal static AddInCommandBinding Bind(ApplicationServices.Application application, RevitCommandId id)
+        {
+            if (application.commandBindings.ContainsKey(id.Name))
+                throw new InvalidOperationException("The command " + id.Name + " is already bound.");
+            return application.commandBindings[id.Name] = new AddInCommandBinding(id);
+        }
+    }
+
+    public partial class UIControlledApplication
+    {
+        public event EventHandler<ViewActivatingEventArgs> ViewActivating { add => App.viewActivating += value; remove => App.viewActivating -= value; }
+        public event EventHandler<ViewActivatedEventArgs> ViewActivated { add => App.viewActivated += value; remove => App.viewActivated -= value; }
+        public event EventHandler<DialogBoxShowingEventArgs> DialogBoxShowing { add => App.dialogBoxShowing += value; remove => App.dialogBoxShowing -= value; }
+        public event EventHandler<ApplicationClosingEventArgs> ApplicationClosing { add => App.applicationClosing += value; remove => App.applicationClosing -= value; }
+
+        public AddInCommandBinding CreateAddInCommandBinding(RevitCommandId revitCommandId) => UIApplication.Bind(App, revitCommandId);
+    }
+}
+
+namespace Autodesk.Revit.UI.Events
+{
+    public partial class IdlingEventArgs : EventArgs
+    {
+        public void SetRaiseWithoutDelay() { }
+    }
+
+    public partial class ExecutedEventArgs : EventArgs
+    {
+        internal ExecutedEventArgs(Document document) { ActiveDocument = document; }
+        public Document ActiveDocument { get; }
+    }
+
+    public partial class ApplicationClosingEventArgs : RevitAPIEventArgs
+    {
+    }
+
+    public partial class ViewActivatingEventArgs : RevitAPIEventArgs
+    {
+        internal ViewActivatingEventArgs(Document document, View newView) { Document = document; NewActiveView = newView; Cancellable = true; }
+        public Document Document { get; }
+        public View NewActiveView { get; }
+    }
+
+    public partial class ViewActivatedEventArgs : RevitAPIEventArgs
+    {
+        internal ViewActivatedEventArgs(Document document, View current, View previous) { Document = document; CurrentActiveView = current; PreviousActiveView = previous; }
+        public Document Document { get; }
+        public View CurrentActiveView { get; }
+        public View PreviousActiveView { get; }
+    }
+
+    /// <summary>A host dialog about to show, identified by its DialogId.</summary>
+    public partial class DialogBoxShowingEventArgs : RevitAPIEventArgs
+    {
+        internal DialogBoxShowingEventArgs(string dialogId) { DialogId = dialogId; }
+        public string DialogId { get; }
+        internal int OverriddenResult { get; private set; }
+        public bool OverrideResult(int resultCode) { OverriddenResult = resultCode; return true; }
+    }
+
+    public partial class TaskDialogShowingEventArgs : DialogBoxShowingEventArgs
+    {
+        internal TaskDialogShowingEventArgs(string dialogId, string message) : base(dialogId) { Message = message; }
+        public string Message { get; }
+    }
+}
+
+namespace Autodesk.Revit.DB.Events
+{
+    public partial class ApplicationInitializedEventArgs : RevitAPIEventArgs
+    {
+    }
+
+    public enum UndoOperation { TransactionCommitted, TransactionRolledBack, TransactionUndone, TransactionRedone, TransactionGroupRolledBack }
+
+    public partial class DocumentChangedEventArgs : RevitAPIEventArgs
+    {
+        private readonly Document document;
+        private readonly ICollection<ElementId> added, modified, deleted;
+        private readonly IList<string> transactionNames;
+
+        internal DocumentChangedEventArgs(Document document, UndoOperation operation, IList<string> transactionNames,
+            ICollection<ElementId> added, ICollection<ElementId> modified, ICollection<ElementId> deleted)
+        {
+            this.document = document;
+            Operation = operation;
+            this.transactionNames = transactionNames;
+            this.added = added;
+            this.modified = modified;
+            this.deleted = deleted;
+        }
+
+        public UndoOperation Operation { get; }
+        public Document GetDocument() => document;
+        public IList<string> GetTransactionNames() => transactionNames.ToList();
+        public ICollection<ElementId> GetAddedElementIds() => added.ToList();
+        public ICollection<ElementId> GetModifiedElementIds() => modified.ToList();
+        public ICollection<ElementId> GetDeletedElementIds() => deleted.ToList();
+    }
+
+    public partial class DocumentSynchronizingWithCentralEventArgs : RevitAPIPreDocEventArgs
+    {
+        internal DocumentSynchronizingWithCentralEventArgs(Document document) : base(document) { }
+    }
+
+    public partial class DocumentSynchronizedWithCentralEventArgs : RevitAPIPostDocEventArgs
+    {
+        internal DocumentSynchronizedWithCentralEventArgs(Document document, RevitAPIEventStatus status) : base(document, status) { }
+    }
+
+    public partial class FailuresProcessingEventArgs : RevitAPIEventArgs
+    {
+        private readonly FailuresAccessor accessor;
+        private FailureProcessingResult result = FailureProcessingResult.Continue;
+        internal FailuresProcessingEventArgs(FailuresAccessor accessor) { this.accessor = accessor; }
+        public FailuresAccessor GetFailuresAccessor() => accessor;
+        public FailureProcessingResult GetProcessingResult() => result;
+        public void SetProcessingResult(FailureProcessingResult result) => this.result = result;
+    }
+
+    public partial class FamilyLoadingIntoDocumentEventArgs : RevitAPIPreDocEventArgs
+    {
+        internal FamilyLoadingIntoDocumentEventArgs(Document document, string familyName, string familyPath) : base(document) { FamilyName = familyName; FamilyPath = familyPath; }
+        public string FamilyName { get; }
+        public string FamilyPath { get; }
+    }
+
+    public partial class FamilyLoadedIntoDocumentEventArgs : RevitAPIPostDocEventArgs
+    {
+        internal FamilyLoadedIntoDocumentEventArgs(Document document, string familyName, RevitAPIEventStatus status) : base(document, status) { FamilyName = familyName; }
+        public string FamilyName { get; }
+    }
+}
