@@ -5,7 +5,8 @@
 #   (update-ca-certificates) and by Mono (ca-certificates-mono);
 # - an /etc/hosts line mapping $CLOUD_DOMAIN.egnyte.com to 127.0.0.1;
 # - the test user $CLOUD_USER / $CLOUD_PASSWORD in <data>/.cloudserver/users.json (kept if present);
-# - the server in the background on 127.0.0.1:443 (https) and :80 (http), serving <data>.
+# - the server in the background on 127.0.0.1:443 (https) and :80 (http), serving <data>
+#   (a server this script started on another folder is stopped first).
 # Run as root. Environment: CLOUD_DOMAIN (default cloudtest), CLOUD_USER (tester),
 # CLOUD_PASSWORD (tester-password), CLOUD_CERTS (/root/.cloudserver).
 set -euo pipefail
@@ -18,9 +19,11 @@ state="$data/.cloudserver"
 mkdir -p "$certs" "$state"
 
 # Trust stores: Debian's ca-certificates-mono copies the machine's CAs into Mono's store.
-if ! dpkg -s ca-certificates ca-certificates-mono >/dev/null 2>&1; then
+need=()
+for p in ca-certificates ca-certificates-mono openssl curl; do dpkg -s "$p" >/dev/null 2>&1 || need+=("$p"); done
+if [ ${#need[@]} -gt 0 ]; then
   apt-get update -qq
-  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq ca-certificates ca-certificates-mono
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}"
 fi
 
 # A local CA, and a server certificate it signs for both names (remade when the domain changes).
@@ -50,20 +53,28 @@ EOF
 fi
 
 answers() { curl -s -o /dev/null -w '%{http_code}' "https://$host/api/v2/users" 2>/dev/null | grep -q 401; }
-if [ -f "$state/server.pid" ] && kill -0 "$(cat "$state/server.pid")" 2>/dev/null && answers; then
-  echo "Cloud stand-in already running (pid $(cat "$state/server.pid")) on https://$host and https://localhost"
-  exit 0
+# One server a machine: the one this script started last (pid and data folder kept beside the certificates).
+pid="$(cat "$certs/server.pid" 2>/dev/null || true)"
+if [ -n "$pid" ] && kill -0 "$pid" 2>/dev/null; then
+  if [ "$(cat "$certs/server.data")" = "$data" ] && answers; then
+    echo "Cloud stand-in already running (pid $pid) on https://$host and https://localhost, data in $data"
+    exit 0
+  fi
+  kill "$pid"
+  while kill -0 "$pid" 2>/dev/null; do sleep 0.2; done
 fi
 
 dotnet build "$here/CloudServer.csproj" -nologo -v q -o "$certs/bin" >/dev/null
 nohup dotnet "$certs/bin/CloudServer.dll" --data="$data" --cert="$certs/server.pem" --key="$certs/server.key" \
   > "$state/server.log" 2>&1 &
-echo $! > "$state/server.pid"
+pid=$!
+echo "$pid" > "$certs/server.pid"
+echo "$data" > "$certs/server.data"
 for _ in $(seq 60); do
   answers && break
-  kill -0 "$(cat "$state/server.pid")" 2>/dev/null || { cat "$state/server.log"; exit 1; }
+  kill -0 "$pid" 2>/dev/null || { cat "$state/server.log"; exit 1; }
   sleep 0.5
 done
 answers || { echo "Cloud stand-in does not answer; see $state/server.log"; exit 1; }
-echo "Cloud stand-in running (pid $(cat "$state/server.pid")) on https://$host and https://localhost, data in $data"
-echo "Sign in and point the add-in here: $here/signin.sh   Stop: kill \$(cat $state/server.pid)"
+echo "Cloud stand-in running (pid $pid) on https://$host and https://localhost, data in $data"
+echo "Sign in and point the add-in here: $here/signin.sh   Stop: kill \$(cat $certs/server.pid)"
