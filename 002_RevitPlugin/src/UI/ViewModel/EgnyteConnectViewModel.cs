@@ -75,6 +75,11 @@ namespace RevitPlugin.UI.ViewModel
             return _dataContext;
         }
 
+        public static EgnyteConnectViewModel OpenDataContext()
+        {
+            return GetDataContext(Modes.Open);
+        }
+
         public static EgnyteConnectViewModel SaveDataContext()
         {
             return GetDataContext(Modes.Save);

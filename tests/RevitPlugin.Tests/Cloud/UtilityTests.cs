@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading.Tasks;
+using Microsoft.Win32;
+using Newtonsoft.Json;
+using RevitPlugin.Revit.Helpers;
+using RevitPlugin.Utility;
+using Xunit;
+
+namespace RevitPlugin.Tests.Cloud
+{
+    /// <summary>
+    /// Rules of the cloud part's Utility classes that no job test reaches: the download info file,
+    /// the log, the analytics address and the size text.
+    /// </summary>
+    public class UtilityTests : IDisposable
+    {
+        private readonly string workDir = Path.Combine(Path.GetTempPath(), "utility-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(workDir))
+                Directory.Delete(workDir, true);
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(StringResources.credentialStorage))
+            {
+                key.DeleteValue("service", false);
+            }
+        }
+
+        [Fact]
+        public void DownloadInfoRoundTripsThroughFileInfoJsonAndRegistry()
+        {
+            BasicLocalPaths paths = BasicLocalPaths.Create("Tower.rvt");
+            // The project layout sits under C:\ProgramData; here it is moved below workDir.
+            foreach (PropertyInfo property in typeof(BasicLocalPaths).GetProperties())
+                if (property.GetValue(paths) is string path && path.StartsWith(@"C:\ProgramData"))
+                    property.SetValue(paths, Path.Combine(workDir, path.Substring(3).Replace('\\', Path.DirectorySeparatorChar)));
+            DirectoryHelper.CreateAllDirectories(paths);
+            DownloadInfo info = DownloadInfo.getDownloadInfo();
+            info.FileName = "Tower.rvt";
+            info.ServerPath = "/Shared/Projects/Tower.rvt";
+            info.LastModified = "Sun, 13 Dec 2026 10:00:00 GMT";
+
+            JsonHelper.WriteDownloadInfo(info, paths);
+            info.CleanUp();
+
+            DownloadInfo read = JsonConvert.DeserializeObject<DownloadInfo>(File.ReadAllText(paths.InfoFilePath));
+            Assert.Equal(("Tower.rvt", "/Shared/Projects/Tower.rvt", "Sun, 13 Dec 2026 10:00:00 GMT"), (read.FileName, read.ServerPath, read.LastModified));
+            RegistryHelper registry = RegistryHelper.Instance;
+            Assert.Equal(("Tower.rvt", "/Shared/Projects/Tower.rvt", "Sun, 13 Dec 2026 10:00:00 GMT"), (registry.GetDwnldName(), registry.GetDwnldPath(), registry.GetLastModified()));
+            Assert.Null(DownloadInfo.getDownloadInfo().FileName);
+            Assert.True(Directory.Exists(paths.LinkFolderPath) && Directory.Exists(paths.TempDatFolderPath) && Directory.Exists(paths.BackupFolderPath));
+        }
+
+        [Fact]
+        public void LogManagerAppendsEntriesToTheUsersLog()
+        {
+            string marker = Guid.NewGuid().ToString("N");
+            LogManager.Instance.WriteMessage("message " + marker);
+            LogManager.Instance.AddExceptionInLog(new InvalidOperationException("failure " + marker));
+            LogManager.Instance.UploadDownloadSuccessEntry("download " + marker, 1536, TimeSpan.FromMilliseconds(250));
+
+            string log = File.ReadAllText(LogManager.logPath);
+            Assert.Contains("message " + marker, log);
+            Assert.Contains("Exception\t:\tfailure " + marker, log);
+            Assert.Contains("download " + marker + "\tFile Size\t:\t1.5 KB\tTime\t:\t250 ms", log);
+            Assert.Null(LogManager.Instance.UploadLog(Path.Combine(workDir, "missing.txt")));
+        }
+
+        [Fact]
+        public void UsageDataGoesOnlyToTheConfiguredService()
+        {
+            RegistryHelper.Instance.AddCurrentUser("analytics@example.com", false, true);
+            Assert.False(BigQueryHelper.PostData());
+
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using (HttpListener listener = new HttpListener())
+            {
+                listener.Prefixes.Add("http://localhost:" + port + "/");
+                listener.Start();
+                Task<string> request = Task.Run(() =>
+                {
+                    HttpListenerContext context = listener.GetContext();
+                    string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                    context.Response.Close();
+                    return context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " + body;
+                });
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(StringResources.credentialStorage))
+                {
+                    key.SetValue("service", "http://localhost:" + port);
+                }
+
+                Assert.True(BigQueryHelper.PostData());
+                Assert.StartsWith("POST /Home/RevitEgnyteGAEvent userName=", request.Result);
+            }
+        }
+
+        [Theory]
+        [InlineData(0L, "0 B")]
+        [InlineData(1536L, "1.5 KB")]
+        [InlineData(-1536L, "-1.5 KB")]
+        [InlineData(5242880L, "5 MB")]
+        public void FileSizeTextUsesTheLargestWholeUnit(long size, string text)
+        {
+            Assert.Equal(text, size.ToFileSizeString());
+        }
+    }
+}
