@@ -232,7 +232,7 @@ namespace RevitPlugin
 
             if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                ExcelPackage.License.SetNonCommercialPersonal("ExportCommand");
+                // EPPlus 4.5 has no licence context and needs none: ExcelPackage.License.SetNonCommercialPersonal("ExportCommand");
                 using (ExcelPackage excelPackage = new ExcelPackage())
                 {
                     ExcelWorksheet worksheet = excelPackage.Workbook.Worksheets.Add(exportTable.TableName);
@@ -537,7 +537,7 @@ namespace RevitPlugin
                 return;
             }
 
-            ExcelPackage.License.SetNonCommercialPersonal("ExportCommand");
+            // EPPlus 4.5 has no licence context and needs none: ExcelPackage.License.SetNonCommercialPersonal("ExportCommand");
 
             // Everything done inside the group, including the added or unhidden helper field, is
             // rolled back in finally; the document ends unchanged whether the export succeeds or

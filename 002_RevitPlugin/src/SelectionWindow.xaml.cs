@@ -574,7 +574,7 @@ namespace RevitPlugin
                 System.Windows.MessageBox.Show("请先选择有效的 Excel 文件！", "校验", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
-            OfficeOpenXml.ExcelPackage.License.SetNonCommercialPersonal("RevitPlugin");
+            // EPPlus 4.5 has no licence context and needs none: OfficeOpenXml.ExcelPackage.License.SetNonCommercialPersonal("RevitPlugin");
             StringBuilder logInfo = new StringBuilder();
             int successCount = 0;
             int rowCount = 0;
