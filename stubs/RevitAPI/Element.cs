@@ -105,7 +105,7 @@ namespace Autodesk.Revit.DB
 
         public IList<Parameter> GetParameters(string name) => parameters.Where(p => p.Definition.Name == name).ToList();
 
-        public Parameter get_Parameter(BuiltInParameter parameterId) => parameters.FirstOrDefault(p => p.builtIn == parameterId);
+        public Parameter get_Parameter(BuiltInParameter parameterId) => parameters.FirstOrDefault(p => p.builtIn == parameterId) ?? ComputedParameter(parameterId);
 
         /// <summary>Adds a parameter to this element (used by the stand-in when the host would).</summary>
         internal Parameter AddParameter(string name, StorageType storageType, object value = null, BuiltInParameter? builtIn = null)
