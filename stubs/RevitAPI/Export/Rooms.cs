@@ -1,8 +1,7 @@
 // Stand-in for the host's (Revit's) API: rooms and spaces, and the rooms a family instance stands
 // in or opens from/to (the export's room columns). A room belongs to one phase (its
 // "phaseCreated"); a family instance names its rooms by number ("room", "fromRoom", "toRoom",
-// "space"), and the room of a phase is the room of that number in that phase. Also one element
-// class in each namespace the export's command file opens without naming a type of it.
+// "space"), and the room of a phase is the room of that number in that phase.
 using System.Linq;
 using Autodesk.Revit.DB.Architecture;
 using Newtonsoft.Json;
@@ -52,14 +51,4 @@ namespace Autodesk.Revit.DB.Architecture
 namespace Autodesk.Revit.DB.Mechanical
 {
     public partial class Space : SpatialElement { }
-}
-
-namespace Autodesk.Revit.DB.Electrical
-{
-    public partial class Wire : Element { }
-}
-
-namespace Autodesk.Revit.DB.Plumbing
-{
-    public partial class FlexPipe : Element { }
 }
