@@ -106,10 +106,11 @@ namespace RevitPlugin.Tests.Export
 
         [Theory]
         [InlineData("ID", FilterOperator.Equals, "30", true)]
+        [InlineData("主体名称", FilterOperator.Equals, "30", true)]
         [InlineData("Модель", FilterOperator.Equals, "Текущая модель", true)]
-        [InlineData("Категория", FilterOperator.Equals, "Doors", true)]
-        [InlineData("Семейство", FilterOperator.Equals, "Single Door", true)]
-        [InlineData("Тип семейства", FilterOperator.Equals, "900x2100", true)]
+        [InlineData("类别", FilterOperator.Equals, "Doors", true)]
+        [InlineData("族名称", FilterOperator.Equals, "Single Door", true)]
+        [InlineData("类型名称", FilterOperator.Equals, "900x2100", true)]
         [InlineData("Уровень", FilterOperator.Equals, "Level 1", true)]
         [InlineData("Mark", FilterOperator.BeginsWith, "D1", true)]
         [InlineData("Fire Rating", FilterOperator.Equals, "EI30", true)]
@@ -126,7 +127,7 @@ namespace RevitPlugin.Tests.Export
         {
             var rules = new List<FilterRule>
             {
-                new FilterRule { ParameterName = "Категория", Operator = FilterOperator.Equals, Value = "Doors" },
+                new FilterRule { ParameterName = "类别", Operator = FilterOperator.Equals, Value = "Doors" },
                 new FilterRule { ParameterName = "Mark", Operator = FilterOperator.Equals, Value = "D10" },
             };
             Assert.True((bool)Call("MatchesFilterRules", El(30), rules, model.Document));
