@@ -113,7 +113,14 @@ namespace Autodesk.Revit.ApplicationServices
             switch (command)
             {
                 case PostableCommand.SynchronizeNow:
-                    document.SynchronizeWithCentral(new TransactWithCentralOptions(), new SynchronizeWithCentralOptions());
+                    try
+                    {
+                        document.SynchronizeWithCentral(new TransactWithCentralOptions(), new SynchronizeWithCentralOptions());
+                    }
+                    catch (OperationCanceledException e)
+                    {
+                        Console.WriteLine("    " + e.Message);
+                    }
                     break;
                 case PostableCommand.ReloadLatest:
                     document.ReloadLatest(new ReloadLatestOptions());
