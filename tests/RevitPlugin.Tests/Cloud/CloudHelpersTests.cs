@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using Autodesk.Revit.DB;
+using Newtonsoft.Json.Linq;
+using RevitPlugin.Revit.Helpers;
+using RevitPlugin.Revit.Helpers.CustomMetadata;
+using RevitPlugin.Utility;
+using RevitPlugin.Validators;
+using Xunit;
+
+namespace RevitPlugin.Tests.Cloud
+{
+    /// <summary>
+    /// The cloud helpers the commands and document events rest on (locks, file checks, the central's
+    /// metadata), against the cloud server stand-in that the test run starts (stubs/CloudServer/start.sh,
+    /// signin.sh: the registry points the add-in at it).
+    /// </summary>
+    public class CloudHelpersTests
+    {
+        private readonly string folder = "/Shared/cloudb-tests/" + Guid.NewGuid().ToString("N");
+
+        /// <summary>Puts a file on the server as the signed-in user.</summary>
+        private string Upload(string name, string content)
+        {
+            string path = folder + "/" + name;
+            RegistryHelper registry = RegistryHelper.Instance;
+            using (var wc = new WebClient())
+            {
+                wc.Headers.Add("Authorization", "OAUTH oauth_token=" + registry.GetToken() + ", oauth_version = 2.0");
+                wc.Headers.Add(HttpRequestHeader.ContentType, "application/octet-stream");
+                wc.UploadData(BuildUri.GetUri(registry.GetHost(), "/api/v1/fs-content" + path), Encoding.UTF8.GetBytes(content));
+            }
+            return path;
+        }
+
+        private static bool IsLocked(string path)
+        {
+            RegistryHelper registry = RegistryHelper.Instance;
+            using (var wc = new WebClient())
+            {
+                wc.Headers.Add("Authorization", "OAUTH oauth_token=" + registry.GetToken() + ", oauth_version = 2.0");
+                return (bool)JObject.Parse(wc.DownloadString(BuildUri.GetUri(registry.GetHost(), "/api/v1/fs" + path)))["locked"];
+            }
+        }
+
+        [Fact]
+        public void LockingTheCentralMakesTheUserItsHolder()
+        {
+            string central = Upload("Tower.rvt", "{}");
+            var lockUnlock = new LockUnlock();
+            string lockedBy = "";
+
+            Assert.Equal("OK", lockUnlock.Lock(central, ref lockedBy));
+
+            Assert.True(IsLocked(central));
+            Assert.Equal("OK", lockUnlock.LockedBy(central, ref lockedBy));
+            Assert.Equal(RegistryHelper.Instance.GetUserName(), lockedBy);
+        }
+
+        [Fact]
+        public void ACentralIsInTheCloudOnlyWithItsBackupAndChangeData()
+        {
+            var lockUnlock = new LockUnlock();
+            Upload("Tower.rvt", "{}");
+            Upload("Tower_backup/Tower.zip", "x");
+            Assert.False(lockUnlock.IfCentralExistsInCloud(folder, "Tower.rvt"));
+            Assert.False(lockUnlock.CheckFileExists(folder + "/Tower_backup/tempDat.zip"));
+
+            Upload("Tower_backup/tempDat.zip", "x");
+            Assert.True(lockUnlock.IfCentralExistsInCloud(folder, "Tower.rvt"));
+        }
+
+        [Fact]
+        public void SavedCentralMetadataReadsBackWithAnEmptyLinkFolder()
+        {
+            string central = Upload("Tower.rvt", "{}");
+            var helper = new CustomMetadataHelper(central);
+
+            Assert.True(helper.SetValue(true, central));
+
+            WorksharedData data = new CustomMetadataHelper(central).GetValue();
+            Assert.Equal((true, false, central, ""), (data.IsCentral, data.IsLinked, data.CentralPath, data.LinkFolderPath));
+        }
+
+        [Fact]
+        public void ALinkPathIsAddedToTheCentralsListOnce()
+        {
+            string central = Upload("Tower.rvt", "{}");
+            string links = folder + "/Tower_backup/Links";
+            var helper = new CustomMetadataHelper(central);
+
+            helper.UpdateValue(true, central, links, links + "/A.rvt");
+            helper.UpdateValue(true, central, links, links + "/B.rvt");
+            helper.UpdateValue(true, central, links, links + "/A.rvt");
+
+            Assert.Equal(new[] { links + "/A.rvt", links + "/B.rvt" }, helper.GetValue().LinkFilePaths);
+        }
+
+        [Fact]
+        public void ReloadingLinksCopiesThemIntoTheLinksFolderAndPointsThemThere()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "xref-" + Guid.NewGuid().ToString("N"));
+            string elsewhere = Directory.CreateDirectory(Path.Combine(dir, "elsewhere")).FullName;
+            string links = Directory.CreateDirectory(Path.Combine(dir, "Central", "Links")).FullName;
+            File.WriteAllText(Path.Combine(elsewhere, "Site.rvt"), "{}");
+            File.WriteAllText(Path.Combine(elsewhere, "Plan.dwg"), "dwg");
+            string model = Path.Combine(dir, "Central", "Tower.rvt");
+            File.WriteAllText(model, new JObject
+            {
+                ["elements"] = new JArray(
+                    new JObject { ["class"] = "View", ["id"] = 1, ["name"] = "Plan" },
+                    new JObject { ["class"] = "RevitLinkType", ["id"] = 2, ["name"] = "Site.rvt", ["path"] = Path.Combine(elsewhere, "Site.rvt") },
+                    new JObject { ["class"] = "CADLinkType", ["id"] = 3, ["name"] = "Plan.dwg", ["path"] = Path.Combine(elsewhere, "Plan.dwg") })
+            }.ToString());
+            Document doc = new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(model);
+
+            List<string> names = new XrefHelper(doc).ReloadLinks(links);
+
+            Assert.Equal(new[] { "Site.rvt", "Plan.dwg" }, names);
+            foreach (long id in new long[] { 2, 3 })
+                Assert.Equal(Path.Combine(links, names[(int)id - 2]), ModelPathUtils.ConvertModelPathToUserVisiblePath(doc.GetElement(new ElementId(id)).GetExternalFileReference().GetAbsolutePath()));
+            Assert.Equal(PathType.Relative, ((RevitLinkType)doc.GetElement(new ElementId(2))).PathType);
+            Assert.Equal("dwg", File.ReadAllText(Path.Combine(links, "Plan.dwg")));
+            Directory.Delete(dir, true);
+        }
+    }
+}
