@@ -68,12 +68,17 @@ namespace Autodesk.Revit.DB
             return Path.Combine(Path.GetDirectoryName(centralPath), Path.GetFileNameWithoutExtension(centralPath) + "_backup");
         }
 
-        /// <summary>Replaces this local model's elements with the central's.</summary>
+        /// <summary>Takes the central's elements, keeping the local ones it lacks and those this
+        /// user borrows.</summary>
         public void ReloadLatest(ReloadLatestOptions reloadOptions)
         {
             if (!isWorkshared || string.IsNullOrEmpty(centralPath)) throw new InvalidOperationException("The document is not a local model.");
             if (openTransaction != null) throw new InvalidOperationException("A transaction is open.");
-            ElementList = Read(centralPath, application).Elements.ToList();
+            List<Element> latest = Read(centralPath, application).Elements.ToList();
+            JObject borrowed = Worksharing.ReadPermissions(BackupFolder(), "eperms.dat");
+            string user = application?.Username ?? Environment.UserName;
+            List<Element> mine = Elements.Where(e => !latest.Any(c => c.Id == e.Id) || (string)borrowed[e.Id.ToString()] == user).ToList();
+            ElementList = latest.Where(c => !mine.Any(e => e.Id == c.Id)).Concat(mine).ToList();
         }
 
         /// <summary>Raises DocumentSynchronizingWithCentral (which may cancel), writes the elements to

@@ -126,5 +126,53 @@ namespace RevitPlugin.Tests.Cloud
             Assert.Equal("dwg", File.ReadAllText(Path.Combine(links, "Plan.dwg")));
             Directory.Delete(dir, true);
         }
+
+        [Fact]
+        public void ANewerCentralOnTheServerHasAnotherLastModified()
+        {
+            string central = Upload("Tower.rvt", "{}");
+            var lockUnlock = new LockUnlock();
+            string downloaded = lockUnlock.LastModified(central);
+
+            System.Threading.Thread.Sleep(1100);
+            Upload("Tower.rvt", "{ \"elements\": [] }");
+
+            Assert.NotEqual("", downloaded);
+            Assert.NotEqual(downloaded, lockUnlock.LastModified(central));
+            Assert.Equal("", lockUnlock.LastModified(folder + "/Missing.rvt"));
+        }
+
+        [Fact]
+        public void RelinquishIsRefusedUntilTheLocalIsSynchronizedAndReloadLatestFollows()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "relinquish-" + Guid.NewGuid().ToString("N"))).FullName;
+            var app = new Autodesk.Revit.ApplicationServices.Application();
+            string centralPath = Path.Combine(dir, "Tower.rvt"), localPath = Path.Combine(dir, "Tower_user.rvt");
+            Document central = app.NewProjectDocument(UnitSystem.Metric);
+            using (var t = new Transaction(central, "levels"))
+            {
+                t.Start();
+                central.EnableWorksharing("Shared Levels and Grids", "Workset1");
+                t.Commit();
+            }
+            var options = new SaveAsOptions();
+            options.SetWorksharingOptions(new WorksharingSaveAsOptions { SaveAsCentral = true });
+            central.SaveAs(centralPath, options);
+            central.Close(false);
+            WorksharingUtils.CreateNewLocal(ModelPathUtils.ConvertUserVisiblePathToModelPath(centralPath), ModelPathUtils.ConvertUserVisiblePathToModelPath(localPath));
+            var uiApp = new Autodesk.Revit.UI.UIApplication(app);
+            Document local = uiApp.OpenAndActivateDocument(localPath).Document;
+            using (var t = new Transaction(local, "level"))
+            {
+                t.Start();
+                local.AddElement(new Level());
+                t.Commit();
+            }
+
+            Assert.False(new RelinquishHelper(uiApp).RelinquishAllMine());
+
+            Assert.Equal("ID_ReloadLatest", Assert.Single(app.postedCommands).Name);
+            Directory.Delete(dir, true);
+        }
     }
 }
