@@ -1,0 +1,128 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using Autodesk.Revit.DB;
+using Newtonsoft.Json.Linq;
+using RevitPlugin.Revit.Helpers;
+using RevitPlugin.Utility;
+using RevitPlugin.Validators;
+using Xunit;
+
+namespace RevitPlugin.Tests.Cloud
+{
+    /// <summary>
+    /// What the document events and the updater rest on (ExternalApplication itself does not load
+    /// under Mono: its EgnyteHelper field holds a WPF window): the change data's recorded state, and
+    /// the change-data lock held by another user, against the cloud server stand-in.
+    /// </summary>
+    public class EventsTests
+    {
+        private readonly string folder = "/Shared/cloudc-tests/" + Guid.NewGuid().ToString("N");
+
+        private static string Call(string token, string method, string path, string body)
+        {
+            using (var wc = new WebClient())
+            {
+                wc.Headers.Add("Authorization", "OAUTH oauth_token=" + token + ", oauth_version = 2.0");
+                wc.Headers.Add(HttpRequestHeader.ContentType, "application/octet-stream");
+                Uri uri = BuildUri.GetUri("localhost", path);
+                return method == "GET" ? wc.DownloadString(uri) : Encoding.UTF8.GetString(wc.UploadData(uri, method, Encoding.UTF8.GetBytes(body)));
+            }
+        }
+
+        private static readonly string domain = Environment.GetEnvironmentVariable("CLOUD_DOMAIN") ?? "cloudtest";
+
+        /// <summary>The sign-in call of the stand-in: the user's code, then the token.</summary>
+        private static string SignIn(string user, string password)
+        {
+            Uri signIn = BuildUri.GetUri(domain + ".egnyte.com", "/puboauth/token");
+            using (var wc = new WebClient())
+            {
+                wc.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password)));
+                string code = (string)JObject.Parse(wc.DownloadString(signIn))["code"];
+                wc.Headers.Remove("Authorization");
+                wc.Headers.Add(HttpRequestHeader.ContentType, "application/x-www-form-urlencoded");
+                return (string)JObject.Parse(wc.UploadString(signIn, "grant_type=authorization_code&code=" + code))["access_token"];
+            }
+        }
+
+        /// <summary>The test user signed in, as the registry holds it after sign-in (like signin.sh).</summary>
+        static EventsTests()
+        {
+            string token = SignIn("tester", "tester-password");
+            RegistryHelper.Instance.WriteTokenValues(new System.Collections.Generic.Dictionary<string, string>
+            {
+                { "host", "localhost" }, { StringResources.domainKey, domain }, { StringResources.tokenKey, token },
+                { StringResources.userName, "tester" }, { "userId", (string)JObject.Parse(Call(token, "GET", "/api/v2/users", null))["id"] },
+            });
+        }
+
+        /// <summary>Signs in a second user of the stand-in (added to its users.json once).</summary>
+        private static string OtherUsersToken()
+        {
+            string certs = Environment.GetEnvironmentVariable("CLOUD_CERTS") ?? "/root/.cloudserver";
+            string users = Path.Combine(File.ReadAllText(Path.Combine(certs, "server.data")).Trim(), ".cloudserver", "users.json");
+            JArray list = JArray.Parse(File.ReadAllText(users));
+            if (!list.Any(u => (string)u["username"] == "cloudc-other"))
+            {
+                list.Add(new JObject { ["id"] = list.Max(u => (long)u["id"]) + 1, ["username"] = "cloudc-other", ["password"] = "other-password", ["email"] = "other@example.com", ["first_name"] = "Other", ["last_name"] = "Designer", ["sso"] = false });
+                File.WriteAllText(users + ".new", list.ToString());
+                File.Replace(users + ".new", users, null);
+            }
+            return SignIn("cloudc-other", "other-password");
+        }
+
+        [Fact]
+        public void AnotherUsersSynchronizeMovesTheChangeDataTheSessionRecorded()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "events-" + Guid.NewGuid().ToString("N"))).FullName;
+            string central = Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "Tower", "Central")).FullName, "Tower.rvt");
+            var app = new Autodesk.Revit.ApplicationServices.Application();
+            Document doc = app.NewProjectDocument(UnitSystem.Metric);
+            using (var t = new Transaction(doc, "worksharing"))
+            {
+                t.Start();
+                doc.EnableWorksharing("Shared Levels and Grids", "Workset1");
+                t.Commit();
+            }
+            var options = new SaveAsOptions();
+            options.SetWorksharingOptions(new WorksharingSaveAsOptions { SaveAsCentral = true });
+            doc.SaveAs(central, options);
+            doc.Close(false);
+            foreach (string user in new[] { "mine", "other" })
+                WorksharingUtils.CreateNewLocal(ModelPathUtils.ConvertUserVisiblePathToModelPath(central), ModelPathUtils.ConvertUserVisiblePathToModelPath(Path.Combine(dir, "Tower_" + user + ".rvt")));
+            Document mine = app.OpenDocumentFile(Path.Combine(dir, "Tower_mine.rvt"));
+            string backup = BasicLocalPaths.Extract(mine.PathName).BackupFolderPath;
+            var opened = new LocalDate();
+            opened.setLocalDate(backup);
+            var unchanged = new LocalDate();
+            unchanged.setLocalDate(backup);
+
+            app.OpenDocumentFile(Path.Combine(dir, "Tower_other.rvt")).SynchronizeWithCentral(new TransactWithCentralOptions(), new SynchronizeWithCentralOptions());
+            var synchronized = new LocalDate();
+            synchronized.setLocalDate(backup);
+
+            Assert.True(unchanged.Equals(opened));
+            Assert.False(synchronized.Equals(opened));
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void ChangeDataLockedByAnotherUserIsReportedWithItsHolderAndLeftLockedOnClosing()
+        {
+            string dat = folder + "/Tower_backup/tempDat.zip";
+            string token = RegistryHelper.Instance.GetToken();
+            Call(token, "POST", "/api/v1/fs-content" + dat, "x");
+            Call(OtherUsersToken(), "POST", "/api/v1/fs" + dat, "{\"action\":\"lock\",\"lock_timeout\":300}");
+            var lockUnlock = new LockUnlock();
+            string lockedBy = "";
+
+            Assert.Equal("Locked", lockUnlock.LockedBy(dat, ref lockedBy));
+            Assert.Equal("Other Designer", lockedBy);
+            Assert.True(lockUnlock.UnlockIfLocked(dat));
+            Assert.True((bool)JObject.Parse(Call(token, "GET", "/api/v1/fs" + dat, null))["locked"]);
+        }
+    }
+}
