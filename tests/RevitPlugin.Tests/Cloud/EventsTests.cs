@@ -110,6 +110,24 @@ namespace RevitPlugin.Tests.Cloud
         }
 
         [Fact]
+        public void SynchronizingHoldsTheCentralForTwoHoursAndTheChangeDataForOne()
+        {
+            string token = RegistryHelper.Instance.GetToken();
+            var lockUnlock = new LockUnlock();
+            foreach (var (name, timeout) in new[] { ("Tower.rvt", 7200), ("Tower_backup/tempDat.zip", 3600) })
+            {
+                string path = folder + "/" + name, lockedBy = "";
+                Call(token, "POST", "/api/v1/fs-content" + path, "x");
+
+                Assert.Equal("OK", lockUnlock.LockWithData(path, ref lockedBy, timeout));
+
+                JObject info = (JObject)JObject.Parse(Call(token, "GET", "/api/v1/fs" + path, null))["lock_info"];
+                Assert.Equal("tester", (string)info["username"]);
+                Assert.InRange((DateTime.Parse((string)info["expires"]).ToUniversalTime() - DateTime.UtcNow).TotalSeconds, timeout - 60, timeout + 5);
+            }
+        }
+
+        [Fact]
         public void ChangeDataLockedByAnotherUserIsReportedWithItsHolderAndLeftLockedOnClosing()
         {
             string dat = folder + "/Tower_backup/tempDat.zip";
