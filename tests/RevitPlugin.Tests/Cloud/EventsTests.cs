@@ -33,6 +33,7 @@ namespace RevitPlugin.Tests.Cloud
         }
 
         private static readonly string domain = Environment.GetEnvironmentVariable("CLOUD_DOMAIN") ?? "cloudtest";
+        private static readonly string user = Environment.GetEnvironmentVariable("CLOUD_USER") ?? "tester";
 
         /// <summary>The sign-in call of the stand-in: the user's code, then the token.</summary>
         private static string SignIn(string user, string password)
@@ -51,11 +52,11 @@ namespace RevitPlugin.Tests.Cloud
         /// <summary>The test user signed in, as the registry holds it after sign-in (like signin.sh).</summary>
         static EventsTests()
         {
-            string token = SignIn("tester", "tester-password");
+            string token = SignIn(user, Environment.GetEnvironmentVariable("CLOUD_PASSWORD") ?? "tester-password");
             RegistryHelper.Instance.WriteTokenValues(new System.Collections.Generic.Dictionary<string, string>
             {
                 { "host", "localhost" }, { StringResources.domainKey, domain }, { StringResources.tokenKey, token },
-                { StringResources.userName, "tester" }, { "userId", (string)JObject.Parse(Call(token, "GET", "/api/v2/users", null))["id"] },
+                { StringResources.userName, user }, { "userId", (string)JObject.Parse(Call(token, "GET", "/api/v2/users", null))["id"] },
             });
         }
 
@@ -91,8 +92,8 @@ namespace RevitPlugin.Tests.Cloud
             options.SetWorksharingOptions(new WorksharingSaveAsOptions { SaveAsCentral = true });
             doc.SaveAs(central, options);
             doc.Close(false);
-            foreach (string user in new[] { "mine", "other" })
-                WorksharingUtils.CreateNewLocal(ModelPathUtils.ConvertUserVisiblePathToModelPath(central), ModelPathUtils.ConvertUserVisiblePathToModelPath(Path.Combine(dir, "Tower_" + user + ".rvt")));
+            foreach (string local in new[] { "mine", "other" })
+                WorksharingUtils.CreateNewLocal(ModelPathUtils.ConvertUserVisiblePathToModelPath(central), ModelPathUtils.ConvertUserVisiblePathToModelPath(Path.Combine(dir, "Tower_" + local + ".rvt")));
             Document mine = app.OpenDocumentFile(Path.Combine(dir, "Tower_mine.rvt"));
             string backup = BasicLocalPaths.Extract(mine.PathName).BackupFolderPath;
             var opened = new LocalDate();
@@ -122,7 +123,7 @@ namespace RevitPlugin.Tests.Cloud
                 Assert.Equal("OK", lockUnlock.LockWithData(path, ref lockedBy, timeout));
 
                 JObject info = (JObject)JObject.Parse(Call(token, "GET", "/api/v1/fs" + path, null))["lock_info"];
-                Assert.Equal("tester", (string)info["username"]);
+                Assert.Equal(user, (string)info["username"]);
                 Assert.InRange((DateTime.Parse((string)info["expires"]).ToUniversalTime() - DateTime.UtcNow).TotalSeconds, timeout - 60, timeout + 5);
             }
         }
