@@ -174,5 +174,22 @@ namespace RevitPlugin.Tests.Cloud
             Assert.Equal("ID_ReloadLatest", Assert.Single(app.postedCommands).Name);
             Directory.Delete(dir, true);
         }
+
+        [Fact]
+        public void ARestoredCopyKeepsItsDownloadInfoAsTheRestoreInfoAndOpensRestoreBackup()
+        {
+            string project = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "restore-" + Guid.NewGuid().ToString("N"), "Tower")).FullName;
+            string info = Path.Combine(Directory.CreateDirectory(Path.Combine(project, "Data")).FullName, "fileInfo.json");
+            File.WriteAllText(info, "{\"FileName\":\"Tower.rvt\"}");
+            var app = new Autodesk.Revit.ApplicationServices.Application();
+            RevitPlugin.Revit.Commands.RestoreBackup.downloadInfoPath = info;
+
+            new RevitPlugin.Revit.Commands.RestoreBackup().Restore(new Autodesk.Revit.UI.UIApplication(app));
+
+            Assert.False(File.Exists(info));
+            Assert.Equal("{\"FileName\":\"Tower.rvt\"}", File.ReadAllText(project + StringResources.restoreInfo));
+            Assert.Equal("ID_RestoreBackup", Assert.Single(app.postedCommands).Name);
+            Directory.Delete(Path.GetDirectoryName(project), true);
+        }
     }
 }

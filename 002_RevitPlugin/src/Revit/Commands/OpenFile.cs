@@ -53,7 +53,11 @@ namespace RevitPlugin.Revit.Commands {
         ec.DataContext = EgnyteConnectViewModel.OpenDataContext();
         new WindowInteropHelper(ec).Owner = Process.GetCurrentProcess().MainWindowHandle;
         ec.ShowDialog();
-        if (isDownloaded) {
+        // "Open Existing" (RevitValidate) downloads nothing: the local copy found is opened.
+        if (Utilis.Instance.localOpenMode.Equals("existing")) {
+          commandData.Application.OpenAndActivateDocument(Utilis.Instance.existingLocalModel);
+        }
+        else if (isDownloaded) {
           isDownloaded = false;
           Open(commandData.Application);
         }
