@@ -42,7 +42,7 @@ namespace Autodesk.Revit.ApplicationServices
         /// <summary>Lets the add-ins look at a transaction's failures; false when one asks for a rollback.</summary>
         internal bool RaiseFailuresProcessing(Document document, IList<FailureMessage> failures, string transactionName)
         {
-            var args = new FailuresProcessingEventArgs(new FailuresAccessor(document, failures, transactionName));
+            var args = new FailuresProcessingEventArgs(new FailuresAccessor(failures, transactionName));
             FailuresProcessing?.Invoke(this, args);
             return args.GetProcessingResult() != FailureProcessingResult.ProceedWithRollBack;
         }
@@ -158,7 +158,6 @@ namespace Autodesk.Revit.UI
         private RevitCommandId(string name, PostableCommand? command) { Name = name; Command = command; }
         internal PostableCommand? Command { get; }
         public string Name { get; }
-        public bool CanHaveBinding => Command.HasValue;
 
         public static RevitCommandId LookupPostableCommandId(PostableCommand postableCommand) => new RevitCommandId("ID_" + postableCommand, postableCommand);
 
@@ -170,11 +169,9 @@ namespace Autodesk.Revit.UI
     /// <summary>An add-in's handler in place of a host command.</summary>
     public partial class AddInCommandBinding
     {
-        internal AddInCommandBinding(RevitCommandId id) { RevitCommandId = id; }
-        public RevitCommandId RevitCommandId { get; }
         public event EventHandler<ExecutedEventArgs> Executed;
         internal bool HasExecuted => Executed != null;
-        internal void RaiseExecuted(UIApplication sender) => Executed?.Invoke(sender, new ExecutedEventArgs(sender.ActiveUIDocument?.Document));
+        internal void RaiseExecuted(UIApplication sender) => Executed?.Invoke(sender, new ExecutedEventArgs());
     }
 
     public partial class UIApplication
@@ -191,7 +188,7 @@ namespace Autodesk.Revit.UI
         {
             if (application.commandBindings.ContainsKey(id.Name))
                 throw new InvalidOperationException("The command " + id.Name + " is already bound.");
-            return application.commandBindings[id.Name] = new AddInCommandBinding(id);
+            return application.commandBindings[id.Name] = new AddInCommandBinding();
         }
     }
 
@@ -208,16 +205,9 @@ namespace Autodesk.Revit.UI
 
 namespace Autodesk.Revit.UI.Events
 {
-    public partial class IdlingEventArgs : EventArgs
-    {
-        public void SetRaiseWithoutDelay() { }
-    }
+    public partial class IdlingEventArgs : EventArgs { }
 
-    public partial class ExecutedEventArgs : EventArgs
-    {
-        internal ExecutedEventArgs(Document document) { ActiveDocument = document; }
-        public Document ActiveDocument { get; }
-    }
+    public partial class ExecutedEventArgs : EventArgs { }
 
     public partial class ApplicationClosingEventArgs : RevitAPIEventArgs
     {
@@ -225,16 +215,14 @@ namespace Autodesk.Revit.UI.Events
 
     public partial class ViewActivatingEventArgs : RevitAPIEventArgs
     {
-        internal ViewActivatingEventArgs(Document document, View newView) { Document = document; NewActiveView = newView; Cancellable = true; }
+        internal ViewActivatingEventArgs(Document document) { Document = document; Cancellable = true; }
         public Document Document { get; }
-        public View NewActiveView { get; }
     }
 
     public partial class ViewActivatedEventArgs : RevitAPIEventArgs
     {
-        internal ViewActivatedEventArgs(Document document, View current, View previous) { Document = document; CurrentActiveView = current; PreviousActiveView = previous; }
+        internal ViewActivatedEventArgs(Document document, View previous) { Document = document; PreviousActiveView = previous; }
         public Document Document { get; }
-        public View CurrentActiveView { get; }
         public View PreviousActiveView { get; }
     }
 
@@ -260,7 +248,7 @@ namespace Autodesk.Revit.DB.Events
     {
     }
 
-    public enum UndoOperation { TransactionCommitted, TransactionRolledBack, TransactionUndone, TransactionRedone, TransactionGroupRolledBack }
+    public enum UndoOperation { TransactionCommitted, TransactionRolledBack, TransactionUndone, TransactionRedone }
 
     public partial class DocumentChangedEventArgs : RevitAPIEventArgs
     {

@@ -11,11 +11,11 @@ using Newtonsoft.Json.Converters;
 
 namespace Autodesk.Revit.DB
 {
-    public enum ExternalFileReferenceType { CADLink, DWFMarkup, DecalReference, KeynoteTable, RevitLink, AssemblyCodeTable }
+    public enum ExternalFileReferenceType { CADLink, RevitLink }
 
-    public enum LinkedFileStatus { Invalid, Loaded, NotFound, Unloaded, LocallyUnloaded, InClosedWorkset, Imported }
+    public enum LinkedFileStatus { Loaded, NotFound }
 
-    public enum PathType { Relative, Absolute, Server }
+    public enum PathType { Relative, Absolute }
 
     public abstract partial class LinkType : ElementType
     {
@@ -93,7 +93,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public enum ExternalResourceLoadStatus { Success, Failure, ResourceAlreadyCurrent, Uninitialized }
+    public enum ExternalResourceLoadStatus { Success }
 
     public partial class LinkLoadResult { }
 
@@ -112,8 +112,6 @@ namespace Autodesk.Revit.DB
         private readonly LinkType link;
         internal ExternalFileReference(LinkType link) { this.link = link; }
         public ExternalFileReferenceType ExternalFileReferenceType => link.ReferenceType;
-        public PathType PathType => link.PathType;
-        public ModelPath GetPath() => ModelPathUtils.ConvertUserVisiblePathToModelPath(link.path);
         public ModelPath GetAbsolutePath() => ModelPathUtils.ConvertUserVisiblePathToModelPath(link.AbsolutePath);
         public LinkedFileStatus GetLinkedFileStatus() => File.Exists(link.AbsolutePath ?? "") ? LinkedFileStatus.Loaded : LinkedFileStatus.NotFound;
     }
@@ -122,8 +120,6 @@ namespace Autodesk.Revit.DB
     {
         public ExternalFileReference GetExternalFileReference()
             => this is LinkType link ? new ExternalFileReference(link) : throw new InvalidOperationException("The element is not an external file reference.");
-
-        public bool IsExternalFileReference() => this is LinkType;
     }
 
     public static partial class ExternalFileUtils

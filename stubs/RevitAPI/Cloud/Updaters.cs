@@ -79,7 +79,6 @@ namespace Autodesk.Revit.DB
 
     public partial class ElementIsElementTypeFilter : ElementFilter
     {
-        public ElementIsElementTypeFilter() : this(false) { }
         public ElementIsElementTypeFilter(bool inverted) : base(inverted) { }
         protected internal override bool Matches(Element element) => element is ElementType;
     }
@@ -91,14 +90,12 @@ namespace Autodesk.Revit.DB
         protected internal override bool Matches(Element element) => filters.Any(f => f.PassesFilter(element));
     }
 
-    public enum ChangePriority { Annotations, DoorsOpeningsWindows, FloorsRoofsStructuralWalls, FreeFormElements, GridsLevelsReferencePlanes, MEPAccessoriesFittingsSegmentsWires, MEPFixtures, MEPSystems, Rooms, RoomsSpacesZones, Structure, Views }
+    public enum ChangePriority { GridsLevelsReferencePlanes }
 
     public partial class UpdaterId : IEquatable<UpdaterId>
     {
-        public UpdaterId(UI.AddInId addInId, Guid guid) { AddInId = addInId; Guid = guid; }
-        public UI.AddInId AddInId { get; }
+        public UpdaterId(UI.AddInId addInId, Guid guid) { Guid = guid; }
         public Guid Guid { get; }
-        public Guid GetGUID() => Guid;
         public bool Equals(UpdaterId other) => !(other is null) && other.Guid == Guid;
         public override bool Equals(object obj) => Equals(obj as UpdaterId);
         public override int GetHashCode() => Guid.GetHashCode();
@@ -162,9 +159,6 @@ namespace Autodesk.Revit.DB
         public static void AddTrigger(UpdaterId id, ElementFilter filter, ChangeType change)
             => triggers.Add((id, new Trigger { Filter = filter, Change = change }));
 
-        public static void AddTrigger(UpdaterId id, Document document, ElementFilter filter, ChangeType change)
-            => triggers.Add((id, new Trigger { Document = document, Filter = filter, Change = change }));
-
         public static void AddTrigger(UpdaterId id, Document document, ICollection<ElementId> elements, ChangeType change)
             => triggers.Add((id, new Trigger { Document = document, Ids = new HashSet<ElementId>(elements), Change = change }));
 
@@ -195,9 +189,9 @@ namespace Autodesk.Revit.DB
         public static bool operator !=(FailureDefinitionId a, FailureDefinitionId b) => !(a == b);
     }
 
-    public enum FailureSeverity { None, Warning, Error, DocumentCorruption }
+    public enum FailureSeverity { Warning, Error }
 
-    public enum FailureProcessingResult { Continue, ProceedWithCommit, ProceedWithRollBack, WaitForUserInput }
+    public enum FailureProcessingResult { Continue, ProceedWithRollBack }
 
     public partial class FailureDefinition
     {
@@ -224,14 +218,12 @@ namespace Autodesk.Revit.DB
 
     public partial class FailureMessage
     {
-        private readonly List<ElementId> failing = new List<ElementId>();
         public FailureMessage(FailureDefinitionId id) { Id = id; }
         internal FailureDefinitionId Id { get; }
-        public FailureMessage SetFailingElement(ElementId id) { failing.Add(id); return this; }
+        public FailureMessage SetFailingElement(ElementId id) => this;
         public FailureDefinitionId GetFailureDefinitionId() => Id;
         public FailureSeverity GetSeverity() => FailureDefinition.Get(Id).Severity;
         public string GetDescriptionText() => FailureDefinition.Get(Id).Message;
-        public ICollection<ElementId> GetFailingElementIds() => failing.ToList();
     }
 
     public partial class FailureMessageKey { }
@@ -241,26 +233,21 @@ namespace Autodesk.Revit.DB
         private readonly FailureMessage message;
         internal FailureMessageAccessor(FailureMessage message) { this.message = message; }
         public FailureDefinitionId GetFailureDefinitionId() => message.GetFailureDefinitionId();
-        public FailureSeverity GetSeverity() => message.GetSeverity();
         public string GetDescriptionText() => message.GetDescriptionText();
-        public ICollection<ElementId> GetFailingElementIds() => message.GetFailingElementIds();
     }
 
     /// <summary>The failures of the transaction being ended.</summary>
     public partial class FailuresAccessor
     {
-        private readonly Document document;
         private readonly IList<FailureMessage> failures;
         private readonly string transactionName;
 
-        internal FailuresAccessor(Document document, IList<FailureMessage> failures, string transactionName)
+        internal FailuresAccessor(IList<FailureMessage> failures, string transactionName)
         {
-            this.document = document;
             this.failures = failures;
             this.transactionName = transactionName;
         }
 
-        public Document GetDocument() => document;
         public IList<FailureMessageAccessor> GetFailureMessages() => failures.Select(f => new FailureMessageAccessor(f)).ToList();
         public bool CanCommitPendingTransaction() => !failures.Any(f => f.GetSeverity() == FailureSeverity.Error);
         public bool CanRollBackPendingTransaction() => true;

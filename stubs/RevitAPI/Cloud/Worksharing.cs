@@ -99,10 +99,10 @@ namespace Autodesk.Revit.DB
                 Write(centralPath);
                 string backup = BackupFolder();
                 Directory.CreateDirectory(backup);
-                Worksharing.Append(backup, "deltas.dat", new JObject { ["user"] = user, ["time"] = DateTime.UtcNow, ["comment"] = syncOptions.Comment ?? "" });
+                Worksharing.Append(backup, "deltas.dat", new JObject { ["user"] = user, ["time"] = DateTime.UtcNow });
                 JArray users = Worksharing.ReadList(backup, "users.dat");
                 if (!users.Any(u => (string)u == user)) Worksharing.Append(backup, "users.dat", user);
-                if (syncOptions.GetRelinquishOptions().RelinquishEverything) Worksharing.Relinquish(this, user);
+                Worksharing.Relinquish(this, user);
                 if (PathName != "" && !string.Equals(Path.GetFullPath(PathName), Path.GetFullPath(centralPath), StringComparison.OrdinalIgnoreCase)) Write(PathName);
                 status = RevitAPIEventStatus.Succeeded;
             }
@@ -130,21 +130,21 @@ namespace Autodesk.Revit.DB
     public partial class SaveAsOptions
     {
         private WorksharingSaveAsOptions worksharingOptions;
-        public int MaximumBackups { get; set; } = 20;
+        public int MaximumBackups { get; set; }
         public bool Compact { get; set; }
         public WorksharingSaveAsOptions GetWorksharingOptions() => worksharingOptions;
         public void SetWorksharingOptions(WorksharingSaveAsOptions worksharingOptions) => this.worksharingOptions = worksharingOptions;
     }
 
-    public enum SimpleWorksetConfiguration { AllWorksets, AllEditable, LastViewed, AskUserToSpecify }
+    public enum SimpleWorksetConfiguration { AllWorksets }
 
     public partial class WorksharingSaveAsOptions
     {
         public bool SaveAsCentral { get; set; }
-        public SimpleWorksetConfiguration OpenWorksetsDefault { get; set; } = SimpleWorksetConfiguration.AskUserToSpecify;
+        public SimpleWorksetConfiguration OpenWorksetsDefault { get; set; }
     }
 
-    public enum DetachFromCentralOption { DoNotDetach, DetachAndPreserveWorksets, DetachAndDiscardWorksets, ClearTransmittedSaveAsNewCentral }
+    public enum DetachFromCentralOption { DoNotDetach, DetachAndPreserveWorksets }
 
     public partial class OpenOptions
     {
@@ -158,17 +158,11 @@ namespace Autodesk.Revit.DB
 
     public partial class RelinquishOptions
     {
-        public RelinquishOptions(bool relinquishEverything) { RelinquishEverything = relinquishEverything; }
-        public bool RelinquishEverything { get; set; }
+        public RelinquishOptions(bool relinquishEverything) { }
     }
 
-    public partial class SynchronizeWithCentralOptions
-    {
-        private RelinquishOptions relinquishOptions = new RelinquishOptions(true);
-        public string Comment { get; set; }
-        public RelinquishOptions GetRelinquishOptions() => relinquishOptions;
-        public void SetRelinquishOptions(RelinquishOptions options) => relinquishOptions = options;
-    }
+    /// <summary>Synchronizing gives back everything the user borrowed.</summary>
+    public partial class SynchronizeWithCentralOptions { }
 
     public partial class RelinquishedItems
     {
@@ -183,8 +177,6 @@ namespace Autodesk.Revit.DB
     {
         internal WorksharingTooltipInfo(string owner) { Owner = owner; }
         public string Owner { get; }
-        public string Creator => "";
-        public string LastChangedBy => "";
     }
 
     /// <summary>A path to a model file.</summary>
@@ -192,7 +184,6 @@ namespace Autodesk.Revit.DB
     {
         internal ModelPath(string path) { UserVisiblePath = path; }
         internal string UserVisiblePath { get; }
-        public bool Empty => string.IsNullOrEmpty(UserVisiblePath);
     }
 
     public partial class FilePath : ModelPath
@@ -213,7 +204,6 @@ namespace Autodesk.Revit.DB
         public bool IsCentral { get; private set; }
         public bool IsLocal { get; private set; }
         public string CentralPath { get; private set; } = "";
-        public string Username => "";
 
         /// <summary>A local model's elements are those of its central.</summary>
         public bool AllLocalChangesSavedToCentral { get; private set; }
@@ -354,8 +344,6 @@ namespace Autodesk.Revit.DB
         public string Name { get; }
         public WorksetKind Kind { get; }
         public string Owner { get; }
-        public bool IsOpen => true;
-        public bool IsEditable => Owner != "";
     }
 
     public partial class WorksetTable
@@ -384,10 +372,9 @@ namespace Autodesk.Revit.DB
         public FilteredWorksetCollector(Document document) { this.document = document; }
         public FilteredWorksetCollector WherePasses(WorksetFilter filter) { filters.Add(filter); return this; }
         public IList<Workset> ToWorksets() => document.Worksets.Where(w => filters.All(f => f.Passes(w))).ToList();
-        public ICollection<WorksetId> ToWorksetIds() => ToWorksets().Select(w => w.Id).ToList();
     }
 
-    public enum UnitSystem { Imperial, Metric }
+    public enum UnitSystem { Metric }
 }
 
 namespace Autodesk.Revit.ApplicationServices
@@ -417,7 +404,6 @@ namespace Autodesk.Revit.UI
                 Document document = ui.Document;
                 document.centralPath = null;
                 document.PathName = "";
-                if (openOptions.DetachFromCentralOption == DetachFromCentralOption.DetachAndDiscardWorksets) document.isWorkshared = false;
             }
             return ui;
         }
