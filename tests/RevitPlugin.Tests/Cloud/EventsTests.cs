@@ -76,6 +76,31 @@ namespace RevitPlugin.Tests.Cloud
         }
 
         [Fact]
+        public void OpeningIsRefusedWhileAnotherCloudProjectIsOpen()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "events-" + Guid.NewGuid().ToString("N"))).FullName;
+            string name = "Tower" + Guid.NewGuid().ToString("N");
+            // The central's project folder and its info file, named as the code joins them ("\").
+            string info = StringResources.projectPath + "\\" + name + StringResources.fileInfo;
+            File.WriteAllText(info, "{}");
+            string cloudModel = Path.Combine(dir, name + "_tester.rvt"), plainModel = Path.Combine(dir, "Plain.rvt");
+            File.WriteAllText(cloudModel, new JObject { ["isWorkshared"] = true, ["centralPath"] = @"C:\Projects\" + name + @"\Central\" + name + ".rvt", ["elements"] = new JArray() }.ToString());
+            File.WriteAllText(plainModel, "{ \"elements\": [] }");
+            var app = new Autodesk.Revit.ApplicationServices.Application();
+            RevitPlugin.Revit.ExternalApplication.app = app;
+            var uiApp = new Autodesk.Revit.UI.UIApplication(app);
+            uiApp.OpenAndActivateDocument(cloudModel);
+
+            Assert.False(new RevitValidate().IsAnyActiveEgnyteProject());
+            uiApp.OpenAndActivateDocument(plainModel);
+            Assert.True(new RevitValidate().IsAnyActiveEgnyteProject());
+
+            RevitPlugin.Revit.ExternalApplication.app = null;
+            File.Delete(info);
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
         public void AnotherUsersSynchronizeMovesTheChangeDataTheSessionRecorded()
         {
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "events-" + Guid.NewGuid().ToString("N"))).FullName;
