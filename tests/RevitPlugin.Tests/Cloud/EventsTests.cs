@@ -14,8 +14,9 @@ namespace RevitPlugin.Tests.Cloud
 {
     /// <summary>
     /// What the document events and the updater rest on (ExternalApplication itself does not load
-    /// under Mono: its EgnyteHelper field holds a WPF window): the change data's recorded state, and
-    /// the change-data lock held by another user, against the cloud server stand-in.
+    /// under Mono: its EgnyteHelper field holds a WPF window): the check of another open cloud
+    /// project, the change data's recorded state, the locks of a synchronize and the change-data
+    /// lock held by another user, against the cloud server stand-in.
     /// </summary>
     public class EventsTests
     {
