@@ -10,6 +10,10 @@ using RevitPlugin.Utility;
 using RevitPlugin.Validators;
 using Xunit;
 
+// Mono's registry is not safe for threads opening and closing the same key at once: the cloud
+// tests, which all read the token from it, would read "" now and then when run in parallel.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RevitPlugin.Tests.Cloud
 {
     /// <summary>
