@@ -14,6 +14,13 @@ using Xunit;
 // tests, which all read the token from it, would read "" now and then when run in parallel.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>Not in .NET Framework 4.8; the compiler needs it to mark a module initializer.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
+}
+
 namespace RevitPlugin.Tests.Cloud
 {
     /// <summary>
@@ -54,15 +61,24 @@ namespace RevitPlugin.Tests.Cloud
             }
         }
 
-        /// <summary>The test user signed in, as the registry holds it after sign-in (like signin.sh).</summary>
-        static EventsTests()
+        /// <summary>Before any test: the test user signed in, as the registry holds it after sign-in
+        /// (like signin.sh); every cloud test reads the token from there.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void SignInTheTestUser()
         {
-            string token = SignIn(user, Environment.GetEnvironmentVariable("CLOUD_PASSWORD") ?? "tester-password");
-            RegistryHelper.Instance.WriteTokenValues(new System.Collections.Generic.Dictionary<string, string>
+            try
             {
-                { "host", "localhost" }, { StringResources.domainKey, domain }, { StringResources.tokenKey, token },
-                { StringResources.userName, user }, { "userId", (string)JObject.Parse(Call(token, "GET", "/api/v2/users", null))["id"] },
-            });
+                string token = SignIn(user, Environment.GetEnvironmentVariable("CLOUD_PASSWORD") ?? "tester-password");
+                RegistryHelper.Instance.WriteTokenValues(new System.Collections.Generic.Dictionary<string, string>
+                {
+                    { "host", "localhost" }, { StringResources.domainKey, domain }, { StringResources.tokenKey, token },
+                    { StringResources.userName, user }, { "userId", (string)JObject.Parse(Call(token, "GET", "/api/v2/users", null))["id"] },
+                });
+            }
+            catch (WebException)
+            {
+                // No server: the cloud tests fail on their own, the others run.
+            }
         }
 
         /// <summary>Signs in a second user of the stand-in (added to its users.json once).</summary>
