@@ -2,7 +2,7 @@ namespace RevitPlugin.Base
 {
     public enum EnumConnectors
     {
-        Ducts, Pipes
+        Ducts, Pipes, external = Ducts
     }
 
     public enum EnumTransactionName
@@ -29,6 +29,7 @@ namespace RevitPlugin.Base
         //     An exhaust air system type.
         Exhaust = 2,
         Extract = 3,
+        Unknown = 4,
     }
 
     /// <summary>
@@ -94,7 +95,7 @@ namespace RevitPlugin.Base
 
     public enum EnumConnectorGeometryType
     {
-        Rectangle, Circle
+        Rectangle, Circle, Oval
     }
 
     public enum ErrorTypeEnums
