@@ -11,13 +11,13 @@ using Newtonsoft.Json.Converters;
 
 namespace Autodesk.Revit.DB
 {
-    public enum ConnectorProfileType { Invalid = -1, Round, Rectangular, Oval }
+    public enum ConnectorProfileType { Round, Rectangular }
 
     public enum Domain { DomainUndefined, DomainHvac, DomainPiping }
 
     public enum FlowDirectionType { Bidirectional, In, Out }
 
-    public enum MEPSystemClassification { UndefinedSystemClassification, SupplyAir, ReturnAir, ExhaustAir, DomesticHotWater, DomesticColdWater }
+    public enum MEPSystemClassification { UndefinedSystemClassification, DomesticHotWater, DomesticColdWater }
 
     /// <summary>A connector of a family, on a planar face of one of its forms: it sits at the face's
     /// origin and points along the face's normal. Its size and system type are parameters.</summary>
@@ -96,30 +96,21 @@ namespace Autodesk.Revit.DB
         internal Connector(ConnectorElement element, XYZ location)
         {
             Origin = element.Origin + location;
-            Domain = element.Domain;
             DuctSystemType = element.DuctSystemType;
-            PipeSystemType = element.PipeSystemType;
-            Shape = element.Shape;
             Direction = DuctSystemType == DuctSystemType.SupplyAir ? FlowDirectionType.Out
                 : DuctSystemType == DuctSystemType.ReturnAir || DuctSystemType == DuctSystemType.ExhaustAir ? FlowDirectionType.In : FlowDirectionType.Bidirectional;
         }
 
         public XYZ Origin { get; }
-        public Domain Domain { get; }
         public DuctSystemType DuctSystemType { get; }
-        public PipeSystemType PipeSystemType { get; }
-        public ConnectorProfileType Shape { get; }
         public FlowDirectionType Direction { get; }
     }
 
-    public partial class ConnectorSet : IEnumerable
+    public partial class ConnectorSet
     {
         private readonly List<Connector> items;
         internal ConnectorSet(IEnumerable<Connector> connectors) { items = connectors.ToList(); }
-        public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
         public ConnectorSetIterator ForwardIterator() => new ConnectorSetIterator(items);
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
     public partial class ConnectorSetIterator : IEnumerator
@@ -183,7 +174,7 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.DB.Mechanical
 {
-    public enum DuctSystemType { UndefinedSystemType, SupplyAir, ReturnAir, ExhaustAir, OtherAir, Fitting, Global }
+    public enum DuctSystemType { UndefinedSystemType, SupplyAir, ReturnAir, ExhaustAir, Fitting }
 
     public partial class DuctType : ElementType
     {

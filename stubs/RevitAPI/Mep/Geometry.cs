@@ -23,16 +23,12 @@ namespace Autodesk.Revit.DB
 
         public double GetLength() => Math.Sqrt(X * X + Y * Y + Z * Z);
         public XYZ Normalize() { double l = GetLength(); return l == 0 ? this : this / l; }
-        public double DotProduct(XYZ v) => X * v.X + Y * v.Y + Z * v.Z;
-        public XYZ CrossProduct(XYZ v) => new XYZ(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
         public XYZ Negate() => new XYZ(-X, -Y, -Z);
 
         public static XYZ operator +(XYZ a, XYZ b) => new XYZ(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static XYZ operator -(XYZ a, XYZ b) => new XYZ(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static XYZ operator *(XYZ a, double d) => new XYZ(a.X * d, a.Y * d, a.Z * d);
         public static XYZ operator /(XYZ a, double d) => new XYZ(a.X / d, a.Y / d, a.Z / d);
-
-        public override string ToString() => $"({X}, {Y}, {Z})";
     }
 
     internal class XYZConverter : JsonConverter
@@ -60,7 +56,7 @@ namespace Autodesk.Revit.DB
         public XYZ Max { get; set; }
     }
 
-    /// <summary>A plane through Origin with the unit Normal; XVec and YVec span it.</summary>
+    /// <summary>A plane through Origin with the unit Normal.</summary>
     [JsonObject(MemberSerialization.OptIn)]
     public partial class Plane
     {
@@ -68,16 +64,6 @@ namespace Autodesk.Revit.DB
         public XYZ Origin { get; private set; }
         [JsonProperty("normal")]
         public XYZ Normal { get; private set; }
-
-        public XYZ XVec
-        {
-            get
-            {
-                XYZ a = Math.Abs(Normal.Z) > 0.9 ? new XYZ(1, 0, 0) : new XYZ(0, 0, 1);
-                return (a - Normal * a.DotProduct(Normal)).Normalize();
-            }
-        }
-        public XYZ YVec => Normal.CrossProduct(XVec);
 
         public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin)
         {
@@ -90,7 +76,7 @@ namespace Autodesk.Revit.DB
     {
     }
 
-    /// <summary>An arc of a circle: Center, Radius, Normal and its angles from the plane's XVec.</summary>
+    /// <summary>An arc of a circle: Center, Radius, Normal and its angles.</summary>
     [JsonObject(MemberSerialization.OptIn)]
     public partial class Arc : Curve
     {
@@ -105,8 +91,6 @@ namespace Autodesk.Revit.DB
         [JsonProperty("endAngle")]
         internal double endAngle;
 
-        public bool IsClosed => Math.Abs(endAngle - startAngle) >= 2 * Math.PI - 1e-9;
-
         public static Arc Create(Plane plane, double radius, double startAngle, double endAngle)
         {
             if (radius <= 0) throw new ArgumentException("The radius must be positive.", nameof(radius));
@@ -117,20 +101,16 @@ namespace Autodesk.Revit.DB
     public partial class CurveArray : IEnumerable
     {
         internal List<Arc> items = new List<Arc>();
-        public int Size => items.Count;
         public bool IsEmpty => items.Count == 0;
         public void Append(Curve curve) => items.Add((Arc)curve);
-        public Curve get_Item(int index) => items[index];
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
     public partial class CurveArrArray : IEnumerable
     {
         internal List<CurveArray> items = new List<CurveArray>();
-        public int Size => items.Count;
         public bool IsEmpty => items.Count == 0;
         public void Append(CurveArray curveArray) => items.Add(curveArray);
-        public CurveArray get_Item(int index) => items[index];
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
@@ -162,8 +142,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Face> items;
         internal FaceArray(IEnumerable<Face> faces) { items = faces.ToList(); }
-        public int Size => items.Count;
-        public Face get_Item(int index) => items[index];
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
