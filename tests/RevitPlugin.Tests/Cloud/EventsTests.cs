@@ -10,17 +10,6 @@ using RevitPlugin.Utility;
 using RevitPlugin.Validators;
 using Xunit;
 
-// Mono's registry is not safe for threads opening and closing the same key at once: the cloud
-// tests, which all read the token from it, would read "" now and then when run in parallel.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
-namespace System.Runtime.CompilerServices
-{
-    /// <summary>Not in .NET Framework 4.8; the compiler needs it to mark a module initializer.</summary>
-    [AttributeUsage(AttributeTargets.Method)]
-    internal sealed class ModuleInitializerAttribute : Attribute { }
-}
-
 namespace RevitPlugin.Tests.Cloud
 {
     /// <summary>
@@ -44,44 +33,7 @@ namespace RevitPlugin.Tests.Cloud
             }
         }
 
-        private static readonly string domain = Environment.GetEnvironmentVariable("CLOUD_DOMAIN") ?? "cloudtest";
-        private static readonly string user = Environment.GetEnvironmentVariable("CLOUD_USER") ?? "tester";
-
-        /// <summary>The sign-in call of the stand-in: the user's code, then the token.</summary>
-        private static string SignIn(string user, string password)
-        {
-            Uri signIn = BuildUri.GetUri(domain + ".egnyte.com", "/puboauth/token");
-            using (var wc = new WebClient())
-            {
-                wc.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password)));
-                string code = (string)JObject.Parse(wc.DownloadString(signIn))["code"];
-                wc.Headers.Remove("Authorization");
-                wc.Headers.Add(HttpRequestHeader.ContentType, "application/x-www-form-urlencoded");
-                return (string)JObject.Parse(wc.UploadString(signIn, "grant_type=authorization_code&code=" + code))["access_token"];
-            }
-        }
-
-        /// <summary>Before any test: the test user signed in, as the registry holds it after sign-in
-        /// (like signin.sh); every cloud test reads the token from there.</summary>
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void SignInTheTestUser()
-        {
-            try
-            {
-                string token = SignIn(user, Environment.GetEnvironmentVariable("CLOUD_PASSWORD") ?? "tester-password");
-                RegistryHelper.Instance.WriteTokenValues(new System.Collections.Generic.Dictionary<string, string>
-                {
-                    { "host", "localhost" }, { StringResources.domainKey, domain }, { StringResources.tokenKey, token },
-                    { StringResources.userName, user }, { "userId", (string)JObject.Parse(Call(token, "GET", "/api/v2/users", null))["id"] },
-                });
-            }
-            catch (WebException)
-            {
-                // No server: the cloud tests fail on their own, the others run.
-            }
-        }
-
-        /// <summary>Signs in a second user of the stand-in (added to its users.json once).</summary>
+        /// <summary>Signs in a second user of the stand-in (added to its users.json once): its code, then its token.</summary>
         private static string OtherUsersToken()
         {
             string certs = Environment.GetEnvironmentVariable("CLOUD_CERTS") ?? "/root/.cloudserver";
@@ -93,7 +45,15 @@ namespace RevitPlugin.Tests.Cloud
                 File.WriteAllText(users + ".new", list.ToString());
                 File.Replace(users + ".new", users, null);
             }
-            return SignIn("cloudc-other", "other-password");
+            Uri signIn = BuildUri.GetUri(RegistryHelper.Instance.GetDomain() + ".egnyte.com", "/puboauth/token");
+            using (var wc = new WebClient())
+            {
+                wc.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("cloudc-other:other-password")));
+                string code = (string)JObject.Parse(wc.DownloadString(signIn))["code"];
+                wc.Headers.Remove("Authorization");
+                wc.Headers.Add(HttpRequestHeader.ContentType, "application/x-www-form-urlencoded");
+                return (string)JObject.Parse(wc.UploadString(signIn, "grant_type=authorization_code&code=" + code))["access_token"];
+            }
         }
 
         [Fact]
@@ -169,7 +129,7 @@ namespace RevitPlugin.Tests.Cloud
                 Assert.Equal("OK", lockUnlock.LockWithData(path, ref lockedBy, timeout));
 
                 JObject info = (JObject)JObject.Parse(Call(token, "GET", "/api/v1/fs" + path, null))["lock_info"];
-                Assert.Equal(user, (string)info["username"]);
+                Assert.Equal(RegistryHelper.Instance.GetUserName(), (string)info["username"]);
                 Assert.InRange((DateTime.Parse((string)info["expires"]).ToUniversalTime() - DateTime.UtcNow).TotalSeconds, timeout - 60, timeout + 5);
             }
         }
