@@ -8,6 +8,7 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using RevitPlugin.Revit.Helpers;
 using RevitPlugin.Utility;
+using RevitPlugin.Validators;
 using Xunit;
 
 namespace RevitPlugin.Tests.Cloud
@@ -68,6 +69,15 @@ namespace RevitPlugin.Tests.Cloud
             Assert.Contains("Exception\t:\tfailure " + marker, log);
             Assert.Contains("download " + marker + "\tFile Size\t:\t1.5 KB\tTime\t:\t250 ms", log);
             Assert.Null(LogManager.Instance.UploadLog(Path.Combine(workDir, "missing.txt")));
+
+            // Send Logs: the user's log lands on the cloud server stand-in under its per-user name.
+            Assert.NotNull(LogManager.Instance.UploadLog(LogManager.logPath));
+            using (var wc = new WebClient())
+            {
+                wc.Headers.Add("Authorization", "OAUTH oauth_token=" + RegistryHelper.Instance.GetToken() + ", oauth_version = 2.0");
+                string sent = wc.DownloadString(BuildUri.GetUri(RegistryHelper.Instance.GetHost(), StringResources.FilesContentMethod + StringResources.GetUpldPath().TrimEnd('/') + StringResources.logEgnyte));
+                Assert.Contains("download " + marker, sent);
+            }
         }
 
         [Fact]
