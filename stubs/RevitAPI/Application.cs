@@ -21,7 +21,6 @@ namespace Autodesk.Revit.ApplicationServices
 
         public string VersionNumber => "2024";
         public string VersionName => "Autodesk Revit " + VersionNumber;
-        public string VersionBuild => VersionNumber + ".0";
         public string Username => Environment.UserName;
 
         public DocumentSet Documents => new DocumentSet(documents);
@@ -35,7 +34,7 @@ namespace Autodesk.Revit.ApplicationServices
         public Document OpenDocumentFile(string fileName)
         {
             string path = Path.GetFullPath(fileName);
-            var opening = new DocumentOpeningEventArgs(path);
+            var opening = new DocumentOpeningEventArgs();
             DocumentOpening?.Invoke(this, opening);
             if (opening.IsCancelled())
             {
@@ -66,10 +65,9 @@ namespace Autodesk.Revit.ApplicationServices
 
         internal void Remove(Document document)
         {
-            int id = documents.IndexOf(document);
             documents.Remove(document);
             if (activeDocument == document) activeDocument = documents.LastOrDefault(d => !d.IsLinked);
-            DocumentClosed?.Invoke(this, new DocumentClosedEventArgs(id, RevitAPIEventStatus.Succeeded));
+            DocumentClosed?.Invoke(this, new DocumentClosedEventArgs());
         }
     }
 
@@ -80,9 +78,7 @@ namespace Autodesk.Revit.ApplicationServices
 
         internal Application Application { get; }
 
-        public string VersionNumber => Application.VersionNumber;
         public string VersionName => Application.VersionName;
-        public string VersionBuild => Application.VersionBuild;
 
         public event EventHandler<DocumentOpeningEventArgs> DocumentOpening { add => Application.DocumentOpening += value; remove => Application.DocumentOpening -= value; }
         public event EventHandler<DocumentOpenedEventArgs> DocumentOpened { add => Application.DocumentOpened += value; remove => Application.DocumentOpened -= value; }
@@ -103,9 +99,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Document> items;
         internal DocumentSet(IEnumerable<Document> documents) { items = documents.ToList(); }
-        public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
-        public bool Contains(Document document) => items.Contains(document);
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 }
@@ -140,8 +133,7 @@ namespace Autodesk.Revit.DB.Events
 
     public partial class DocumentOpeningEventArgs : RevitAPIEventArgs
     {
-        internal DocumentOpeningEventArgs(string pathName) { PathName = pathName; Cancellable = true; }
-        public string PathName { get; }
+        internal DocumentOpeningEventArgs() { Cancellable = true; }
     }
 
     public partial class DocumentOpenedEventArgs : RevitAPIPostDocEventArgs
@@ -156,8 +148,6 @@ namespace Autodesk.Revit.DB.Events
 
     public partial class DocumentClosedEventArgs : RevitAPIEventArgs
     {
-        internal DocumentClosedEventArgs(int documentId, RevitAPIEventStatus status) { DocumentId = documentId; Status = status; }
-        public int DocumentId { get; }
-        public RevitAPIEventStatus Status { get; }
+        internal DocumentClosedEventArgs() { }
     }
 }

@@ -59,15 +59,12 @@ namespace Autodesk.Revit.DB
         public bool IsWorkshared => isWorkshared;
         public bool IsModified { get; internal set; }
         public bool IsModifiable => openTransaction != null;
-        public bool IsReadOnly => false;
         public bool IsValidObject => application == null || application.documents.Contains(this);
 
         internal IEnumerable<Element> Elements => elements.Values;
 
         public Element GetElement(ElementId id)
             => id != null && elements.TryGetValue(id.Value, out Element e) ? e : null;
-
-        public Element GetElement(string uniqueId) => elements.Values.FirstOrDefault(e => e.UniqueId == uniqueId);
 
         public PhaseArray Phases => new PhaseArray(elements.Values.OfType<Phase>());
 
@@ -117,8 +114,6 @@ namespace Autodesk.Revit.DB
 
         /// <summary>Lets another part add to a save as (the worksharing options).</summary>
         partial void OnSavingAs(string filepath, SaveAsOptions options);
-
-        public bool Close() => Close(true);
 
         /// <summary>Closes the document (raising DocumentClosing/DocumentClosed), saving it first
         /// when asked and modified.</summary>

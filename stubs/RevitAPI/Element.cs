@@ -68,9 +68,6 @@ namespace Autodesk.Revit.DB
         [JsonProperty("phaseCreated")]
         internal ElementId phaseCreated;
 
-        [JsonProperty("phaseDemolished")]
-        internal ElementId phaseDemolished;
-
         [JsonProperty("ownerViewId")]
         internal ElementId ownerViewId;
 
@@ -82,33 +79,18 @@ namespace Autodesk.Revit.DB
 
         public Document Document => document;
         public virtual string Name { get => name ?? ""; set { Document?.CheckModifiable(); name = value; } }
-        public string UniqueId => Id.ToString();
-        public bool IsValidObject => document != null && document.GetElement(Id) == this;
         public Category Category => categoryName == null ? null : Category.Get(categoryName);
         public ElementId LevelId => levelId ?? ElementId.InvalidElementId;
         public ElementId CreatedPhaseId => phaseCreated ?? ElementId.InvalidElementId;
-        public ElementId DemolishedPhaseId => phaseDemolished ?? ElementId.InvalidElementId;
         public ElementId OwnerViewId => ownerViewId ?? ElementId.InvalidElementId;
-        public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
 
         public bool Pinned { get => pinned; set { Document?.CheckModifiable(); pinned = value; } }
 
         public ElementId GetTypeId() => typeId ?? ElementId.InvalidElementId;
 
-        public ElementId ChangeTypeId(ElementId typeId)
-        {
-            Document?.CheckModifiable();
-            this.typeId = typeId;
-            return Id;
-        }
-
         public ParameterSet Parameters => new ParameterSet(parameters);
 
-        public IList<Parameter> GetOrderedParameters() => parameters.ToList();
-
         public Parameter LookupParameter(string name) => parameters.FirstOrDefault(p => p.Definition.Name == name);
-
-        public IList<Parameter> GetParameters(string name) => parameters.Where(p => p.Definition.Name == name).ToList();
 
         public Parameter get_Parameter(BuiltInParameter parameterId) => parameters.FirstOrDefault(p => p.builtIn == parameterId) ?? ComputedParameter(parameterId);
 
@@ -137,23 +119,14 @@ namespace Autodesk.Revit.DB
         public virtual string FamilyName => familyName ?? "";
     }
 
-    public partial class ElementSet : IEnumerable
+    public partial class ElementSet
     {
-        private readonly List<Element> items = new List<Element>();
-        public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
-        public bool Insert(Element element) { if (items.Contains(element)) return false; items.Add(element); return true; }
-        public bool Contains(Element element) => items.Contains(element);
-        public void Clear() => items.Clear();
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
     public partial class ParameterSet : IEnumerable
     {
         private readonly List<Parameter> items;
         internal ParameterSet(IEnumerable<Parameter> parameters) { items = parameters.ToList(); }
-        public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
@@ -180,12 +153,9 @@ namespace Autodesk.Revit.DB
         [JsonProperty("readOnly", DefaultValueHandling = DefaultValueHandling.Ignore)]
         internal bool readOnly;
 
-        public Element Element => element;
         public Definition Definition => new InternalDefinition(name, builtIn ?? BuiltInParameter.INVALID);
         public StorageType StorageType => storageType;
         public bool IsReadOnly => readOnly;
-        public bool HasValue => value != null;
-        public ElementId Id => new ElementId(builtIn.HasValue ? (long)builtIn.Value : -1L);
 
         public string AsString() => storageType == StorageType.String ? value as string ?? Convert.ToString(value, CultureInfo.InvariantCulture) : null;
         public double AsDouble() => storageType == StorageType.Double && value != null ? Convert.ToDouble(value, CultureInfo.InvariantCulture) : 0.0;
@@ -210,22 +180,6 @@ namespace Autodesk.Revit.DB
         public bool Set(string v) => SetValue(StorageType.String, v);
         public bool Set(double v) => SetValue(StorageType.Double, v);
         public bool Set(int v) => SetValue(StorageType.Integer, v);
-        public bool Set(ElementId v) => SetValue(StorageType.ElementId, v?.Value);
-
-        public bool SetValueString(string text)
-        {
-            switch (storageType)
-            {
-                case StorageType.Double:
-                    return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double d) && Set(d);
-                case StorageType.Integer:
-                    return int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) && Set(i);
-                case StorageType.String:
-                    return Set(text);
-                default:
-                    return false;
-            }
-        }
 
         private bool SetValue(StorageType type, object v)
         {
@@ -286,19 +240,12 @@ namespace Autodesk.Revit.DB
         public string Name { get; }
         public BuiltInCategory BuiltInCategory { get; }
 
-        public static Category GetCategory(Document document, BuiltInCategory categoryId) => Get(categoryId.ToString());
         public static Category GetCategory(Document document, ElementId categoryId)
             => document.Elements.Select(e => e.Category).FirstOrDefault(c => c != null && c.Id == categoryId)
                ?? (Enum.IsDefined(typeof(BuiltInCategory), (int)categoryId.Value) ? Get(((BuiltInCategory)(int)categoryId.Value).ToString()) : null);
     }
 
-    public partial class CategorySet : IEnumerable
+    public partial class CategorySet
     {
-        private readonly List<Category> items = new List<Category>();
-        public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
-        public bool Insert(Category category) { if (items.Contains(category)) return false; items.Add(category); return true; }
-        public bool Contains(Category category) => items.Contains(category);
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 }

@@ -25,9 +25,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Phase> items;
         internal PhaseArray(IEnumerable<Phase> phases) { items = phases.ToList(); }
-        public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
-        public Phase get_Item(int index) => items[index];
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
@@ -67,17 +64,7 @@ namespace Autodesk.Revit.DB
     /// <summary>A family type: its "family" names its Family element.</summary>
     public partial class FamilySymbol : ElementType
     {
-        [JsonProperty("isActive")]
-        internal bool isActive = true;
-
         public Family Family => Document?.Elements.OfType<Family>().FirstOrDefault(f => f.Name == FamilyName);
-        public bool IsActive => isActive;
-
-        public void Activate()
-        {
-            Document?.CheckModifiable();
-            isActive = true;
-        }
     }
 
     public partial class FamilyInstance : Element

@@ -22,9 +22,9 @@ namespace Autodesk.Revit.DB
 
     public enum BuiltInParameterGroup { INVALID = -1 }
 
-    public enum StorageType { None, Integer, Double, String, ElementId }
+    public enum StorageType { Integer, Double, String, ElementId }
 
-    public enum ParameterType { Invalid, Text }
+    public enum ParameterType { Text }
 
     public enum ViewType { Undefined, FloorPlan }
 

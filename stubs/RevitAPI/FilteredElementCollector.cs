@@ -23,12 +23,6 @@ namespace Autodesk.Revit.DB
             filters.Add(view.Shows);
         }
 
-        public FilteredElementCollector(Document document, ICollection<ElementId> elementIds) : this(document)
-        {
-            var ids = new HashSet<ElementId>(elementIds);
-            filters.Add(e => ids.Contains(e.Id));
-        }
-
         private FilteredElementCollector Where(Func<Element, bool> filter)
         {
             filters.Add(filter);
@@ -36,23 +30,14 @@ namespace Autodesk.Revit.DB
         }
 
         public FilteredElementCollector OfClass(Type type) => Where(e => type.IsInstanceOfType(e));
-        public FilteredElementCollector OfCategory(BuiltInCategory category) => OfCategoryId(new ElementId(category));
         public FilteredElementCollector OfCategoryId(ElementId categoryId) => Where(e => e.Category?.Id == categoryId);
-        public FilteredElementCollector WhereElementIsElementType() => Where(e => e is ElementType);
         public FilteredElementCollector WhereElementIsNotElementType() => Where(e => !(e is ElementType));
         public FilteredElementCollector WherePasses(ElementFilter filter) => Where(filter.PassesFilter);
-
-        public FilteredElementCollector Excluding(ICollection<ElementId> idsToExclude)
-        {
-            var ids = new HashSet<ElementId>(idsToExclude);
-            return Where(e => !ids.Contains(e.Id));
-        }
 
         public IList<Element> ToElements() => this.ToList();
         public ICollection<ElementId> ToElementIds() => this.Select(e => e.Id).ToList();
         public Element FirstElement() => this.FirstOrDefault();
         public ElementId FirstElementId() => FirstElement()?.Id ?? ElementId.InvalidElementId;
-        public int GetElementCount() => this.Count();
 
         public IEnumerator<Element> GetEnumerator()
             => document.Elements.Where(e => filters.All(f => f(e))).ToList().GetEnumerator();
@@ -80,25 +65,12 @@ namespace Autodesk.Revit.DB
         protected internal override bool Matches(Element element) => type.IsInstanceOfType(element);
     }
 
-    public partial class ElementCategoryFilter : ElementFilter
-    {
-        private readonly ElementId categoryId;
-        public ElementCategoryFilter(BuiltInCategory category) : this(new ElementId(category), false) { }
-        public ElementCategoryFilter(BuiltInCategory category, bool inverted) : this(new ElementId(category), inverted) { }
-        public ElementCategoryFilter(ElementId categoryId) : this(categoryId, false) { }
-        public ElementCategoryFilter(ElementId categoryId, bool inverted) : base(inverted) { this.categoryId = categoryId; }
-        protected internal override bool Matches(Element element) => element.Category?.Id == categoryId;
-    }
-
     public partial class ElementMulticategoryFilter : ElementFilter
     {
         private readonly HashSet<ElementId> categoryIds;
         public ElementMulticategoryFilter(ICollection<BuiltInCategory> categories) : this(categories, false) { }
         public ElementMulticategoryFilter(ICollection<BuiltInCategory> categories, bool inverted)
             : base(inverted) { categoryIds = new HashSet<ElementId>(categories.Select(c => new ElementId(c))); }
-        public ElementMulticategoryFilter(ICollection<ElementId> categoryIds) : this(categoryIds, false) { }
-        public ElementMulticategoryFilter(ICollection<ElementId> categoryIds, bool inverted)
-            : base(inverted) { this.categoryIds = new HashSet<ElementId>(categoryIds); }
         protected internal override bool Matches(Element element) => element.Category != null && categoryIds.Contains(element.Category.Id);
     }
 }

@@ -26,16 +26,14 @@ namespace Autodesk.Revit.ApplicationServices
         internal EventHandler<ViewActivatingEventArgs> viewActivating;
         internal EventHandler<ViewActivatedEventArgs> viewActivated;
         internal EventHandler<ApplicationClosingEventArgs> applicationClosing;
+        internal EventHandler<ApplicationInitializedEventArgs> applicationInitialized;
+        internal EventHandler<FamilyLoadingIntoDocumentEventArgs> familyLoadingIntoDocument;
+        internal EventHandler<FamilyLoadedIntoDocumentEventArgs> familyLoadedIntoDocument;
 
-        public event EventHandler<ApplicationInitializedEventArgs> ApplicationInitialized;
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
         public event EventHandler<DocumentSynchronizingWithCentralEventArgs> DocumentSynchronizingWithCentral;
         public event EventHandler<DocumentSynchronizedWithCentralEventArgs> DocumentSynchronizedWithCentral;
         public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing;
-        public event EventHandler<FamilyLoadingIntoDocumentEventArgs> FamilyLoadingIntoDocument;
-        public event EventHandler<FamilyLoadedIntoDocumentEventArgs> FamilyLoadedIntoDocument;
-
-        internal void RaiseApplicationInitialized() => ApplicationInitialized?.Invoke(this, new ApplicationInitializedEventArgs());
 
         internal void RaiseDocumentChanged(DocumentChangedEventArgs args) => DocumentChanged?.Invoke(this, args);
 
@@ -47,16 +45,6 @@ namespace Autodesk.Revit.ApplicationServices
             return args.GetProcessingResult() != FailureProcessingResult.ProceedWithRollBack;
         }
 
-        internal bool RaiseFamilyLoading(Document document, string familyName, string familyPath)
-        {
-            var args = new FamilyLoadingIntoDocumentEventArgs(document, familyName, familyPath);
-            FamilyLoadingIntoDocument?.Invoke(this, args);
-            return !args.IsCancelled();
-        }
-
-        internal void RaiseFamilyLoaded(Document document, string familyName, RevitAPIEventStatus status)
-            => FamilyLoadedIntoDocument?.Invoke(this, new FamilyLoadedIntoDocumentEventArgs(document, familyName, status));
-
         internal bool RaiseSynchronizing(Document document)
         {
             var args = new DocumentSynchronizingWithCentralEventArgs(document);
@@ -66,82 +54,17 @@ namespace Autodesk.Revit.ApplicationServices
 
         internal void RaiseSynchronized(Document document, RevitAPIEventStatus status)
             => DocumentSynchronizedWithCentral?.Invoke(this, new DocumentSynchronizedWithCentralEventArgs(document, status));
-
-        /// <summary>Shows a host dialog: the add-ins may answer it (OverrideResult); else its default answer.</summary>
-        internal int RaiseDialogBoxShowing(DialogBoxShowingEventArgs args)
-        {
-            dialogBoxShowing?.Invoke(new UIApplication(this), args);
-            return args.OverriddenResult;
-        }
-
-        /// <summary>The host is idle: runs the posted commands, then the Idling handlers.</summary>
-        internal void RaiseIdling()
-        {
-            var uiApplication = new UIApplication(this);
-            List<RevitCommandId> posted = postedCommands.ToList();
-            postedCommands.Clear();
-            foreach (RevitCommandId id in posted)
-            {
-                if (commandBindings.TryGetValue(id.Name, out AddInCommandBinding binding) && binding.HasExecuted)
-                    binding.RaiseExecuted(uiApplication);
-                else if (id.Command.HasValue)
-                    RunHostCommand(id.Command.Value);
-                else
-                    RunRibbonCommand(uiApplication, id.Name);
-            }
-            idling?.Invoke(uiApplication, new IdlingEventArgs());
-        }
-
-        /// <summary>An add-in's button ("CustomCtrl_%CustomCtrl_%tab%panel%button"): runs its command.</summary>
-        private void RunRibbonCommand(UIApplication uiApplication, string name)
-        {
-            string[] parts = name.Split('%');
-            PushButton button = parts.Length == 5
-                ? ribbonPanels.Where(p => p.Tab == parts[2] && p.Name == parts[3]).SelectMany(p => p.PushButtons).FirstOrDefault(b => b.Name == parts[4])
-                : null;
-            if (button == null) throw new ArgumentException("No command " + name + ".");
-            var command = (IExternalCommand)Activator.CreateInstance(Assembly.LoadFrom(button.AssemblyName).GetType(button.ClassName, true));
-            string message = "";
-            Console.WriteLine("[Command] " + button.ClassName + ": " + command.Execute(new ExternalCommandData(uiApplication), ref message, new ElementSet()));
-        }
-
-        private void RunHostCommand(PostableCommand command)
-        {
-            Document document = activeDocument;
-            Console.WriteLine("[Command] " + command);
-            if (document == null || !document.IsWorkshared) return;
-            switch (command)
-            {
-                case PostableCommand.SynchronizeNow:
-                    try
-                    {
-                        document.SynchronizeWithCentral(new TransactWithCentralOptions(), new SynchronizeWithCentralOptions());
-                    }
-                    catch (OperationCanceledException e)
-                    {
-                        Console.WriteLine("    " + e.Message);
-                    }
-                    break;
-                case PostableCommand.ReloadLatest:
-                    document.ReloadLatest(new ReloadLatestOptions());
-                    break;
-                case PostableCommand.Relinquish:
-                case PostableCommand.RelinquishAll:
-                    WorksharingUtils.RelinquishOwnership(document, new RelinquishOptions(true), new TransactWithCentralOptions());
-                    break;
-            }
-        }
     }
 
     public partial class ControlledApplication
     {
-        public event EventHandler<ApplicationInitializedEventArgs> ApplicationInitialized { add => Application.ApplicationInitialized += value; remove => Application.ApplicationInitialized -= value; }
+        public event EventHandler<ApplicationInitializedEventArgs> ApplicationInitialized { add => Application.applicationInitialized += value; remove => Application.applicationInitialized -= value; }
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged { add => Application.DocumentChanged += value; remove => Application.DocumentChanged -= value; }
         public event EventHandler<DocumentSynchronizingWithCentralEventArgs> DocumentSynchronizingWithCentral { add => Application.DocumentSynchronizingWithCentral += value; remove => Application.DocumentSynchronizingWithCentral -= value; }
         public event EventHandler<DocumentSynchronizedWithCentralEventArgs> DocumentSynchronizedWithCentral { add => Application.DocumentSynchronizedWithCentral += value; remove => Application.DocumentSynchronizedWithCentral -= value; }
         public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing { add => Application.FailuresProcessing += value; remove => Application.FailuresProcessing -= value; }
-        public event EventHandler<FamilyLoadingIntoDocumentEventArgs> FamilyLoadingIntoDocument { add => Application.FamilyLoadingIntoDocument += value; remove => Application.FamilyLoadingIntoDocument -= value; }
-        public event EventHandler<FamilyLoadedIntoDocumentEventArgs> FamilyLoadedIntoDocument { add => Application.FamilyLoadedIntoDocument += value; remove => Application.FamilyLoadedIntoDocument -= value; }
+        public event EventHandler<FamilyLoadingIntoDocumentEventArgs> FamilyLoadingIntoDocument { add => Application.familyLoadingIntoDocument += value; remove => Application.familyLoadingIntoDocument -= value; }
+        public event EventHandler<FamilyLoadedIntoDocumentEventArgs> FamilyLoadedIntoDocument { add => Application.familyLoadedIntoDocument += value; remove => Application.familyLoadedIntoDocument -= value; }
     }
 }
 
@@ -155,23 +78,20 @@ namespace Autodesk.Revit.UI
 
     public partial class RevitCommandId
     {
-        private RevitCommandId(string name, PostableCommand? command) { Name = name; Command = command; }
-        internal PostableCommand? Command { get; }
+        private RevitCommandId(string name) { Name = name; }
         public string Name { get; }
 
-        public static RevitCommandId LookupPostableCommandId(PostableCommand postableCommand) => new RevitCommandId("ID_" + postableCommand, postableCommand);
+        public static RevitCommandId LookupPostableCommandId(PostableCommand postableCommand) => new RevitCommandId("ID_" + postableCommand);
 
         /// <summary>A host command by its name ("ID_SynchronizeNow"), or an add-in's button.</summary>
-        public static RevitCommandId LookupCommandId(string name)
-            => new RevitCommandId(name, Enum.TryParse(name.StartsWith("ID_") ? name.Substring(3) : "", out PostableCommand c) ? c : (PostableCommand?)null);
+        public static RevitCommandId LookupCommandId(string name) => new RevitCommandId(name);
     }
 
     /// <summary>An add-in's handler in place of a host command.</summary>
     public partial class AddInCommandBinding
     {
-        public event EventHandler<ExecutedEventArgs> Executed;
-        internal bool HasExecuted => Executed != null;
-        internal void RaiseExecuted(UIApplication sender) => Executed?.Invoke(sender, new ExecutedEventArgs());
+        private EventHandler<ExecutedEventArgs> executed;
+        public event EventHandler<ExecutedEventArgs> Executed { add => executed += value; remove => executed -= value; }
     }
 
     public partial class UIApplication
@@ -215,13 +135,11 @@ namespace Autodesk.Revit.UI.Events
 
     public partial class ViewActivatingEventArgs : RevitAPIEventArgs
     {
-        internal ViewActivatingEventArgs(Document document) { Document = document; Cancellable = true; }
         public Document Document { get; }
     }
 
     public partial class ViewActivatedEventArgs : RevitAPIEventArgs
     {
-        internal ViewActivatedEventArgs(Document document, View previous) { Document = document; PreviousActiveView = previous; }
         public Document Document { get; }
         public View PreviousActiveView { get; }
     }
@@ -229,7 +147,6 @@ namespace Autodesk.Revit.UI.Events
     /// <summary>A host dialog about to show, identified by its DialogId.</summary>
     public partial class DialogBoxShowingEventArgs : RevitAPIEventArgs
     {
-        internal DialogBoxShowingEventArgs(string dialogId) { DialogId = dialogId; }
         public string DialogId { get; }
         internal int OverriddenResult { get; private set; }
         public bool OverrideResult(int resultCode) { OverriddenResult = resultCode; return true; }
@@ -237,7 +154,6 @@ namespace Autodesk.Revit.UI.Events
 
     public partial class TaskDialogShowingEventArgs : DialogBoxShowingEventArgs
     {
-        internal TaskDialogShowingEventArgs(string dialogId, string message) : base(dialogId) { Message = message; }
         public string Message { get; }
     }
 }
@@ -253,26 +169,18 @@ namespace Autodesk.Revit.DB.Events
     public partial class DocumentChangedEventArgs : RevitAPIEventArgs
     {
         private readonly Document document;
-        private readonly ICollection<ElementId> added, modified, deleted;
         private readonly IList<string> transactionNames;
 
-        internal DocumentChangedEventArgs(Document document, UndoOperation operation, IList<string> transactionNames,
-            ICollection<ElementId> added, ICollection<ElementId> modified, ICollection<ElementId> deleted)
+        internal DocumentChangedEventArgs(Document document, UndoOperation operation, IList<string> transactionNames)
         {
             this.document = document;
             Operation = operation;
             this.transactionNames = transactionNames;
-            this.added = added;
-            this.modified = modified;
-            this.deleted = deleted;
         }
 
         public UndoOperation Operation { get; }
         public Document GetDocument() => document;
         public IList<string> GetTransactionNames() => transactionNames.ToList();
-        public ICollection<ElementId> GetAddedElementIds() => added.ToList();
-        public ICollection<ElementId> GetModifiedElementIds() => modified.ToList();
-        public ICollection<ElementId> GetDeletedElementIds() => deleted.ToList();
     }
 
     public partial class DocumentSynchronizingWithCentralEventArgs : RevitAPIPreDocEventArgs

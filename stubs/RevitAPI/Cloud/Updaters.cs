@@ -42,7 +42,7 @@ namespace Autodesk.Revit.DB
                 status = TransactionStatus.RolledBack;
                 operation = UndoOperation.TransactionRolledBack;
             }
-            document.Application?.RaiseDocumentChanged(new DocumentChangedEventArgs(document, operation, new List<string> { name }, added, modified, deleted));
+            document.Application?.RaiseDocumentChanged(new DocumentChangedEventArgs(document, operation, new List<string> { name }));
         }
     }
 
@@ -268,6 +268,5 @@ namespace Autodesk.Revit.Exceptions
 {
     public partial class ArgumentOutOfRangeException : System.ArgumentOutOfRangeException
     {
-        public ArgumentOutOfRangeException(string message) : base(null, message) { }
     }
 }

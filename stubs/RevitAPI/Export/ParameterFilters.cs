@@ -82,5 +82,5 @@ namespace Autodesk.Revit.DB
         public CategoryType CategoryType => CategoryType.Model;
     }
 
-    public enum CategoryType { Invalid, Model, Annotation }
+    public enum CategoryType { Model }
 }
