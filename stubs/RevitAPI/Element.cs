@@ -153,7 +153,7 @@ namespace Autodesk.Revit.DB
         [JsonProperty("readOnly", DefaultValueHandling = DefaultValueHandling.Ignore)]
         internal bool readOnly;
 
-        public Definition Definition => new InternalDefinition(name, builtIn ?? BuiltInParameter.INVALID);
+        public Definition Definition => new InternalDefinition(name);
         public StorageType StorageType => storageType;
         public bool IsReadOnly => readOnly;
 
@@ -198,8 +198,7 @@ namespace Autodesk.Revit.DB
 
     public partial class InternalDefinition : Definition
     {
-        internal InternalDefinition(string name, BuiltInParameter builtIn) : base(name) { BuiltInParameter = builtIn; }
-        public BuiltInParameter BuiltInParameter { get; }
+        internal InternalDefinition(string name) : base(name) { }
     }
 
     /// <summary>A category. Its id is the BuiltInCategory's number for one of those, and a number

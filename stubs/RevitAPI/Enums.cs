@@ -11,7 +11,6 @@ namespace Autodesk.Revit.DB
 
     public enum BuiltInParameter
     {
-        INVALID = -1,
         CONNECTOR_DIAMETER = -2000001,
         CONNECTOR_HEIGHT = -2000002,
         CONNECTOR_WIDTH = -2000003,

@@ -15,15 +15,10 @@ namespace Autodesk.Revit.UI
 
         private readonly List<RibbonItem> items = new List<RibbonItem>();
 
-        internal RibbonPanel(string tab, string name) { Tab = tab; Name = name; Title = name; }
+        internal RibbonPanel(string tab, string name) { Tab = tab; Name = name; }
 
         public string Tab { get; }
         public string Name { get; }
-        public string Title { get; set; }
-        public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
-
-        public IList<RibbonItem> GetItems() => items.ToList();
 
         public RibbonItem AddItem(RibbonItemData itemData)
         {
@@ -41,32 +36,24 @@ namespace Autodesk.Revit.UI
 
     public abstract partial class RibbonItemData
     {
-        protected RibbonItemData(string name) { Name = name; }
-        public string Name { get; }
         public string ToolTip { get; set; }
-        public string LongDescription { get; set; }
         internal abstract RibbonItem CreateItem();
     }
 
     public abstract partial class ButtonData : RibbonItemData
     {
-        private object image, largeImage, toolTipImage;
+        private object largeImage;
 
-        protected ButtonData(string name, string text) : base(name) { Text = text; }
+        protected ButtonData(string name, string text) { Text = text; }
 
         public string Text { get; set; }
-        public ImageSource Image { get => (ImageSource)image; set => image = value; }
         public ImageSource LargeImage { get => (ImageSource)largeImage; set => largeImage = value; }
-        public ImageSource ToolTipImage { get => (ImageSource)toolTipImage; set => toolTipImage = value; }
 
         internal void CopyTo(RibbonButton button)
         {
             button.ItemText = Text;
             button.ToolTip = ToolTip;
-            button.LongDescription = LongDescription;
-            button.image = image;
             button.largeImage = largeImage;
-            button.toolTipImage = toolTipImage;
         }
     }
 
@@ -75,17 +62,15 @@ namespace Autodesk.Revit.UI
     {
         public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text)
         {
-            AssemblyName = assemblyName;
             ClassName = className;
         }
 
-        public string AssemblyName { get; set; }
         public string ClassName { get; set; }
         public string AvailabilityClassName { get; set; }
 
         internal override RibbonItem CreateItem()
         {
-            var button = new PushButton(Name) { AssemblyName = AssemblyName, ClassName = ClassName, AvailabilityClassName = AvailabilityClassName };
+            var button = new PushButton { ClassName = ClassName, AvailabilityClassName = AvailabilityClassName };
             CopyTo(button);
             return button;
         }
@@ -97,19 +82,7 @@ namespace Autodesk.Revit.UI
 
         internal override RibbonItem CreateItem()
         {
-            var button = new PulldownButton(Name);
-            CopyTo(button);
-            return button;
-        }
-    }
-
-    public partial class SplitButtonData : PulldownButtonData
-    {
-        public SplitButtonData(string name, string text) : base(name, text) { }
-
-        internal override RibbonItem CreateItem()
-        {
-            var button = new SplitButton(Name);
+            var button = new PulldownButton();
             CopyTo(button);
             return button;
         }
@@ -117,20 +90,13 @@ namespace Autodesk.Revit.UI
 
     public abstract partial class RibbonItem
     {
-        protected RibbonItem(string name) { Name = name; }
-        public string Name { get; }
         public string ItemText { get; set; }
         public string ToolTip { get; set; }
-        public string LongDescription { get; set; }
-        public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
     }
 
     public abstract partial class RibbonButton : RibbonItem
     {
         internal object image, largeImage, toolTipImage;
-
-        protected RibbonButton(string name) : base(name) { }
 
         public ImageSource Image { get => (ImageSource)image; set => image = value; }
         public ImageSource LargeImage { get => (ImageSource)largeImage; set => largeImage = value; }
@@ -139,8 +105,7 @@ namespace Autodesk.Revit.UI
 
     public partial class PushButton : RibbonButton
     {
-        internal PushButton(string name) : base(name) { }
-        public string AssemblyName { get; internal set; }
+        internal PushButton() { }
         public string ClassName { get; internal set; }
         public string AvailabilityClassName { get; set; }
     }
@@ -149,7 +114,7 @@ namespace Autodesk.Revit.UI
     {
         private readonly List<PushButton> items = new List<PushButton>();
 
-        internal PulldownButton(string name) : base(name) { }
+        internal PulldownButton() { }
 
         public IList<PushButton> GetItems() => items.ToList();
 
@@ -159,13 +124,5 @@ namespace Autodesk.Revit.UI
             items.Add(button);
             return button;
         }
-
-        public void AddSeparator() { }
-    }
-
-    public partial class SplitButton : PulldownButton
-    {
-        internal SplitButton(string name) : base(name) { }
-        public PushButton CurrentButton { get; set; }
     }
 }

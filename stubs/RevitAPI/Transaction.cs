@@ -20,12 +20,7 @@ namespace Autodesk.Revit.DB
             this.name = name;
         }
 
-        public string GetName() => name;
-        public void SetName(string name) => this.name = name;
-        public TransactionStatus GetStatus() => status;
-        public bool HasStarted() => status != TransactionStatus.Uninitialized;
         public bool HasEnded() => status == TransactionStatus.Committed || status == TransactionStatus.RolledBack;
-        public bool IsValidObject => true;
 
         public TransactionStatus Start(string name)
         {
@@ -77,26 +72,12 @@ namespace Autodesk.Revit.DB
     public partial class TransactionGroup : IDisposable
     {
         private readonly Document document;
-        private string name;
         private TransactionStatus status = TransactionStatus.Uninitialized;
         private JArray snapshot;
-
-        public TransactionGroup(Document document) : this(document, null) { }
 
         public TransactionGroup(Document document, string name)
         {
             this.document = document ?? throw new ArgumentNullException(nameof(document));
-            this.name = name;
-        }
-
-        public TransactionStatus GetStatus() => status;
-        public bool HasStarted() => status != TransactionStatus.Uninitialized;
-        public bool HasEnded() => status == TransactionStatus.Committed || status == TransactionStatus.RolledBack;
-
-        public TransactionStatus Start(string name)
-        {
-            this.name = name;
-            return Start();
         }
 
         public TransactionStatus Start()
@@ -106,9 +87,6 @@ namespace Autodesk.Revit.DB
             snapshot = document.Snapshot();
             return status = TransactionStatus.Started;
         }
-
-        public TransactionStatus Commit() => End(TransactionStatus.Committed);
-        public TransactionStatus Assimilate() => End(TransactionStatus.Committed);
 
         public TransactionStatus RollBack()
         {

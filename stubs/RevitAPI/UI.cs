@@ -59,9 +59,7 @@ namespace Autodesk.Revit.UI
 
     public partial class AddInId
     {
-        public AddInId(Guid val) { Guid = val; }
-        public Guid Guid { get; }
-        public Guid GetGUID() => Guid;
+        public AddInId(Guid val) { }
     }
 
     /// <summary>What an add-in's OnStartup gets: the application, its ribbon, the add-in's id.</summary>
@@ -98,8 +96,6 @@ namespace Autodesk.Revit.UI
             return panel;
         }
 
-        public List<RibbonPanel> GetRibbonPanels() => GetRibbonPanels(RibbonPanel.AddInsTab);
-
         public List<RibbonPanel> GetRibbonPanels(string tabName)
         {
             if (tabName != RibbonPanel.AddInsTab && !App.ribbonTabs.Contains(tabName)) throw new ArgumentException("No tab named " + tabName + ".", nameof(tabName));
@@ -113,8 +109,6 @@ namespace Autodesk.Revit.UI
         public ExternalCommandData(UIApplication application) { Application = application; }
 
         public UIApplication Application { get; }
-        public IDictionary<string, string> JournalData { get; set; } = new Dictionary<string, string>();
-        public View View => Application.ActiveUIDocument?.Document.ActiveView;
     }
 }
 
@@ -127,6 +121,5 @@ namespace Autodesk.Revit.UI.Selection
         internal Selection(Document document) { this.document = document; }
 
         public ICollection<ElementId> GetElementIds() => (document.selection ?? new List<ElementId>()).Where(id => document.GetElement(id) != null).ToList();
-        public void SetElementIds(ICollection<ElementId> elementIds) => document.selection = elementIds.ToList();
     }
 }

@@ -205,14 +205,11 @@ namespace Autodesk.Revit.DB.Events
 
     public partial class FamilyLoadingIntoDocumentEventArgs : RevitAPIPreDocEventArgs
     {
-        internal FamilyLoadingIntoDocumentEventArgs(Document document, string familyName, string familyPath) : base(document) { FamilyName = familyName; FamilyPath = familyPath; }
-        public string FamilyName { get; }
-        public string FamilyPath { get; }
+        internal FamilyLoadingIntoDocumentEventArgs(Document document) : base(document) { }
     }
 
     public partial class FamilyLoadedIntoDocumentEventArgs : RevitAPIPostDocEventArgs
     {
-        internal FamilyLoadedIntoDocumentEventArgs(Document document, string familyName, RevitAPIEventStatus status) : base(document, status) { FamilyName = familyName; }
-        public string FamilyName { get; }
+        internal FamilyLoadedIntoDocumentEventArgs(Document document, RevitAPIEventStatus status) : base(document, status) { }
     }
 }

@@ -60,19 +60,18 @@ namespace Autodesk.Revit.DB
 
     public partial class Element
     {
-        public static ChangeType GetChangeTypeAny() => new ChangeType(ChangeType.Kind.Any, null);
-        public static ChangeType GetChangeTypeElementAddition() => new ChangeType(ChangeType.Kind.Addition, null);
-        public static ChangeType GetChangeTypeElementDeletion() => new ChangeType(ChangeType.Kind.Deletion, null);
-        public static ChangeType GetChangeTypeGeometry() => new ChangeType(ChangeType.Kind.Geometry, null);
-        public static ChangeType GetChangeTypeParameter(ElementId paramId) => new ChangeType(ChangeType.Kind.Parameter, paramId);
+        public static ChangeType GetChangeTypeAny() => new ChangeType(ChangeType.Kind.Any);
+        public static ChangeType GetChangeTypeElementAddition() => new ChangeType(ChangeType.Kind.Addition);
+        public static ChangeType GetChangeTypeElementDeletion() => new ChangeType(ChangeType.Kind.Deletion);
+        public static ChangeType GetChangeTypeGeometry() => new ChangeType(ChangeType.Kind.Geometry);
+        public static ChangeType GetChangeTypeParameter(ElementId paramId) => new ChangeType(ChangeType.Kind.Parameter);
     }
 
     public partial class ChangeType
     {
         internal enum Kind { Any, Addition, Deletion, Geometry, Parameter }
-        internal ChangeType(Kind kind, ElementId parameterId) { Of = kind; ParameterId = parameterId; }
+        internal ChangeType(Kind kind) { Of = kind; }
         internal Kind Of { get; }
-        internal ElementId ParameterId { get; }
     }
 
     public partial class Wall : Element { }

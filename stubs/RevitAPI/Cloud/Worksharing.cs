@@ -49,14 +49,13 @@ namespace Autodesk.Revit.DB
                 if (!isWorkshared) return new List<Workset>();
                 string backup = BackupFolder();
                 JObject owners = Worksharing.ReadPermissions(backup, "wperms.dat");
-                var names = worksetNames ?? new List<string> { "Shared Levels and Grids", "Workset1" };
                 return new List<Workset>
                 {
-                    new Workset(1, names[0], WorksetKind.UserWorkset, owners),
-                    new Workset(2, names[1], WorksetKind.UserWorkset, owners),
-                    new Workset(3, "Views", WorksetKind.ViewWorkset, owners),
-                    new Workset(4, "Families", WorksetKind.FamilyWorkset, owners),
-                    new Workset(5, "Project Standards", WorksetKind.StandardWorkset, owners),
+                    new Workset(1, WorksetKind.UserWorkset, owners),
+                    new Workset(2, WorksetKind.UserWorkset, owners),
+                    new Workset(3, WorksetKind.ViewWorkset, owners),
+                    new Workset(4, WorksetKind.FamilyWorkset, owners),
+                    new Workset(5, WorksetKind.StandardWorkset, owners),
                 };
             }
         }
@@ -316,7 +315,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public enum WorksetKind { OtherWorkset, FamilyWorkset, StandardWorkset, UserWorkset, ViewWorkset }
+    public enum WorksetKind { FamilyWorkset, StandardWorkset, UserWorkset, ViewWorkset }
 
     public partial class WorksetId : IEquatable<WorksetId>
     {
@@ -332,16 +331,14 @@ namespace Autodesk.Revit.DB
 
     public partial class Workset
     {
-        internal Workset(int id, string name, WorksetKind kind, JObject owners)
+        internal Workset(int id, WorksetKind kind, JObject owners)
         {
             Id = new WorksetId(id);
-            Name = name;
             Kind = kind;
             Owner = (string)owners[id.ToString()] ?? "";
         }
 
         public WorksetId Id { get; }
-        public string Name { get; }
         public WorksetKind Kind { get; }
         public string Owner { get; }
     }

@@ -146,7 +146,6 @@ namespace Autodesk.Revit.DB
         internal ScheduleField Attach(ViewSchedule schedule) { this.schedule = schedule; return this; }
 
         public ElementId ParameterId => SchedulableField.ParameterIdOf(name, builtIn);
-        public ScheduleFieldType FieldType => fieldType;
         public string GetName() => name;
 
         public bool IsHidden

@@ -43,12 +43,8 @@ namespace Autodesk.Revit.DB
         [JsonProperty("hostId")]
         internal ElementId hostId;
 
-        public Domain Domain => domain;
-        public ConnectorProfileType Shape => shape;
         public XYZ Origin => origin;
-        public XYZ Direction => direction;
         public DuctSystemType DuctSystemType => domain == Domain.DomainHvac ? (DuctSystemType)Enum.Parse(typeof(DuctSystemType), systemType) : DuctSystemType.UndefinedSystemType;
-        public PipeSystemType PipeSystemType => domain == Domain.DomainPiping ? (PipeSystemType)Enum.Parse(typeof(PipeSystemType), systemType) : PipeSystemType.UndefinedSystemType;
 
         public static ConnectorElement CreateDuctConnector(Document document, DuctSystemType ductSystemType, ConnectorProfileType profileShape, Reference planarFace)
         {
