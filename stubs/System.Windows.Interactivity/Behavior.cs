@@ -6,12 +6,6 @@ namespace System.Windows.Interactivity
     {
         protected T AssociatedObject { get; private set; }
 
-        public void Attach(DependencyObject dependencyObject)
-        {
-            AssociatedObject = (T)dependencyObject;
-            OnAttached();
-        }
-
         protected virtual void OnAttached()
         {
         }
