@@ -1,12 +1,10 @@
 // Stand-in for the host's (Revit's) API, cloud storage part: the application events beyond the
 // core ones (changes, synchronizing, failures, family loading, views, dialog boxes, idling) and the
-// postable commands with the add-in's command bindings. A posted command runs at the next idle:
-// through its binding when an add-in has one, else as the host's own (synchronize, reload latest,
-// relinquish); the host's other commands open windows nobody sits at here and do nothing.
+// postable commands with the add-in's command bindings. A posted command is only queued: this host
+// is never idle, so it raises no Idling and runs none.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
