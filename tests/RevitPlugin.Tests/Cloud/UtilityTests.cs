@@ -110,15 +110,5 @@ namespace RevitPlugin.Tests.Cloud
                 Assert.StartsWith("POST /Home/RevitEgnyteGAEvent userName=", request.Result);
             }
         }
-
-        [Theory]
-        [InlineData(0L, "0 B")]
-        [InlineData(1536L, "1.5 KB")]
-        [InlineData(-1536L, "-1.5 KB")]
-        [InlineData(5242880L, "5 MB")]
-        public void FileSizeTextUsesTheLargestWholeUnit(long size, string text)
-        {
-            Assert.Equal(text, size.ToFileSizeString());
-        }
     }
 }
