@@ -36,6 +36,8 @@ namespace RevitPlugin.Tests.Export
         /// presses Save. (Windows Forms is reached by reflection: this project does not reference it.)</summary>
         private static void AnswerSaveDialog(string path)
         {
+            // The dialog starts on the Desktop, which a fresh machine may lack (Mono then stops on an error box).
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
             Assembly forms = Assembly.Load(typeof(ExportCommand).Assembly.GetReferencedAssemblies().First(a => a.Name == "System.Windows.Forms"));
             object Get(object o, string name) => o.GetType().GetProperty(name).GetValue(o);
             void Do(object o, string method) => o.GetType().GetMethod(method, Type.EmptyTypes).Invoke(o, null);
