@@ -46,6 +46,22 @@ namespace RevitPlugin.Tests.Cloud
             }
         }
 
+        /// <summary>Saves a new workshared model as a central (with its backup folder) at path.</summary>
+        internal static void SaveNewCentral(Autodesk.Revit.ApplicationServices.Application app, string path)
+        {
+            Document central = app.NewProjectDocument(UnitSystem.Metric);
+            using (var t = new Transaction(central, "worksharing"))
+            {
+                t.Start();
+                central.EnableWorksharing("Shared Levels and Grids", "Workset1");
+                t.Commit();
+            }
+            var options = new SaveAsOptions();
+            options.SetWorksharingOptions(new WorksharingSaveAsOptions { SaveAsCentral = true });
+            central.SaveAs(path, options);
+            central.Close(false);
+        }
+
         [Fact]
         public void LockingTheCentralMakesTheUserItsHolder()
         {
@@ -148,17 +164,7 @@ namespace RevitPlugin.Tests.Cloud
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "relinquish-" + Guid.NewGuid().ToString("N"))).FullName;
             var app = new Autodesk.Revit.ApplicationServices.Application();
             string centralPath = Path.Combine(dir, "Tower.rvt"), localPath = Path.Combine(dir, "Tower_user.rvt");
-            Document central = app.NewProjectDocument(UnitSystem.Metric);
-            using (var t = new Transaction(central, "levels"))
-            {
-                t.Start();
-                central.EnableWorksharing("Shared Levels and Grids", "Workset1");
-                t.Commit();
-            }
-            var options = new SaveAsOptions();
-            options.SetWorksharingOptions(new WorksharingSaveAsOptions { SaveAsCentral = true });
-            central.SaveAs(centralPath, options);
-            central.Close(false);
+            SaveNewCentral(app, centralPath);
             WorksharingUtils.CreateNewLocal(ModelPathUtils.ConvertUserVisiblePathToModelPath(centralPath), ModelPathUtils.ConvertUserVisiblePathToModelPath(localPath));
             var uiApp = new Autodesk.Revit.UI.UIApplication(app);
             Document local = uiApp.OpenAndActivateDocument(localPath).Document;

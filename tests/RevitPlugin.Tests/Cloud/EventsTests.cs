@@ -87,17 +87,7 @@ namespace RevitPlugin.Tests.Cloud
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "events-" + Guid.NewGuid().ToString("N"))).FullName;
             string central = Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "Tower", "Central")).FullName, "Tower.rvt");
             var app = new Autodesk.Revit.ApplicationServices.Application();
-            Document doc = app.NewProjectDocument(UnitSystem.Metric);
-            using (var t = new Transaction(doc, "worksharing"))
-            {
-                t.Start();
-                doc.EnableWorksharing("Shared Levels and Grids", "Workset1");
-                t.Commit();
-            }
-            var options = new SaveAsOptions();
-            options.SetWorksharingOptions(new WorksharingSaveAsOptions { SaveAsCentral = true });
-            doc.SaveAs(central, options);
-            doc.Close(false);
+            CloudHelpersTests.SaveNewCentral(app, central);
             foreach (string local in new[] { "mine", "other" })
                 WorksharingUtils.CreateNewLocal(ModelPathUtils.ConvertUserVisiblePathToModelPath(central), ModelPathUtils.ConvertUserVisiblePathToModelPath(Path.Combine(dir, "Tower_" + local + ".rvt")));
             Document mine = app.OpenDocumentFile(Path.Combine(dir, "Tower_mine.rvt"));
