@@ -84,12 +84,22 @@ namespace Egnyte.Api.Files
 
     public class FolderMetadata
     {
+        public string Name { get; set; }
+        public string Path { get; set; }
+        public List<FolderMetadata> Folders { get; set; }
         public List<FileMetadata> Files { get; set; }
 
         internal static FolderMetadata FromJson(JToken json)
         {
+            var folders = json["folders"] as JArray ?? new JArray();
             var files = json["files"] as JArray ?? new JArray();
-            return new FolderMetadata { Files = files.Select(FileMetadata.FromJson).ToList() };
+            return new FolderMetadata
+            {
+                Name = (string)json["name"],
+                Path = (string)json["path"],
+                Folders = folders.Select(FromJson).ToList(),
+                Files = files.Select(FileMetadata.FromJson).ToList(),
+            };
         }
     }
 }

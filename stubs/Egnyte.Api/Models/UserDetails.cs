@@ -9,5 +9,7 @@ namespace Egnyte.Api.Models
     /// <summary>A bookmarked folder ({"id","path"}).</summary>
     public class BookmarkDetails
     {
+        public string Id { get; set; }
+        public string Path { get; set; }
     }
 }

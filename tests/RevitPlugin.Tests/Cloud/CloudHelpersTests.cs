@@ -4,9 +4,12 @@ using System.IO;
 using System.Net;
 using System.Text;
 using Autodesk.Revit.DB;
+using Egnyte.Api.Files;
+using Egnyte.Api.Models;
 using Newtonsoft.Json.Linq;
 using RevitPlugin.Revit.Helpers;
 using RevitPlugin.Revit.Helpers.CustomMetadata;
+using RevitPlugin.UI.ViewModel.Helpers;
 using RevitPlugin.Utility;
 using RevitPlugin.Validators;
 using Xunit;
@@ -141,6 +144,24 @@ namespace RevitPlugin.Tests.Cloud
             Assert.Equal(PathType.Relative, ((RevitLinkType)doc.GetElement(new ElementId(2))).PathType);
             Assert.Equal("dwg", File.ReadAllText(Path.Combine(links, "Plan.dwg")));
             Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task TheCloudBrowserListsAFoldersFoldersAndFilesAndTheUsersBookmarks()
+        {
+            string central = Upload("Tower.rvt", "{}");
+            Upload("Links/Plan.dwg", "dwg");
+            EgnyteApiHelpers helpers = EgnyteApiHelpers.Instance;
+
+            FolderMetadata listing = ((FileOrFolderMetadata)(await helpers.ListFileFolders(folder)).Result).AsFolder;
+            string bookmark = (string)(await helpers.CreateBookmark(folder)).Result;
+            var bookmarks = (List<BookmarkDetails>)(await helpers.ListBookmarks()).Result;
+            await helpers.DeleteBookmark(bookmark);
+
+            Assert.Equal(folder + "/Links", Assert.Single(listing.Folders).Path);
+            Assert.Equal(central, Assert.Single(listing.Files).Path);
+            Assert.Contains(bookmarks, b => b.Id == bookmark && b.Path == folder);
+            Assert.Equal(ResponseStatus.Error, (await helpers.ListFileFolders(folder + "/Missing")).Status);
         }
 
         [Fact]
