@@ -413,25 +413,25 @@ namespace RevitPlugin
                                     row[param] = modelName;
                                     continue;
                                 }
-                                if (param == "类别")
+                                if (param == "Категория" || param == "类别")
                                 {
                                     row[param] = e.Category?.Name ?? "Нет категории";
                                     continue;
                                 }
-                                if (param == "ID" || param == "主体名称")
+                                if (param == "ID")
                                 {
                                     row[param] = e.Id.ToString();
                                     continue;
                                 }
-                                // When the element has no type, the names "族名称" and "类型名称"
-                                // fall through to the parameter lookup below; when it
+                                // When the element has no type, the names "Семейство" and "Тип
+                                // семейства" fall through to the parameter lookup below; when it
                                 // has no level, "Уровень" does too.
-                                if (param == "族名称" && type != null)
+                                if ((param == "Семейство" || param == "族名称") && type != null)
                                 {
                                     row[param] = type.FamilyName;
                                     continue;
                                 }
-                                if (param == "类型名称" && type != null)
+                                if ((param == "Тип семейства" || param == "类型名称") && type != null)
                                 {
                                     row[param] = type.Name;
                                     continue;
@@ -778,7 +778,7 @@ namespace RevitPlugin
             {
                 string actualValue = "";
 
-                if (rule.ParameterName == "ID" || rule.ParameterName == "主体名称")
+                if (rule.ParameterName == "ID")
                 {
                     actualValue = element.Id.ToString();
                 }
@@ -788,15 +788,15 @@ namespace RevitPlugin
                     // to the host label here.
                     actualValue = "Текущая модель";
                 }
-                else if (rule.ParameterName == "类别")
+                else if (rule.ParameterName == "Категория" || rule.ParameterName == "类别")
                 {
                     actualValue = element.Category?.Name ?? "";
                 }
-                else if (rule.ParameterName == "族名称" && type != null)
+                else if ((rule.ParameterName == "Семейство" || rule.ParameterName == "族名称") && type != null)
                 {
                     actualValue = type.FamilyName;
                 }
-                else if (rule.ParameterName == "类型名称" && type != null)
+                else if ((rule.ParameterName == "Тип семейства" || rule.ParameterName == "类型名称") && type != null)
                 {
                     actualValue = type.Name;
                 }

@@ -66,7 +66,6 @@ namespace RevitPlugin.Utility
                 { StringResources.userName, UserNameWindow.UserName },
                 { "userId", userId }
             });
-            LogManager.Instance.UploadDownloadSuccessEntry(StringResources.credentialAdded);
         }
     }
 }

@@ -7,8 +7,9 @@ namespace RevitPlugin.Utility
 {
     /// <summary>
     /// Posts usage data (who used the add-in, where, with which version) to the add-in's analytics
-    /// service, for users who accepted analytics (GA). The service's address is the registry value
-    /// "service" (e.g. http://localhost); without it nothing is posted.
+    /// service, for users who accepted analytics (GA), at StringResources.GAEventcredential. The
+    /// registry value "service" (e.g. http://localhost), when present, replaces that address's
+    /// scheme, host and port.
     /// </summary>
     internal static class BigQueryHelper
     {
@@ -27,12 +28,11 @@ namespace RevitPlugin.Utility
                 {
                     service = Convert.ToString(registryKey.GetValue("service"));
                 }
-                if (service == "")
+                Uri uri = new Uri(StringResources.GAEventcredential);
+                if (service != "")
                 {
-                    return false;
+                    uri = new Uri(new Uri(service), uri.PathAndQuery);
                 }
-
-                Uri uri = new Uri(service.TrimEnd('/') + new Uri(StringResources.GAEventcredential).PathAndQuery);
                 NameValueCollection values = new NameValueCollection
                 {
                     { "userName", registry.GetUserName() },

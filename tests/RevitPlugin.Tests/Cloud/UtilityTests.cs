@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -15,20 +17,32 @@ namespace RevitPlugin.Tests.Cloud
 {
     /// <summary>
     /// Rules of the cloud part's Utility classes that no job test reaches: the download info file,
-    /// the log, the analytics address and the size text.
+    /// the log and the analytics address. The registry keys the tests write are put back afterwards.
     /// </summary>
     public class UtilityTests : IDisposable
     {
         private readonly string workDir = Path.Combine(Path.GetTempPath(), "utility-" + Guid.NewGuid().ToString("N"));
+        private readonly Dictionary<string, Dictionary<string, object>> savedKeys = new Dictionary<string, Dictionary<string, object>>();
+
+        public UtilityTests()
+        {
+            foreach (string name in new[] { StringResources.dwnldFileInfoStorage, StringResources.CurrentUser, StringResources.SecondUser, StringResources.credentialStorage })
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(name))
+                    savedKeys[name] = key.GetValueNames().ToDictionary(value => value, value => key.GetValue(value));
+        }
 
         public void Dispose()
         {
             if (Directory.Exists(workDir))
                 Directory.Delete(workDir, true);
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(StringResources.credentialStorage))
-            {
-                key.DeleteValue("service", false);
-            }
+            foreach (var saved in savedKeys)
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(saved.Key))
+                {
+                    foreach (string value in key.GetValueNames().Where(value => !saved.Value.ContainsKey(value)))
+                        key.DeleteValue(value);
+                    foreach (var value in saved.Value)
+                        key.SetValue(value.Key, value.Value);
+                }
         }
 
         [Fact]
@@ -81,11 +95,8 @@ namespace RevitPlugin.Tests.Cloud
         }
 
         [Fact]
-        public void UsageDataGoesOnlyToTheConfiguredService()
+        public void UsageDataGoesToTheCodesAddressOnTheConfiguredHostOnlyWithConsent()
         {
-            RegistryHelper.Instance.AddCurrentUser("analytics@example.com", false, true);
-            Assert.False(BigQueryHelper.PostData());
-
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -106,6 +117,9 @@ namespace RevitPlugin.Tests.Cloud
                     key.SetValue("service", "http://localhost:" + port);
                 }
 
+                RegistryHelper.Instance.SetGACurrentUser(false);
+                Assert.False(BigQueryHelper.PostData());
+                RegistryHelper.Instance.SetGACurrentUser(true);
                 Assert.True(BigQueryHelper.PostData());
                 Assert.StartsWith("POST /Home/RevitEgnyteGAEvent userName=", request.Result);
             }

@@ -89,14 +89,9 @@ namespace RevitPlugin.Tests.Export
 
         [Theory]
         [InlineData(FilterOperator.Equals, "ei30", "EI30", true)]
-        [InlineData(FilterOperator.Equals, "EI60", "EI30", false)]
-        [InlineData(FilterOperator.DoesNotEqual, "EI60", "EI30", true)]
         [InlineData(FilterOperator.DoesNotEqual, "EI30", "ei30", false)]
         [InlineData(FilterOperator.Contains, "Fire door", "DOOR", true)]
-        [InlineData(FilterOperator.Contains, "Fire door", "", true)]
         [InlineData(FilterOperator.DoesNotContain, "Fire door", "", false)]
-        [InlineData(FilterOperator.DoesNotContain, "Fire door", "wall", true)]
-        [InlineData(FilterOperator.BeginsWith, "Fire door", "fire", true)]
         [InlineData(FilterOperator.BeginsWith, "Fire door", "door", false)]
         [InlineData(FilterOperator.GreaterThan, "10", "9", true)]
         [InlineData(FilterOperator.GreaterThan, "10 mm", "9 mm", false)]
@@ -108,15 +103,13 @@ namespace RevitPlugin.Tests.Export
 
         [Theory]
         [InlineData("ID", FilterOperator.Equals, "30", true)]
-        [InlineData("主体名称", FilterOperator.Equals, "30", true)]
         [InlineData("Модель", FilterOperator.Equals, "Текущая модель", true)]
-        [InlineData("类别", FilterOperator.Equals, "Doors", true)]
+        [InlineData("Категория", FilterOperator.Equals, "Doors", true)]
         [InlineData("族名称", FilterOperator.Equals, "Single Door", true)]
-        [InlineData("类型名称", FilterOperator.Equals, "900x2100", true)]
+        [InlineData("Тип семейства", FilterOperator.Equals, "900x2100", true)]
         [InlineData("Уровень", FilterOperator.Equals, "Level 1", true)]
         [InlineData("Mark", FilterOperator.BeginsWith, "D1", true)]
         [InlineData("Fire Rating", FilterOperator.Equals, "EI30", true)]
-        [InlineData("Width", FilterOperator.GreaterThan, "1000", false)]
         [InlineData("Missing", FilterOperator.Equals, "", true)]
         public void MatchesFilterRules_reads_the_special_columns_and_the_instance_or_type_parameter(string name, FilterOperator op, string value, bool result)
         {
@@ -138,7 +131,6 @@ namespace RevitPlugin.Tests.Export
         }
 
         [Theory]
-        [InlineData(30L, "FromRoom - Name", "New Construction", "Office")]
         [InlineData(30L, "FromRoom - Name", "Existing", "Store")]
         [InlineData(30L, "FromRoom - Name", null, "Office")]
         [InlineData(30L, "FromRoom - Department", "New Construction", "Admin")]

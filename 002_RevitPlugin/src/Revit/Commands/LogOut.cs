@@ -14,16 +14,14 @@ namespace RevitPlugin.Revit.Commands
 	class LogOut : IExternalCommand
 	{
 		/// <summary>
-		/// Opens the About window; assemblyDirectory is computed but not used. Exceptions are
-		/// silently swallowed and success is always returned.
+		/// Signs the user out through NetworkHelper.LogOut (the stored user and token are removed).
+		/// Exceptions are silently swallowed and success is always returned.
 		/// </summary>
 		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
 		{
 			try
 			{
-				string assemblyDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-				UI.View.About about = new UI.View.About();
-				about.Show();
+				NetworkHelper.LogOut();
 			}
 			catch (Exception)
 			{
