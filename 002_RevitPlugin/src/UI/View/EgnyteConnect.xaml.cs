@@ -17,6 +17,7 @@ namespace RevitPlugin.UI.View
             // Every window shares one view model instance, so checkbox state carries over between
             // openings.
             DataContext = EgnyteConnectViewModel.GetDataContext();
+            Loaded += (sender, e) => EgnyteConnectViewModel.GetDataContext().ListTopFoldersAndBookmarks();
         }
 
         /// <summary>

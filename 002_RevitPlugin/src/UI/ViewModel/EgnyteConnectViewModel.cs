@@ -147,11 +147,11 @@ namespace RevitPlugin.UI.ViewModel
             dataContext.OnPropertyChange("IsOpenMode");
             dataContext.OnPropertyChange("IsSaveMode");
             dataContext.OnPropertyChange("IsSaveLinkMode");
-            dataContext.ListTopFoldersAndBookmarks();
             return dataContext;
         }
 
-        private async void ListTopFoldersAndBookmarks()
+        /// <summary>Run when the window is loaded, so the listings come back on its thread.</summary>
+        public async void ListTopFoldersAndBookmarks()
         {
             Folders.Clear();
             Bookmarks.Clear();
