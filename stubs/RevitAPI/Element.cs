@@ -13,7 +13,7 @@ using Newtonsoft.Json.Converters;
 namespace Autodesk.Revit.DB
 {
     [JsonConverter(typeof(ElementIdConverter))]
-    public partial class ElementId : IEquatable<ElementId>, IComparable<ElementId>
+    public partial class ElementId : IEquatable<ElementId>
     {
         public static readonly ElementId InvalidElementId = new ElementId(-1L);
 
@@ -28,7 +28,6 @@ namespace Autodesk.Revit.DB
         public bool Equals(ElementId other) => !(other is null) && other.Value == Value;
         public override bool Equals(object obj) => Equals(obj as ElementId);
         public override int GetHashCode() => Value.GetHashCode();
-        public int CompareTo(ElementId other) => Value.CompareTo(other?.Value ?? long.MinValue);
         public override string ToString() => Value.ToString(CultureInfo.InvariantCulture);
         public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);

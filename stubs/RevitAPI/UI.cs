@@ -52,9 +52,6 @@ namespace Autodesk.Revit.UI
         public Document Document { get; }
         public UIApplication Application => new UIApplication(Document.Application);
         public Selection.Selection Selection => new Selection.Selection(Document);
-
-        public override bool Equals(object obj) => obj is UIDocument other && other.Document == Document;
-        public override int GetHashCode() => Document.GetHashCode();
     }
 
     public partial class AddInId

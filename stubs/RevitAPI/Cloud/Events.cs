@@ -146,8 +146,7 @@ namespace Autodesk.Revit.UI.Events
     public partial class DialogBoxShowingEventArgs : RevitAPIEventArgs
     {
         public string DialogId { get; }
-        internal int OverriddenResult { get; private set; }
-        public bool OverrideResult(int resultCode) { OverriddenResult = resultCode; return true; }
+        public bool OverrideResult(int resultCode) => true;
     }
 
     public partial class TaskDialogShowingEventArgs : DialogBoxShowingEventArgs

@@ -96,8 +96,6 @@ namespace Autodesk.Revit.DB
         public UpdaterId(UI.AddInId addInId, Guid guid) { Guid = guid; }
         public Guid Guid { get; }
         public bool Equals(UpdaterId other) => !(other is null) && other.Guid == Guid;
-        public override bool Equals(object obj) => Equals(obj as UpdaterId);
-        public override int GetHashCode() => Guid.GetHashCode();
     }
 
     public interface IUpdater

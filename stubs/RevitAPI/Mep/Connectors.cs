@@ -1,7 +1,6 @@
 // Stand-in for the host's (Revit's) API: MEP connectors (the connector elements of a family and
 // the connectors of its placed instances), ducts and pipes, and their types and system types.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB.Mechanical;
@@ -109,14 +108,13 @@ namespace Autodesk.Revit.DB
         public ConnectorSetIterator ForwardIterator() => new ConnectorSetIterator(items);
     }
 
-    public partial class ConnectorSetIterator : IEnumerator
+    public partial class ConnectorSetIterator
     {
         private readonly List<Connector> items;
         private int index = -1;
         internal ConnectorSetIterator(List<Connector> items) { this.items = items; }
         public object Current => items[index];
         public bool MoveNext() => ++index < items.Count;
-        public void Reset() => index = -1;
     }
 
     public partial class ConnectorManager

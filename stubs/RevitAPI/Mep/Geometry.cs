@@ -98,20 +98,18 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public partial class CurveArray : IEnumerable
+    public partial class CurveArray
     {
         internal List<Arc> items = new List<Arc>();
         public bool IsEmpty => items.Count == 0;
         public void Append(Curve curve) => items.Add((Arc)curve);
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
-    public partial class CurveArrArray : IEnumerable
+    public partial class CurveArrArray
     {
         internal List<CurveArray> items = new List<CurveArray>();
         public bool IsEmpty => items.Count == 0;
         public void Append(CurveArray curveArray) => items.Add(curveArray);
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
     public partial class Options
