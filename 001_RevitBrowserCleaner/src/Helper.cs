@@ -35,9 +35,21 @@ namespace RevitBrowserCleaner
         /// A running application whose executable is unreadable is treated as not running, since
         /// its version comes back empty.
         /// </summary>
-        internal static bool IsRevitProcessExists(string revitVersion) => Process.GetProcessesByName(RevitProcessName).ToList().Any(x => GetRevitBrowserSubprocessVersion(x) == revitVersion);
+        internal static bool IsRevitProcessExists(string revitVersion)
+        {
+            Process[] processes = Process.GetProcessesByName(RevitProcessName);
+            bool exists = processes.Any(x => GetRevitBrowserSubprocessVersion(x) == revitVersion);
+            foreach (Process process in processes) process.Dispose();
+            return exists;
+        }
 
-        internal static bool IsRevitBrowserSubprocessExists(string revitVersion) => Process.GetProcessesByName(RevitBrowserSubprocessName).ToList().Any(x => GetRevitBrowserSubprocessVersion(x) == revitVersion);
+        internal static bool IsRevitBrowserSubprocessExists(string revitVersion)
+        {
+            Process[] processes = Process.GetProcessesByName(RevitBrowserSubprocessName);
+            bool exists = processes.Any(x => GetRevitBrowserSubprocessVersion(x) == revitVersion);
+            foreach (Process process in processes) process.Dispose();
+            return exists;
+        }
 
         /// <summary>
         /// The version is appended to "20", so "21" gives the folder "Autodesk Revit 2021"; a
