@@ -232,17 +232,24 @@ namespace RevitPlugin
 
             if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                // EPPlus 4.5 has no licence context and needs none: ExcelPackage.License.SetNonCommercialPersonal("ExportCommand");
-                using (ExcelPackage excelPackage = new ExcelPackage())
+                try
                 {
-                    ExcelWorksheet worksheet = excelPackage.Workbook.Worksheets.Add(exportTable.TableName);
-                    worksheet.Cells["A1"].LoadFromDataTable(exportTable, true);
-                    // Dimension is read only after the data is loaded; the view count check above
-                    // makes sure the sheet is not empty here.
-                    worksheet.Cells[worksheet.Dimension.Address].AutoFitColumns();
-                    excelPackage.SaveAs(new FileInfo(saveFileDialog.FileName));
+                    // EPPlus 4.5 has no licence context and needs none: ExcelPackage.License.SetNonCommercialPersonal("ExportCommand");
+                    using (ExcelPackage excelPackage = new ExcelPackage())
+                    {
+                        ExcelWorksheet worksheet = excelPackage.Workbook.Worksheets.Add(exportTable.TableName);
+                        worksheet.Cells["A1"].LoadFromDataTable(exportTable, true);
+                        // Dimension is read only after the data is loaded; the view count check above
+                        // makes sure the sheet is not empty here.
+                        worksheet.Cells[worksheet.Dimension.Address].AutoFitColumns();
+                        excelPackage.SaveAs(new FileInfo(saveFileDialog.FileName));
+                    }
+                    System.Windows.MessageBox.Show("Файл успешно создан!", "Excel", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
-                System.Windows.MessageBox.Show("Файл успешно создан!", "Excel", MessageBoxButton.OK, MessageBoxImage.Information);
+                catch (Exception ex)
+                {
+                    System.Windows.MessageBox.Show(ex.Message, "Excel", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
         }
     }
@@ -391,7 +398,7 @@ namespace RevitPlugin
 
                         foreach (Element e in collector)
                         {
-                            if (!MatchesFilterRules(e, definedRules, currentDoc))
+                            if (!MatchesFilterRules(e, definedRules, currentDoc, modelName))
                             {
                                 continue;
                             }
@@ -444,7 +451,9 @@ namespace RevitPlugin
                                 }
 
                                 // Обработка родительских ссылок помещений
-                                string parentSpaceVal = GetParentSpaceValue(e, param, phaseOverride: lastPhase, arcDoc: currentDoc);
+                                // The selected phase belongs to the host model; a linked element's room is
+                                // found by the element's own phase created.
+                                string parentSpaceVal = GetParentSpaceValue(e, param, phaseOverride: currentDoc.Equals(doc) ? lastPhase : null, arcDoc: currentDoc);
                                 if (parentSpaceVal != null)
                                 {
                                     row[param] = parentSpaceVal;
@@ -640,9 +649,8 @@ namespace RevitPlugin
                                 }
                             }
 
-                            // A body with no rows leaves Dimension null, which throws here; that
-                            // exception goes to the catch below and aborts the whole file.
-                            ws.Cells[ws.Dimension.Address].AutoFitColumns();
+                            // A body with no cells leaves Dimension null; that sheet stays empty.
+                            if (ws.Dimension != null) ws.Cells[ws.Dimension.Address].AutoFitColumns();
                         }
 
                         ep.SaveAs(new System.IO.FileInfo(saveFileDialog.FileName));
@@ -763,7 +771,7 @@ namespace RevitPlugin
         /// <summary>
         /// Проверяет соответствие элемента всем заданным правилам фильтрации.
         /// </summary>
-        private bool MatchesFilterRules(Element element, List<FilterRule> rules, Document doc)
+        private bool MatchesFilterRules(Element element, List<FilterRule> rules, Document doc, string modelName)
         {
             if (rules == null || !rules.Any())
             {
@@ -784,9 +792,8 @@ namespace RevitPlugin
                 }
                 else if (rule.ParameterName == "Модель")
                 {
-                    // Rules are checked against link elements too, yet "Модель" always evaluates
-                    // to the host label here.
-                    actualValue = "Текущая модель";
+                    // The name of the model the element is read from, as in the "Модель" column.
+                    actualValue = modelName;
                 }
                 else if (rule.ParameterName == "Категория" || rule.ParameterName == "类别")
                 {

@@ -232,8 +232,8 @@ namespace RevitPlugin
                 var missingMandatory = paramDict.Values.Where(p => p.IsMandatory && !SelectedParametersCollection.Contains(p));
                 // Mandatory columns missing from a preset are inserted at the top, one at a time,
                 // so together they end up in reverse of their dictionary order ahead of the saved
-                // ones.
-                foreach (var p in missingMandatory) SelectedParametersCollection.Insert(0, p);
+                // ones; like the saved hits they are taken out of sortedParams.
+                foreach (var p in missingMandatory) { SelectedParametersCollection.Insert(0, p); sortedParams.Remove(p); }
                 foreach (var p in sortedParams) _rawParameters.Add(p);
             }
             else
@@ -363,7 +363,7 @@ namespace RevitPlugin
                     MessageBox.Show("预设加载成功！");
                 }
             }
-            catch (Exception ex) { MessageBox.Show(ex.Message); }
+            catch (Exception ex) { _isLoadingPreset = false; MessageBox.Show(ex.Message); }
         }
 
         private void DeletePreset_Click(object sender, RoutedEventArgs e)
@@ -381,7 +381,7 @@ namespace RevitPlugin
                     RefreshPresetCombo();
                     PresetCombo.Text = "";
                 }
-                catch { }
+                catch (Exception ex) { MessageBox.Show(ex.Message); }
             }
         }
 
@@ -624,9 +624,9 @@ namespace RevitPlugin
                                 if (p != null && !p.IsReadOnly)
                                 {
                                     // Every writable value, blank cells included, is written as a
-                                    // string; an element counts as modified if any one write
-                                    // succeeds.
-                                    try { p.Set(val); elementModified = true; } catch { logInfo.AppendLine($"第 {r} 行: 参数 [{paramName}] 写入错误。"); }
+                                    // string; a write the parameter refuses is logged, and an element
+                                    // counts as modified if any one write succeeds.
+                                    try { if (!p.Set(val)) throw new InvalidOperationException(); elementModified = true; } catch { logInfo.AppendLine($"第 {r} 行: 参数 [{paramName}] 写入错误。"); }
                                 }
                             }
                             if (elementModified) successCount++;

@@ -87,6 +87,21 @@ namespace RevitPlugin.Tests.Export
             Assert.True(other.Definition.GetField(other.Definition.GetFieldOrder()[1]).IsHidden);
         }
 
+        [Fact]
+        public void ExportSchedules_saves_the_workbook_when_a_schedule_has_an_empty_body()
+        {
+            string xlsx = Path.Combine(model.Folder, "empty.xlsx");
+            AnswerSaveDialog(xlsx);
+
+            Call("ExportSchedules", model.Document, new List<ElementId> { new ElementId(43), new ElementId(40) });
+
+            using (var package = new ExcelPackage(new FileInfo(xlsx)))
+            {
+                Assert.Equal(new[] { "Window Schedule", "Door Schedule" }, package.Workbook.Worksheets.Select(w => w.Name));
+                Assert.Equal("D10", package.Workbook.Worksheets["Door Schedule"].Cells[2, 1].Text);
+            }
+        }
+
         [Theory]
         [InlineData(FilterOperator.Equals, "ei30", "EI30", true)]
         [InlineData(FilterOperator.DoesNotEqual, "EI30", "ei30", false)]
@@ -114,7 +129,7 @@ namespace RevitPlugin.Tests.Export
         public void MatchesFilterRules_reads_the_special_columns_and_the_instance_or_type_parameter(string name, FilterOperator op, string value, bool result)
         {
             var rules = new List<FilterRule> { new FilterRule { ParameterName = name, Operator = op, Value = value } };
-            Assert.Equal(result, (bool)Call("MatchesFilterRules", El(30), rules, model.Document));
+            Assert.Equal(result, (bool)Call("MatchesFilterRules", El(30), rules, model.Document, "Текущая модель"));
         }
 
         [Fact]
@@ -125,9 +140,17 @@ namespace RevitPlugin.Tests.Export
                 new FilterRule { ParameterName = "类别", Operator = FilterOperator.Equals, Value = "Doors" },
                 new FilterRule { ParameterName = "Mark", Operator = FilterOperator.Equals, Value = "D10" },
             };
-            Assert.True((bool)Call("MatchesFilterRules", El(30), rules, model.Document));
-            Assert.False((bool)Call("MatchesFilterRules", El(31), rules, model.Document));
-            Assert.True((bool)Call("MatchesFilterRules", El(31), new List<FilterRule>(), model.Document));
+            Assert.True((bool)Call("MatchesFilterRules", El(30), rules, model.Document, "Текущая модель"));
+            Assert.False((bool)Call("MatchesFilterRules", El(31), rules, model.Document, "Текущая модель"));
+            Assert.True((bool)Call("MatchesFilterRules", El(31), new List<FilterRule>(), model.Document, "Текущая модель"));
+        }
+
+        [Fact]
+        public void MatchesFilterRules_reads_the_model_column_as_the_name_of_the_model_read()
+        {
+            var rules = new List<FilterRule> { new FilterRule { ParameterName = "Модель", Operator = FilterOperator.Equals, Value = "Link.rvt" } };
+            Assert.True((bool)Call("MatchesFilterRules", El(30), rules, model.Document, "Link.rvt"));
+            Assert.False((bool)Call("MatchesFilterRules", El(30), rules, model.Document, "Текущая модель"));
         }
 
         [Theory]

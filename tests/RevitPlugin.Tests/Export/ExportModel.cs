@@ -6,7 +6,7 @@ using Autodesk.Revit.DB;
 namespace RevitPlugin.Tests.Export
 {
     /// <summary>A stand-in model for the export: two phases, a level, a door type, two doors, rooms
-    /// of both phases, a space, and three door schedules (one with its helper field hidden).</summary>
+    /// of both phases, a space, three door schedules (one with its helper field hidden) and a window schedule with an empty body.</summary>
     public sealed class ExportModel : IDisposable
     {
         public const string Json = @"{ ""elements"": [
@@ -39,7 +39,8 @@ namespace RevitPlugin.Tests.Export
   { ""class"": ""ViewSchedule"", ""id"": 41, ""name"": ""door schedule"", ""scheduleCategory"": ""Doors"",
     ""fields"": [ { ""name"": ""Mark"" }, { ""name"": ""Helper field"", ""builtIn"": -1002100, ""hidden"": true } ] },
   { ""class"": ""ViewSchedule"", ""id"": 42, ""name"": ""Doors [all]/Level 1 and every other level too"", ""scheduleCategory"": ""Doors"",
-    ""fields"": [ { ""name"": ""Mark"" } ] }
+    ""fields"": [ { ""name"": ""Mark"" } ] },
+  { ""class"": ""ViewSchedule"", ""id"": 43, ""name"": ""Window Schedule"", ""scheduleCategory"": ""Windows"" }
 ] }";
 
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid().ToString("N"));
