@@ -623,10 +623,11 @@ namespace RevitPlugin
                                 if (p == null) { ElementType et = _doc.GetElement(el.GetTypeId()) as ElementType; if (et != null) p = et.LookupParameter(paramName); }
                                 if (p != null && !p.IsReadOnly)
                                 {
-                                    // Every writable value, blank cells included, is written as a
-                                    // string; a write the parameter refuses is logged, and an element
-                                    // counts as modified if any one write succeeds.
-                                    try { if (!p.Set(val)) throw new InvalidOperationException(); elementModified = true; } catch { logInfo.AppendLine($"第 {r} 行: 参数 [{paramName}] 写入错误。"); }
+                                    // Every writable value, blank cells included, is written: text as a
+                                    // string, numbers as the display text they were exported as; a write
+                                    // the parameter refuses is logged, and an element counts as modified
+                                    // if any one write succeeds.
+                                    try { if (!(p.StorageType == StorageType.String ? p.Set(val) : p.SetValueString(val))) throw new InvalidOperationException(); elementModified = true; } catch { logInfo.AppendLine($"第 {r} 行: 参数 [{paramName}] 写入错误。"); }
                                 }
                             }
                             if (elementModified) successCount++;

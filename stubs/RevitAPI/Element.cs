@@ -180,6 +180,13 @@ namespace Autodesk.Revit.DB
         public bool Set(double v) => SetValue(StorageType.Double, v);
         public bool Set(int v) => SetValue(StorageType.Integer, v);
 
+        /// <summary>A number given as text, as AsValueString writes it.</summary>
+        public bool SetValueString(string text)
+        {
+            if (storageType == StorageType.Double && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double d)) return Set(d);
+            return storageType == StorageType.Integer && int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) && Set(i);
+        }
+
         private bool SetValue(StorageType type, object v)
         {
             if (readOnly || type != storageType) return false;
