@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
 
 namespace Autodesk.Revit.DB
 {
@@ -71,11 +72,15 @@ namespace Autodesk.Revit.DB
             return new LinkLoadResult();
         }
 
-        /// <summary>The link now shows the model made from the IFC file.</summary>
+        /// <summary>
+        /// The model made from the IFC file (titled with its name) is written to revitLinkedFilePath
+        /// and the link shows it.
+        /// </summary>
         public LinkLoadResult UpdateFromIFC(Document document, string ifcFilePath, string revitLinkedFilePath, bool recreateLink)
         {
             if (!File.Exists(ifcFilePath)) throw new ArgumentException("No such file: " + ifcFilePath, nameof(ifcFilePath));
             document.CheckModifiable();
+            File.WriteAllText(revitLinkedFilePath, new JObject { ["title"] = Path.GetFileName(ifcFilePath), ["elements"] = new JArray() }.ToString());
             Repoint(revitLinkedFilePath);
             return new LinkLoadResult();
         }
@@ -106,6 +111,8 @@ namespace Autodesk.Revit.DB
     public partial class SATImportOptions { }
 
     public partial class SKPImportOptions { }
+
+    public partial class DGNImportOptions { }
 
     public partial class ExternalFileReference
     {
@@ -145,6 +152,12 @@ namespace Autodesk.Revit.DB
         public ElementId Link(string file, SATImportOptions options, View pDBView) => LinkCad(file);
 
         public ElementId Link(string file, SKPImportOptions options, View pDBView) => LinkCad(file);
+
+        public bool Link(string file, DGNImportOptions options, View pDBView, out ElementId elementId)
+        {
+            elementId = LinkCad(file);
+            return true;
+        }
 
         /// <summary>Adds a CAD link type for the file and an instance of it; returns the instance's id.</summary>
         private ElementId LinkCad(string file)

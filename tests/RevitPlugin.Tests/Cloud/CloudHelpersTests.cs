@@ -146,6 +146,54 @@ namespace RevitPlugin.Tests.Cloud
             Directory.Delete(dir, true);
         }
 
+        [Theory]
+        [InlineData("Plan.DWG")]
+        [InlineData("Plan.dgn")]
+        public void ACadLinkWithAnUpperCaseOrAnotherFormatsExtensionIsReloadedFromTheLinksFolder(string name)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "xref-" + Guid.NewGuid().ToString("N"));
+            string elsewhere = Directory.CreateDirectory(Path.Combine(dir, "elsewhere")).FullName;
+            string links = Directory.CreateDirectory(Path.Combine(dir, "Central", "Links")).FullName;
+            File.WriteAllText(Path.Combine(elsewhere, name), "cad");
+            string model = Path.Combine(dir, "Central", "Tower.rvt");
+            File.WriteAllText(model, new JObject
+            {
+                ["elements"] = new JArray(
+                    new JObject { ["class"] = "View", ["id"] = 1, ["name"] = "Plan" },
+                    new JObject { ["class"] = "CADLinkType", ["id"] = 3, ["name"] = name, ["path"] = Path.Combine(elsewhere, name) })
+            }.ToString());
+            Document doc = new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(model);
+
+            Assert.Equal(new[] { name }, new XrefHelper(doc).ReloadLinks(links));
+
+            Assert.Contains(ExternalFileUtils.GetAllExternalFileReferences(doc), id => ModelPathUtils.ConvertModelPathToUserVisiblePath(doc.GetElement(id).GetExternalFileReference().GetAbsolutePath()) == Path.Combine(links, name));
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void AnIfcLinkIsRegeneratedInTheLinksFolderAndTheOriginalIsLeft()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "xref-" + Guid.NewGuid().ToString("N"));
+            string elsewhere = Directory.CreateDirectory(Path.Combine(dir, "elsewhere")).FullName;
+            string links = Directory.CreateDirectory(Path.Combine(dir, "Central", "Links")).FullName;
+            File.WriteAllText(Path.Combine(elsewhere, "Site.ifc"), "ifc");
+            File.WriteAllText(Path.Combine(elsewhere, "Site.ifc.RVT"), "{}");
+            string model = Path.Combine(dir, "Central", "Tower.rvt");
+            File.WriteAllText(model, new JObject
+            {
+                ["elements"] = new JArray(
+                    new JObject { ["class"] = "RevitLinkType", ["id"] = 2, ["name"] = "Site.ifc.RVT", ["path"] = Path.Combine(elsewhere, "Site.ifc.RVT") })
+            }.ToString());
+            Document doc = new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(model);
+
+            Assert.Equal(new[] { "Site.ifc" }, new XrefHelper(doc).ReloadLinks(links));
+
+            Assert.Equal("{}", File.ReadAllText(Path.Combine(elsewhere, "Site.ifc.RVT")));
+            Assert.Equal("Site.ifc", (string)JObject.Parse(File.ReadAllText(Path.Combine(links, "Site.ifc.RVT")))["title"]);
+            Assert.Equal(Path.Combine(links, "Site.ifc.RVT"), ModelPathUtils.ConvertModelPathToUserVisiblePath(doc.GetElement(new ElementId(2)).GetExternalFileReference().GetAbsolutePath()));
+            Directory.Delete(dir, true);
+        }
+
         [Fact]
         public async System.Threading.Tasks.Task TheCloudBrowserListsAFoldersFoldersAndFilesAndTheUsersBookmarks()
         {

@@ -83,8 +83,9 @@ namespace RevitPlugin.Revit.Helpers
                                             t.Start();
                                             // The link is updated from the copied IFC inside a
                                             // transaction before LoadFrom, which runs outside any
-                                            // transaction.
-                                            link.UpdateFromIFC(doc, newPath, linkPath, true);
+                                            // transaction. The regenerated model goes to the copy in
+                                            // linkFolder, the file LoadFrom then loads.
+                                            link.UpdateFromIFC(doc, newPath, System.IO.Path.Combine(linkFolder, System.IO.Path.GetFileName(linkPath)), true);
                                             t.Commit();
                                         }
                                         link.LoadFrom(modelNewPath, null);
@@ -134,11 +135,13 @@ namespace RevitPlugin.Revit.Helpers
                                     {
                                         Extensions.FileCopy(linkPath, newPath);
                                         Extensions.FileSetLastWriteTimeUtc(newPath, DateTime.UtcNow);
-                                        // A non-DWG CAD link cannot be reloaded in place. It is
-                                        // replaced: a placeholder DWG is linked, the old link is
-                                        // deleted, then the placeholder is deleted, and the copied
-                                        // file is linked fresh.
-                                        if (!linkPath.EndsWith(".dwg"))
+                                        // A SAT, SKP, DXF or DGN link cannot be reloaded in place
+                                        // (the extension in any case). It is replaced: a
+                                        // placeholder DWG is linked, the old link is deleted, then
+                                        // the placeholder is deleted, and the copied file is linked
+                                        // fresh.
+                                        string extension = System.IO.Path.GetExtension(newPath).ToLowerInvariant();
+                                        if (extension == ".sat" || extension == ".skp" || extension == ".dxf" || extension == ".dgn")
                                         {
                                             string resourceName = "RevitPlugin.Resources.placeholder.dwg";
                                             Assembly resources = Assembly.GetExecutingAssembly();
@@ -190,20 +193,23 @@ namespace RevitPlugin.Revit.Helpers
                                             using (Transaction t = new Transaction(doc, "re-link"))
                                             {
                                                 t.Start();
-                                                // Only .sat, .skp and .dxf are relinked. Any other
-                                                // extension ends here with the old link deleted and
-                                                // nothing linked in its place.
-                                                if (newPath.EndsWith(".sat"))
+                                                // Each extension that takes this path is relinked
+                                                // with its own import options.
+                                                if (extension == ".sat")
                                                 {
                                                     doc.Link(newPath, new SATImportOptions(), doc.ActiveView);
                                                 }
-                                                else if (newPath.EndsWith(".skp"))
+                                                else if (extension == ".skp")
                                                 {
                                                     doc.Link(newPath, new SKPImportOptions(), doc.ActiveView);
                                                 }
-                                                else if (newPath.EndsWith(".dxf"))
+                                                else if (extension == ".dxf")
                                                 {
                                                     doc.Link(newPath, new DWGImportOptions(), doc.ActiveView, out oldId);
+                                                }
+                                                else if (extension == ".dgn")
+                                                {
+                                                    doc.Link(newPath, new DGNImportOptions(), doc.ActiveView, out oldId);
                                                 }
                                                 t.Commit();
                                             }
@@ -211,8 +217,9 @@ namespace RevitPlugin.Revit.Helpers
                                         }
                                         else
                                         {
-                                            // DWG links reload in place through LoadFrom on the
-                                            // existing link type.
+                                            // DWG links (and any other format) reload in place
+                                            // through LoadFrom on the existing link type; a failure
+                                            // is logged and leaves the link as it was.
                                             CADLinkType link = element as CADLinkType;
                                             using (Transaction t = new Transaction(doc, "Reload Cad"))
                                             {
