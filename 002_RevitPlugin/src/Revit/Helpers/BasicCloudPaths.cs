@@ -49,7 +49,7 @@ namespace RevitPlugin.Revit.Helpers
             // "/Shared/P/Tower_backup", backup "/Shared/P/Tower_backup/Tower.zip", and package
             // "/Shared/P/Tower_backup/tempDat.zip".
             basicCloudPaths.BackupFolderPath = serverFolderPath + "/" + localFileName + "_backup";
-            basicCloudPaths.BackupFilePath = serverFolderPath + "/" + localFileName + "_backup" + "/" + fileFullName.Replace(".rvt", ".zip");
+            basicCloudPaths.BackupFilePath = serverFolderPath + "/" + localFileName + "_backup" + "/" + localFileName + ".zip";
             basicCloudPaths.DatFilePath = serverFolderPath + "/" + localFileName + "_backup" + "/" + "tempDat.zip";
             basicCloudPaths.DefaultLinkFolderPath = serverFolderPath + "/" + localFileName + "_backup" + "/" + "Links";
 

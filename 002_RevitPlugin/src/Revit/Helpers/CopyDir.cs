@@ -28,11 +28,11 @@ namespace RevitPlugin.Revit.Helpers
                 {
                     try
                     {
-                        // A file that fails to copy is skipped without logging, so a copy can
-                        // finish partly done with no sign of it.
+                        // A file that fails to copy is logged and skipped, so a copy can finish
+                        // partly done.
                         fi.CopyTo(Path.Combine(target.FullName, fi.Name), true);
                     }
-                    catch { }
+                    catch (Exception e) { LogManager.Instance.AddExceptionInLog(e); }
                 }
 
                 // Copy each subdirectory using recursion.
@@ -40,12 +40,12 @@ namespace RevitPlugin.Revit.Helpers
                 {
                     try
                     {
-                        // A failed subfolder is skipped and the rest continue.
+                        // A failed subfolder is logged and skipped and the rest continue.
                         DirectoryInfo nextTargetSubDir =
                         target.CreateSubdirectory(diSourceSubDir.Name);
                         CopyAll(diSourceSubDir, nextTargetSubDir);
                     }
-                    catch { }
+                    catch (Exception e) { LogManager.Instance.AddExceptionInLog(e); }
 
                 }
             }

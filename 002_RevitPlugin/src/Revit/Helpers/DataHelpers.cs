@@ -302,7 +302,7 @@ namespace RevitPlugin.Revit.Helpers
             string domain = regHelper.GetDomain();
             string token = regHelper.GetToken();
             EgnyteClient _client = null;
-            if (token != "" || token != null)
+            if (!string.IsNullOrEmpty(token))
             {
                 _client = new EgnyteClient(token, domain, TimeSpan.FromSeconds(200));
             }
@@ -400,7 +400,8 @@ namespace RevitPlugin.Revit.Helpers
             }
             catch (Exception e)
             {
-                wait12.Dispatcher.Invoke(() => wait12.Close());
+                // The wait window is null when the failure came before it was made.
+                wait12?.Dispatcher.Invoke(() => wait12.Close());
                 TaskDialog.Show("Warning", e.Message);
                 LogManager.Instance.UploadDownloadSuccessEntry("Wiat window download" + "\t" + ":" + "\t" + e.Message + "\t" + e.StackTrace);
             }
@@ -460,7 +461,8 @@ namespace RevitPlugin.Revit.Helpers
             }
             catch (Exception e)
             {
-                wait12.Dispatcher.Invoke(() => wait12.Close());
+                // The wait window is null when the failure came before it was made.
+                wait12?.Dispatcher.Invoke(() => wait12.Close());
                 TaskDialog.Show("Warning", e.Message);
                 LogManager.Instance.UploadDownloadSuccessEntry("Wiat window download" + "\t" + ":" + "\t" + e.Message + "\t" + e.StackTrace);
             }
@@ -475,7 +477,7 @@ namespace RevitPlugin.Revit.Helpers
             
                 if (!flag)
                 {
-                    wait12.Dispatcher.Invoke(() => wait12.Close());
+                    wait12?.Dispatcher.Invoke(() => wait12.Close());
                     TaskDialog.Show("Download Failed", StringResources.downloatNotCmplt);
                     LogManager.Instance.UploadDownloadSuccessEntry("Download Failed" + "\t" + ":" + "\t" + path);
                     return false;
@@ -598,7 +600,7 @@ namespace RevitPlugin.Revit.Helpers
             }
             catch (Exception e)
             {
-              wait12.Dispatcher.Invoke(() => wait12.Close());
+              wait12?.Dispatcher.Invoke(() => wait12.Close());
               TaskDialog.Show("Warning", e.Message);
               LogManager.Instance.UploadDownloadSuccessEntry("Wiat window download" + "\t" + ":" + "\t" + e.Message + "\t" + e.StackTrace);
             }
@@ -618,14 +620,16 @@ namespace RevitPlugin.Revit.Helpers
 
                 using (MemoryStream stream = new MemoryStream(File.ReadAllBytes(filePath)))
                 {
-                    flag = true;
                     Uri uri = BuildUri.GetUri(regHelper.GetHost(), "/api/v1/fs-content" + serverPath, null);
                     // The upload uses a separate client with a 30000 timeout. It returns true once
-                    // UploadData finishes without throwing.
-                    ExtendedWebClient webClient = ExtendedWebClient.GetClient(uri, 30000);
-                    webClient.UploadData(uri, file);
+                    // UploadData finishes without throwing, and false when it throws.
+                    using (ExtendedWebClient webClient = ExtendedWebClient.GetClient(uri, 30000))
+                    {
+                        webClient.UploadData(uri, file);
+                    }
+                    flag = true;
                 }
-                return true;
+                return flag;
             }
             catch (Exception e)
             {
@@ -736,6 +740,9 @@ namespace RevitPlugin.Revit.Helpers
             {
                 // Reading Result throws when the upload failed or was cancelled, so uploadResponse
                 // stays empty and the caller returns null.
+                // The flag the progress handler set for this upload is cleared, so it cannot mark a
+                // later download on this helper as complete.
+                totalUploadDownload = false;
                 byte[] res = e.Result;
                 string translatedMessage = Encoding.UTF8.GetString(res);
                 uploadResponse = translatedMessage;

@@ -152,7 +152,8 @@ namespace RevitPlugin.Revit.Helpers
 
         /// <summary>
         /// Like Lock, but when the current user already holds the lock, it releases it and locks
-        /// again for 7200 seconds. On failure it falls back the same way Lock does.
+        /// again for 7200 seconds; when that release fails the held lock is reported ("OK") as it
+        /// is. On failure it falls back the same way Lock does.
         /// </summary>
         public string LockWithData(string fileNameWithPath, ref string lockedByUser, int timeout = 3600)
         {
@@ -188,10 +189,10 @@ namespace RevitPlugin.Revit.Helpers
                 {
                     string lockStatus = LockedBy(fileNameWithPath, ref lockedByUser);
                     // A lock held by this same user is reacquired rather than reported as
-                    // "Locked". The recursive call runs with the longer timeout.
-                    if (lockStatus.Equals("OK"))
+                    // "Locked". The recursive call runs with the longer timeout, and only after
+                    // the release succeeded, so a failing release cannot recurse without end.
+                    if (lockStatus.Equals("OK") && UnLock(fileNameWithPath))
                     {
-                        UnLock(fileNameWithPath);
                         lockStatus = LockWithData(fileNameWithPath, ref lockedByUser, 7200);
                     }
                     return lockStatus;
@@ -205,9 +206,8 @@ namespace RevitPlugin.Revit.Helpers
                 {
                     string lockStatus;
                     lockStatus = LockedBy(fileNameWithPath, ref lockedByUser);
-                    if (lockStatus.Equals("OK"))
+                    if (lockStatus.Equals("OK") && UnLock(fileNameWithPath))
                     {
-                        UnLock(fileNameWithPath);
                         lockStatus = LockWithData(fileNameWithPath, ref lockedByUser, 7200);
                     }
                     return lockStatus;
@@ -278,8 +278,8 @@ namespace RevitPlugin.Revit.Helpers
 
 
         /// <summary>
-        /// Only fileNameWithPath is used. If the request fails, the metadata check runs outside any
-        /// inner try, so errors from it reach the caller.
+        /// Only fileNameWithPath is used. If the request fails, the metadata check runs in its own
+        /// try, as in UnLock, so a failing lookup still ends in false.
         /// </summary>
         public bool UnlockWithData(string projectServerPath, string fileNameWithPath, string docName, string fileName)
         {
@@ -310,10 +310,17 @@ namespace RevitPlugin.Revit.Helpers
             }
             catch (Exception e)
             {
-                var response = new EgnyteHelper().GetEgnyteClient().Files.ListFileOrFolder((string)fileNameWithPath).GetAwaiter().GetResult();
-                if (!((Egnyte.Api.Files.FileBasicMetadata)response.AsFile).Locked)
+                try
                 {
-                    return true;
+                    var response = new EgnyteHelper().GetEgnyteClient().Files.ListFileOrFolder((string)fileNameWithPath).GetAwaiter().GetResult();
+                    if (!((Egnyte.Api.Files.FileBasicMetadata)response.AsFile).Locked)
+                    {
+                        return true;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    LogManager.Instance.AddExceptionInLog(ex);
                 }
                 LogManager.Instance.UploadDownloadSuccessEntry("UnlockWithData");
                 LogManager.Instance.AddExceptionInLog(e);

@@ -89,14 +89,21 @@ namespace RevitPlugin.Revit.Helpers
                 }
                 if (datLock)
                 {
-                    // This loops until the download succeeds, with no limit, so a download that
-                    // keeps failing blocks the caller.
+                    // Up to 10 tries to download. After the 10th failure the package lock taken
+                    // above is released and the method returns false with a message.
+                    int downloadCount = 0;
                     while (!downloadDat)
                     {
                         if (rh.DownloadDatFiles(_doc.PathName)) // ***** download dat files
                         {
                             downloadDat = true;
                             returnVal = true;
+                        }
+                        else if (++downloadCount >= 10)
+                        {
+                            TaskDialog.Show("Warning", Utility.StringResources.downloatNotCmplt);
+                            lu.UnLock(bcp.DatFilePath);
+                            break;
                         }
                     }
                 }

@@ -94,6 +94,8 @@ namespace RevitPlugin.Revit.Helpers
                                 taskD.MainInstruction = "Dat locked";
                                 taskD.MainContent = "The database files are locked by " + lockedBy;
                                 taskD.Show();
+                                // The central locked above is released, as nothing is relinquished.
+                                lu.UnLock(bcp.CentralFilePath);
                                 return false;
                             }
                         }
@@ -139,12 +141,22 @@ namespace RevitPlugin.Revit.Helpers
                 }
                 if (datLock)
                 {
+                    // Up to 10 tries to download. After the 10th failure both locks taken above
+                    // are released and the method returns false with a message.
+                    int downloadCount = 0;
                     while (!downloadDat)
                     {
                         if (rh.DownloadDatFiles(_doc.PathName)) // ***** download dat files
                         {
                             downloadDat = true;
                             returnVal = true;
+                        }
+                        else if (++downloadCount >= 10)
+                        {
+                            TaskDialog.Show("Warning", StringResources.downloatNotCmplt);
+                            lu.UnLock(bcp.DatFilePath);
+                            lu.UnLock(bcp.CentralFilePath);
+                            break;
                         }
                     }
                 }

@@ -248,12 +248,12 @@ namespace RevitPlugin.Revit.Helpers
                 Extensions.FileCopy(System.IO.Path.Combine(bLocalPaths.BackupFolderPath, "requests.dat"), System.IO.Path.Combine(bLocalPaths.TempDatFolderPath, "requests.dat"));
                 try
                 {
-                    // A zip failure is logged here and the upload below still runs with whatever
-                    // archive file exists.
+                    // A zip failure is logged here and nothing is uploaded (false); the next call
+                    // clears the temp folder and the archive before it starts.
                     ZipFile.CreateFromDirectory(bLocalPaths.TempDatFolderPath, bLocalPaths.DatFilePath, CompressionLevel.Fastest, false);
                     Extensions.DirectoryDelete(bLocalPaths.TempDatFolderPath);
                 }
-                catch (Exception E) { log.UploadDownloadSuccessEntry("RH05\t" + E.Message + "\t" + E.StackTrace); }
+                catch (Exception E) { log.UploadDownloadSuccessEntry("RH05\t" + E.Message + "\t" + E.StackTrace); return result; }
                 result = egnyteHelper.Upload(bLocalPaths.DatFilePath, bCloudPaths.DatFilePath);
                 return result;
             }

@@ -119,12 +119,13 @@ namespace RevitPlugin.Revit.Helpers
                 FileOrFolderMetadata list_response = null;
                 try
                 {
-                    // Listing errors are swallowed, and a null response makes the method return
+                    // Listing errors are logged, and a null response makes the method return
                     // false.
                     list_response = egnyteClient.Files.ListFileOrFolder(_fileViewModel.Path, true, false, false, false, null, null).GetAwaiter().GetResult();
                 }
-                catch
+                catch (Exception e)
                 {
+                    LogManager.Instance.AddExceptionInLog(e);
                 }
                 if (list_response != null)
                 {
@@ -218,8 +219,8 @@ namespace RevitPlugin.Revit.Helpers
             string errorMsg = null;
             HttpStatusCode statusNumber = HttpStatusCode.OK;
             bool returnValue = false;
-            // Reset before each download. It becomes true only if the progress handler saw every
-            // byte arrive and the completion handler then ran.
+            // Reset before each download. The completion handler sets it when the progress handler
+            // saw every byte arrive or the download ended without error or cancel.
             uploadDownloadComplete = false;
 
             RevitHelper rh = new RevitHelper();
@@ -294,14 +295,15 @@ namespace RevitPlugin.Revit.Helpers
 
         /// <summary>
         /// This handler runs whether the download succeeded, failed or was cancelled. Success is
-        /// inferred only from the totalUploadDownload flag set by the progress handler.
+        /// inferred from the totalUploadDownload flag set by the progress handler or from no error
+        /// and no cancel, which also covers an unknown size (-1), where that flag is never set.
         /// </summary>
         private void Client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
             try
             {
                 Utilis.Instance.canClose = true;
-                if (totalUploadDownload == true)
+                if (totalUploadDownload == true || (e.Error == null && !e.Cancelled))
                 {
                     uploadDownloadComplete = true;
                     totalUploadDownload = false;

@@ -134,8 +134,9 @@ namespace RevitPlugin.Revit.Helpers
             }
             catch (Exception e)
             {
-                // On any failure the default link folder is used, so the upload still proceeds.
-                this.cloudFolderPath = cloudPaths.DefaultLinkFolderPath;
+                // On any failure the default link folder is used, so the upload still proceeds,
+                // unless the user cancelled the folder dialog.
+                this.cloudFolderPath = this._shouldUploadLinks ? cloudPaths.DefaultLinkFolderPath : "";
                 LogManager.Instance.AddExceptionInLog(e);
             }
         }
@@ -290,6 +291,9 @@ namespace RevitPlugin.Revit.Helpers
                                         this.client.CancelAsync();
                                         break;
                                     }
+                                    // A failed upload goes to the catch, so the listing below
+                                    // cannot return the old cloud copy as if it were this one.
+                                    if (!this.uploadDownloadComplete) throw new WebException("Upload failed: " + cloud_filePath);
                                     fileMeta = egnyteClient.Files.ListFileOrFolder(cloud_filePath, true, false, false, false, null, null, null, null).GetAwaiter().GetResult();
                                     // The local write time is set to the cloud's LastModified so
                                     // the next comparison sees the two as equal and does not
@@ -346,6 +350,7 @@ namespace RevitPlugin.Revit.Helpers
                                     this.client.CancelAsync();
                                     break;
                                 }
+                                if (!this.uploadDownloadComplete) throw new WebException("Upload failed: " + cloud_filePath);
                                 fileMeta = egnyteClient.Files.ListFileOrFolder(cloud_filePath, true, false, false, false, null, null, null, null).GetAwaiter().GetResult();
                                 file.FileSetLastWriteTimeUtc(((FileBasicMetadata)fileMeta.AsFile).LastModified);
                             }
@@ -382,8 +387,17 @@ namespace RevitPlugin.Revit.Helpers
             }
             catch (Exception ex)
             {
-                // On an unexpected error the lock release above is skipped; only the uploading
-                // flag is cleared.
+                // On an unexpected error the lock on the central model's server path is released
+                // here as well, and the uploading flag is cleared.
+                try
+                {
+                    DownloadInfo downloadInfo = JsonConvert.DeserializeObject<DownloadInfo>(File.ReadAllText(this.localPaths.InfoFilePath));
+                    new LockUnlock().UnLock(downloadInfo.ServerPath);
+                }
+                catch (Exception e)
+                {
+                    this.log.AddExceptionInLog(e);
+                }
                 Utilis.Instance.uploadingLinks = false;
                 System.Windows.MessageBox.Show(ex.Message, "Links failed");
             }
@@ -676,10 +690,12 @@ namespace RevitPlugin.Revit.Helpers
         /// <summary>
         /// Uploads one file and blocks on a modal progress window; returns the window's CloseResult
         /// ("Closed" when the user closed it) or an empty string if setup threw.
+        /// uploadDownloadComplete is true afterwards only when the server took the file.
         /// </summary>
         public string UploadFileAsynchronously(string cloudFilePath, string localFilePath, int index, int totalCount)
         {
             string result;
+            this.uploadDownloadComplete = false;
             try
             {
                 this.currentFile = index;
@@ -750,11 +766,9 @@ namespace RevitPlugin.Revit.Helpers
             {
                 Utilis.Instance.closable = true;
                 Utilis.Instance.canClose = true;
-                if (this.totalUploadDownload)
-                {
-                    this.uploadDownloadComplete = true;
-                    this.totalUploadDownload = false;
-                }
+                // The upload counts as done only when the server answered without an error.
+                this.uploadDownloadComplete = e.Error == null && !e.Cancelled;
+                this.totalUploadDownload = false;
                 this.progressWindow.Dispatcher.Invoke(new Action(() =>
                 {
                     this.progressWindow.Close();

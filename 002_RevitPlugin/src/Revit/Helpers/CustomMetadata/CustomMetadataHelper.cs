@@ -175,15 +175,16 @@ namespace RevitPlugin.Revit.Helpers.CustomMetadata
         }
 
         /// <summary>
-        /// Merges one link path into the stored list without duplicates, then writes it back;
-        /// returns true even when that SetValue fails, because its result is ignored.
+        /// Merges one link path into the stored list without duplicates, then writes it back and
+        /// returns SetValue's result; when the stored value cannot be read nothing is written
+        /// (false), so the stored links are kept.
         /// </summary>
         public bool UpdateValue(bool isCentral, string centralPath, string linkFolder, string linkFile)
         {
             try
             {
                 List<string> values = new List<string>();
-                var oldValue = GetValue();
+                var oldValue = GetValue(true);
                 if (oldValue != null) 
                 {
                     values = oldValue.LinkFilePaths;
@@ -197,8 +198,7 @@ namespace RevitPlugin.Revit.Helpers.CustomMetadata
                     values.Add(linkFile);
                 }
 
-                SetValue(isCentral, centralPath, linkFolder, values);
-                return true;
+                return SetValue(isCentral, centralPath, linkFolder, values);
             }
             catch (Exception e) 
             {
@@ -209,9 +209,11 @@ namespace RevitPlugin.Revit.Helpers.CustomMetadata
         }
         /// <summary>
         /// Returns null when the namespace cannot be created, nothing is stored, or the stored
-        /// string does not look like WorksharedData (no "IsCentral" text).
+        /// string does not look like WorksharedData (no "IsCentral" text). With throwOnError a
+        /// failure (the namespace neither read nor created, a request or parse error) throws
+        /// instead, so that it is not taken for "nothing stored".
         /// </summary>
-        public WorksharedData GetValue()
+        public WorksharedData GetValue(bool throwOnError = false)
         {
             try
             {
@@ -219,6 +221,7 @@ namespace RevitPlugin.Revit.Helpers.CustomMetadata
                 {
                     if (!CreateNamespace())
                     {
+                        if (throwOnError) throw new WebException("The namespace " + customNamespace + " can be neither read nor created.");
                         return null;
                     }
                 }
@@ -251,6 +254,7 @@ namespace RevitPlugin.Revit.Helpers.CustomMetadata
             catch (Exception e) 
             {
                 RevitPlugin.Utility.LogManager.Instance.AddExceptionInLog(e);
+                if (throwOnError) throw;
             }
 
             return null;
