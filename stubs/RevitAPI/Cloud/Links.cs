@@ -112,8 +112,6 @@ namespace Autodesk.Revit.DB
 
     public partial class SKPImportOptions { }
 
-    public partial class DGNImportOptions { }
-
     public partial class ExternalFileReference
     {
         private readonly LinkType link;
@@ -152,12 +150,6 @@ namespace Autodesk.Revit.DB
         public ElementId Link(string file, SATImportOptions options, View pDBView) => LinkCad(file);
 
         public ElementId Link(string file, SKPImportOptions options, View pDBView) => LinkCad(file);
-
-        public bool Link(string file, DGNImportOptions options, View pDBView, out ElementId elementId)
-        {
-            elementId = LinkCad(file);
-            return true;
-        }
 
         /// <summary>Adds a CAD link type for the file and an instance of it; returns the instance's id.</summary>
         private ElementId LinkCad(string file)

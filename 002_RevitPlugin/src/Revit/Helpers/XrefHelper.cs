@@ -135,13 +135,13 @@ namespace RevitPlugin.Revit.Helpers
                                     {
                                         Extensions.FileCopy(linkPath, newPath);
                                         Extensions.FileSetLastWriteTimeUtc(newPath, DateTime.UtcNow);
-                                        // A SAT, SKP, DXF or DGN link cannot be reloaded in place
-                                        // (the extension in any case). It is replaced: a
-                                        // placeholder DWG is linked, the old link is deleted, then
-                                        // the placeholder is deleted, and the copied file is linked
+                                        // A SAT, SKP or DXF link cannot be reloaded in place (the
+                                        // extension in any case). It is replaced: a placeholder
+                                        // DWG is linked, the old link is deleted, then the
+                                        // placeholder is deleted, and the copied file is linked
                                         // fresh.
                                         string extension = System.IO.Path.GetExtension(newPath).ToLowerInvariant();
-                                        if (extension == ".sat" || extension == ".skp" || extension == ".dxf" || extension == ".dgn")
+                                        if (extension == ".sat" || extension == ".skp" || extension == ".dxf")
                                         {
                                             string resourceName = "RevitPlugin.Resources.placeholder.dwg";
                                             Assembly resources = Assembly.GetExecutingAssembly();
@@ -206,10 +206,6 @@ namespace RevitPlugin.Revit.Helpers
                                                 else if (extension == ".dxf")
                                                 {
                                                     doc.Link(newPath, new DWGImportOptions(), doc.ActiveView, out oldId);
-                                                }
-                                                else if (extension == ".dgn")
-                                                {
-                                                    doc.Link(newPath, new DGNImportOptions(), doc.ActiveView, out oldId);
                                                 }
                                                 t.Commit();
                                             }
