@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using RevitPlugin.Revit.Helpers;
+using RevitPlugin.UI.ViewModel;
 using RevitPlugin.Utility;
 using RevitPlugin.Validators;
 using Xunit;
@@ -92,6 +93,19 @@ namespace RevitPlugin.Tests.Cloud
                 string sent = wc.DownloadString(BuildUri.GetUri(RegistryHelper.Instance.GetHost(), StringResources.FilesContentMethod + StringResources.GetUpldPath().TrimEnd('/') + StringResources.logEgnyte));
                 Assert.Contains("download " + marker, sent);
             }
+        }
+
+        [Fact]
+        public void BookmarksWithTheSamePathAreOneKey()
+        {
+            var bookmarks = new HashSet<BookMarkViewModel>
+            {
+                new BookMarkViewModel { ID = "1", Name = "Projects", Path = "/Shared/Projects" },
+                new BookMarkViewModel { ID = "2", Name = "Projects", Path = "/Shared/Projects" }
+            };
+
+            Assert.Single(bookmarks);
+            Assert.Contains(new BookMarkViewModel { Path = "/Shared/Projects" }, bookmarks);
         }
 
         [Fact]

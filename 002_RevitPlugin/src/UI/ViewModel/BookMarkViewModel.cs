@@ -127,9 +127,8 @@ namespace RevitPlugin.UI.ViewModel
         /// </returns>
         public override int GetHashCode()
         {
-            // This hash comes from object identity, not Path, so two equal bookmarks can hash
-            // differently in dictionaries and hash sets.
-            return base.GetHashCode();
+            // The hash comes from Path, as Equals does, so equal bookmarks hash alike.
+            return Path == null ? 0 : Path.GetHashCode();
         }
 
         #endregion
