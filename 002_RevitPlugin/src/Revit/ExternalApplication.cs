@@ -1076,8 +1076,8 @@ namespace RevitPlugin.Revit
                     Utilis.Instance.executing = true;
 
                     // Locked: counts up to 10 attempts, then cancels the load. OK: exits the loop.
-                    // Disconnected: asks the user, cancelling only on Cancel. Any other status
-                    // repeats with no counter.
+                    // Disconnected: asks the user (Retry or Cancel), cancelling only on Cancel. Any
+                    // other status repeats with no counter.
                     while (!lockedworkshared)
                     {
                         string status = lockUnlock.Lock(basicCloudPaths.DatFilePath, ref lockedByWorkshared, 300);
@@ -1092,6 +1092,7 @@ namespace RevitPlugin.Revit
                                 td.MainInstruction = "Family Loading Failed !!!";
                                 td.MainContent = "The delta files are locked by" + lockedByWorkshared;
                                 td.Show();
+                                Utilis.Instance.executing = false;
                                 e.Cancel();
                                 break;
                             }
@@ -1111,10 +1112,11 @@ namespace RevitPlugin.Revit
                             {
                                 MainInstruction = StringResources.noIntMI,
                                 MainContent = StringResources.noIntMC,
-                                CommonButtons = TaskDialogCommonButtons.Retry
+                                CommonButtons = TaskDialogCommonButtons.Retry | TaskDialogCommonButtons.Cancel
                             }.Show();
                             if (TaskDialogResult.Cancel == result)
                             {
+                                Utilis.Instance.executing = false;
                                 e.Cancel();
                                 break;
                             }
@@ -1125,8 +1127,9 @@ namespace RevitPlugin.Revit
                     if (lockedworkshared)
                     {
                         Utilis.Instance.familyLoading = true;
-                        // The download has no retry limit. This loops until DownloadDatFiles
-                        // returns true.
+                        // Up to 10 download attempts. After 10 failures the lock is released and the
+                        // load is cancelled, as when the lock cannot be had.
+                        int c_download = 0;
                         while (!lockedcentralInfo)
                         {
                             if (revitHelper.DownloadDatFiles(doc.PathName))
@@ -1134,6 +1137,20 @@ namespace RevitPlugin.Revit
                                 lockedcentralInfo = true;
                                 LogManager.Instance.UploadDownloadSuccessEntry("FamilyLoading Dat Files Download Successfull");
                                 continue;
+                            }
+                            c_download++;
+                            if (c_download >= 10)
+                            {
+                                logManager.UploadDownloadSuccessEntry("FamilyLoading Dat Files Download failed\t:\t" + c_download);
+                                Utilis.Instance.familyLoading = false;
+                                Utilis.Instance.executing = false;
+                                lockUnlock.UnLock(basicCloudPaths.DatFilePath);
+                                TaskDialog td = new TaskDialog("Family Loading");
+                                td.MainInstruction = "Family Loading Failed !!!";
+                                td.MainContent = "The delta files could not be downloaded. Please try again.";
+                                td.Show();
+                                e.Cancel();
+                                break;
                             }
                         }
                         localDate.setLocalDate(basicLocalPaths.BackupFolderPath);
@@ -2398,9 +2415,10 @@ namespace RevitPlugin.Revit
                             XrefUploader xRefUpload = new XrefUploader(basicLocalPaths, basicCloudPaths, new List<string>());
 
                             // If the links fail to download, the reload is aborted and
-                            // isSynchronizing is left set. The catch does not run on this path.
+                            // isSynchronizing is cleared, as the catch does.
                             if (!xRefUpload.DownloadLinks())
                             {
+                                Utilis.Instance.isSynchronizing = false;
                                 TaskDialog.Show("Reload Latest", "Unable to download the xref files. Please try again.");
                                 return;
                             }

@@ -141,6 +141,7 @@ namespace RevitPlugin.Utility
 
         public void ReplaceDlls()
         {
+            var renamed = new List<string>();
             try
             {
                 if (updatesInPlace && IsAllFileInPlace())
@@ -158,6 +159,7 @@ namespace RevitPlugin.Utility
                             //Change the current dll from the assembly folder with a temp name
                             var tempName = Path.Combine(assemFolder, file.Name + "_bak");
                             file.MoveTo(tempName);
+                            renamed.Add(tempName);
                         }
                     }
 
@@ -170,9 +172,21 @@ namespace RevitPlugin.Utility
                     latestFld.Delete(true);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                LogManager.Instance.AddExceptionInLog(e);
+                // The DLLs renamed above are put back, so the add-in folder keeps working DLLs.
+                try
+                {
+                    foreach (string bak in renamed)
+                    {
+                        File.Copy(bak, bak.Substring(0, bak.Length - "_bak".Length), true);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    LogManager.Instance.AddExceptionInLog(ex);
+                }
             }
         }
 

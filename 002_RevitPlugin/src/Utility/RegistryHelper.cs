@@ -410,6 +410,7 @@ namespace RevitPlugin.Utility
                 registryKey.SetValue(StringResources.domainKey, "");
                 registryKey.SetValue(StringResources.userName, "");
                 registryKey.SetValue("ssoLogin", "0");
+                LogManager.Instance.UploadDownloadSuccessEntry(StringResources.credentialRemoved);
                 return true;
             }
             catch (ArgumentNullException ex)
@@ -439,10 +440,8 @@ namespace RevitPlugin.Utility
             }
             finally
             {
-                // The finally block runs after every return, so the removal entry is logged
-                // whether the method returned true or false.
-                registryKey.Close();
-                LogManager.Instance.UploadDownloadSuccessEntry(StringResources.credentialRemoved);
+                // The key is null when creating it failed.
+                registryKey?.Close();
             }
         }
 
@@ -460,6 +459,7 @@ namespace RevitPlugin.Utility
                 registryKey.SetValue(StringResources.tokenKey, token);
                 registryKey.SetValue(StringResources.domainKey, domain);
                 registryKey.SetValue(StringResources.userName, username);
+                LogManager.Instance.UploadDownloadSuccessEntry(StringResources.credentialAdded);
                 return true;
             }
             catch (ArgumentNullException ex)
@@ -489,8 +489,7 @@ namespace RevitPlugin.Utility
             }
             finally
             {
-                registryKey.Close();
-                LogManager.Instance.UploadDownloadSuccessEntry(StringResources.credentialAdded);
+                registryKey?.Close();
             }
         }
 
@@ -513,6 +512,7 @@ namespace RevitPlugin.Utility
                     registryKey.SetValue(keyValue.Key, keyValue.Value);
                 }
 
+                LogManager.Instance.UploadDownloadSuccessEntry(StringResources.credentialAdded);
                 return true;
             }
             catch (ArgumentNullException ex)
@@ -542,8 +542,7 @@ namespace RevitPlugin.Utility
             }
             finally
             {
-                registryKey.Close();
-                LogManager.Instance.UploadDownloadSuccessEntry(StringResources.credentialAdded);
+                registryKey?.Close();
             }
         }
 
@@ -689,6 +688,7 @@ namespace RevitPlugin.Utility
                 registryKey = Registry.CurrentUser.CreateSubKey(StringResources.dwnldFileInfoStorage);
                 registryKey.SetValue(StringResources.dwnldName, name);
                 registryKey.SetValue(StringResources.dwnldPath, path);
+                LogManager.Instance.UploadDownloadSuccessEntry(StringResources.dwlndInfoAdded);
                 return true;
             }
             catch (ArgumentNullException ex)
@@ -718,8 +718,7 @@ namespace RevitPlugin.Utility
             }
             finally
             {
-                registryKey.Close();
-                LogManager.Instance.UploadDownloadSuccessEntry(StringResources.dwlndInfoAdded);
+                registryKey?.Close();
             }
         }
 
@@ -735,6 +734,7 @@ namespace RevitPlugin.Utility
             {
                 registryKey = Registry.CurrentUser.CreateSubKey(StringResources.dwnldFileInfoStorage);
                 registryKey.SetValue(StringResources.lastModified, lastmodified);
+                LogManager.Instance.UploadDownloadSuccessEntry(StringResources.dwlndInfoAdded);
                 return true;
             }
             catch (ArgumentNullException ex)
@@ -764,8 +764,7 @@ namespace RevitPlugin.Utility
             }
             finally
             {
-                registryKey.Close();
-                LogManager.Instance.UploadDownloadSuccessEntry(StringResources.dwlndInfoAdded);
+                registryKey?.Close();
             }
         }
 

@@ -65,9 +65,10 @@ namespace RevitPlugin.Validators
 
                 else if (IsLinkedFile(wd))
                 {
-                    // A "_backup/Links" path is mapped back to its central file by swapping that
-                    // suffix for ".rvt", e.g. "/P/A_backup/Links" becomes "/P/A.rvt".
-                    string realPath = _fileViewModel.Path.Replace("_backup" + "/" + "Links", ".rvt");
+                    // The link's "_backup/Links" folder is mapped back to its central file by
+                    // swapping that suffix for ".rvt", e.g. "/P/A_backup/Links/L.rvt" gives
+                    // "/P/A.rvt".
+                    string realPath = _fileViewModel.Path.Substring(0, _fileViewModel.Path.LastIndexOf("/")).Replace("_backup" + "/" + "Links", ".rvt");
                     string pathForAPI = realPath.Substring(0, realPath.LastIndexOf("/"));
                     string nameForAPI = realPath.Substring(realPath.LastIndexOf("/") + 1);
                     if (new LockUnlock().IfCentralExistsInCloud(pathForAPI, nameForAPI))
@@ -238,16 +239,17 @@ namespace RevitPlugin.Validators
         }
 
         /// <summary>
-        /// True only when no tracking data exists, the path ends in "_backup/Links" and the mapped
-        /// central file exists in the cloud; any exception is logged and gives false.
+        /// True only when no tracking data exists, the file's folder ends in "_backup/Links" and the
+        /// mapped central file exists in the cloud; any exception is logged and gives false.
         /// </summary>
         public bool IsLinkedFile(WorksharedData wd)
         {
             try
             {
-                if (wd == null && _fileViewModel.Path.EndsWith( "_backup" + "/" + "Links"))
+                string folderPath = _fileViewModel.Path.Substring(0, _fileViewModel.Path.LastIndexOf("/"));
+                if (wd == null && folderPath.EndsWith( "_backup" + "/" + "Links"))
                 {
-                    string realPath = _fileViewModel.Path.Replace("_backup" + "/" + "Links", ".rvt");
+                    string realPath = folderPath.Replace("_backup" + "/" + "Links", ".rvt");
                     string pathForAPI = realPath.Substring(0, realPath.LastIndexOf("/"));
                     string nameForAPI = realPath.Substring(realPath.LastIndexOf("/") + 1);
                     if (new LockUnlock().IfCentralExistsInCloud(pathForAPI, nameForAPI))

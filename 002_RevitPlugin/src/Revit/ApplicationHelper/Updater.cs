@@ -513,8 +513,8 @@ namespace RevitPlugin.Revit.ApplicationHelper
                     if (!Utilis.Instance.isSynchronizing)
                     {
                         // The executing flag keeps repeated updater calls from locking again once
-                        // an edit has started. It is cleared only by the not-logged-in path and
-                        // the disconnected-cancel path.
+                        // an edit has started. Here it is cleared by the not-logged-in path and
+                        // the paths that give up (lock busy, disconnected-cancel, download failed).
                         if (!Utilis.Instance.executing)
                         {
                             {
@@ -584,8 +584,9 @@ namespace RevitPlugin.Revit.ApplicationHelper
                                     // A changed backup folder state since the last recorded one
                                     // means the deltas moved under this session. Such changes are
                                     // treated as unhandled, with deltaError set to 1, which later
-                                    // skips the download.
-                                    if (!localDate.Equals(Utilis.Instance.localDateBefore))
+                                    // skips the download. Not logged in, the change is already
+                                    // cancelled above and this is skipped.
+                                    if (executeMe && !localDate.Equals(Utilis.Instance.localDateBefore))
                                     {
                                         unhandledElements.AddRange(modifiedElements);
                                         unhandledElements.AddRange(deletedElements);
@@ -603,10 +604,6 @@ namespace RevitPlugin.Revit.ApplicationHelper
                                         }
                                         Utilis.Instance.deltaError = 1;
                                         Utilis.Instance.executing = true;
-                                        // This sets executeMe back to true even after the
-                                        // not-logged-in branch has cleared it, so the locking step
-                                        // still runs in that case when the backup folder state
-                                        // changed.
                                         executeMe = true;
                                         LogManager.Instance.UploadDownloadSuccessEntry("Delta Modified before updater execute.");
                                     }
@@ -618,7 +615,7 @@ namespace RevitPlugin.Revit.ApplicationHelper
                                             TimeLogger.StartLockTime();
                                             // The lock is retried immediately with no delay. Ten
                                             // "Locked" results cause a revert and error failures
-                                            // using the busy definition.
+                                            // using the busy definition, and end the edit.
                                             string lockStatus = lockUnlock.Lock(basicCloudPaths.DatFilePath, ref owner, 300);
                                             log.UploadDownloadSuccessEntry("On Updater while checking for lock\t:\t" + lockStatus);
                                             if (lockStatus.Equals("Locked"))
@@ -629,6 +626,7 @@ namespace RevitPlugin.Revit.ApplicationHelper
                                                 if (attemps >= 10)
                                                 {
                                                     log.UploadDownloadSuccessEntry("On Updater locking attempt expired\t:\t" + attemps);
+                                                    Utilis.Instance.executing = false;
                                                     Utilis.Instance.deltaError = 0;
                                                     new RevertChanges().TempRestore(basicLocalPaths.CentralFilePath);
                                                     foreach (ElementId eleId in data.GetModifiedElementIds())
@@ -681,12 +679,12 @@ namespace RevitPlugin.Revit.ApplicationHelper
                                                 {
                                                     MainInstruction = StringResources.noIntMI,
                                                     MainContent = StringResources.noIntMC,
-                                                    CommonButtons = TaskDialogCommonButtons.Retry,
+                                                    CommonButtons = TaskDialogCommonButtons.Retry | TaskDialogCommonButtons.Cancel,
                                                 }.Show();
 
-                                                // With only a Retry button shown, Cancel comes from
-                                                // closing the dialog. Any other result loops back
-                                                // and tries the lock again.
+                                                // Cancel (the button or closing the dialog) reverts
+                                                // the change. Retry loops back and tries the lock
+                                                // again.
                                                 if (TaskDialogResult.Cancel == noInternet)
                                                 {
                                                     LogManager.Instance.UploadDownloadSuccessEntry("On Updater No Internet: Canceled");
@@ -721,9 +719,10 @@ namespace RevitPlugin.Revit.ApplicationHelper
                                         // nothing is downloaded.
                                         if (locked && Utilis.Instance.deltaError == 0)
                                         {
-                                            // This loop has no attempt limit and repeats until a
-                                            // download succeeds, blocking the transaction
-                                            // meanwhile.
+                                            // Up to 10 download attempts. After 10 failures the
+                                            // lock is released and the change reverted, as when the
+                                            // connection is lost.
+                                            int c1 = 0;
                                             while (!download)
                                             {
                                                 TimeLogger.StartDeltaDnldTime();
@@ -733,6 +732,27 @@ namespace RevitPlugin.Revit.ApplicationHelper
                                                     TimeLogger.StopDeltaDnldTime(basicLocalPaths.DatFilePath);
                                                     download = true;
                                                     LogManager.Instance.UploadDownloadSuccessEntry("On Updater Dat Files Download Successfull");
+                                                }
+                                                else if (++c1 >= 10)
+                                                {
+                                                    log.UploadDownloadSuccessEntry("On Updater Dat Files Download failed\t:\t" + c1);
+                                                    Utilis.Instance.executing = false;
+                                                    Utilis.Instance.lockedInUpdater = false;
+                                                    lockUnlock.UnLock(basicCloudPaths.DatFilePath);
+                                                    new RevertChanges().TempRestore(basicLocalPaths.CentralFilePath);
+                                                    foreach (ElementId eleId in data.GetModifiedElementIds())
+                                                    {
+                                                        FailureMessage fMessage = new FailureMessage(_failureId2);
+                                                        fMessage.SetFailingElement(eleId);
+                                                        doc.PostFailure(fMessage);
+                                                    }
+                                                    foreach (ElementId eleId in data.GetDeletedElementIds())
+                                                    {
+                                                        FailureMessage fMessage = new FailureMessage(_failureId2);
+                                                        fMessage.SetFailingElement(eleId);
+                                                        doc.PostFailure(fMessage);
+                                                    }
+                                                    break;
                                                 }
                                             }
                                             // Recording the backup folder state after the download

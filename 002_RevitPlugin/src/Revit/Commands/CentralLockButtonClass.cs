@@ -309,7 +309,7 @@ namespace RevitPlugin.Revit.Commands
 						TimeSpan diff = TimeSpan.FromSeconds(lockTime1) - TimeSpan.FromSeconds(time);
 						string message = diff.Minutes.ToString();
 						var relockTask = new TaskDialog("Unlock Central");
-						relockTask.MainInstruction = string.Format("The Lock on the central model is going to expire in about {0} minutes. Do you want to extend the lock time?", 5);
+						relockTask.MainInstruction = string.Format("The Lock on the central model is going to expire in about {0} minutes. Do you want to extend the lock time?", message);
 						relockTask.CommonButtons = TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No;
 						TaskDialogResult tResult = relockTask.Show();
 						if (TaskDialogResult.Yes == tResult)

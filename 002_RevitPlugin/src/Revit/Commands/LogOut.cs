@@ -15,7 +15,7 @@ namespace RevitPlugin.Revit.Commands
 	{
 		/// <summary>
 		/// Signs the user out through NetworkHelper.LogOut (the stored user and token are removed).
-		/// Exceptions are silently swallowed and success is always returned.
+		/// An exception is logged and the command fails with its message.
 		/// </summary>
 		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
 		{
@@ -23,8 +23,11 @@ namespace RevitPlugin.Revit.Commands
 			{
 				NetworkHelper.LogOut();
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				RevitPlugin.Utility.LogManager.Instance.AddExceptionInLog(ex);
+				message = ex.Message;
+				return Result.Failed;
 			}
 			return Result.Succeeded;
 		}

@@ -102,8 +102,9 @@ namespace RevitPlugin.Revit.Commands {
               // the catch below and leaves upload false.
               upload = ec.ShowDialog().Value;
               try {
-                System.Windows.Forms.WebBrowser wb = new System.Windows.Forms.WebBrowser();
-                int majorversion = int.Parse(wb.Version.ToString().Substring(0, 2));
+                using (System.Windows.Forms.WebBrowser wb = new System.Windows.Forms.WebBrowser()) {
+                  int majorversion = int.Parse(wb.Version.ToString().Substring(0, 2));
+                }
               }
               catch (Exception ex) {
                 LogManager.Instance.AddExceptionInLog(ex);
@@ -181,7 +182,10 @@ namespace RevitPlugin.Revit.Commands {
           // Saves the re-pointed link paths into the central before CreateLocal copies it.
           uiApp.ActiveUIDocument.Document.Save();
 
-          CreateLocal(uiApp);
+          // Without a new local copy nothing is uploaded; CreateLocal has shown its dialog.
+          if (CreateLocal(uiApp) != Result.Succeeded) {
+            return Result.Failed;
+          }
           if (revitHelper.ZipAndUpload(tempModelPath)) {
             fileUpload = true;
             BasicCloudPaths cloudPath =
@@ -336,10 +340,12 @@ namespace RevitPlugin.Revit.Commands {
         }
         catch (Autodesk.Revit.Exceptions.ArgumentOutOfRangeException ex) {
           log.AddExceptionInLog(ex);
+          TaskDialog.Show("Error", ex.Message + ". Please try again.");
           return "";
         }
         catch (Exception ex) {
           log.AddExceptionInLog(ex);
+          TaskDialog.Show("Error", ex.Message + ". Please try again.");
           return "";
         }
       }
@@ -413,7 +419,7 @@ namespace RevitPlugin.Revit.Commands {
         }
         if (count >= 10) {
           TaskDialog.Show("Create Local", "Unable to create local model please restart revit and try again.");
-          return Result.Succeeded;
+          return Result.Failed;
         }
         
         #region Linking 
@@ -441,7 +447,7 @@ namespace RevitPlugin.Revit.Commands {
         catch (Exception exc) {
           log.UploadDownloadSuccessEntry("Click15   :   " + exc.Message + "  " + exc.StackTrace);
           TaskDialog.Show("Create Local", "Unable to create local model please restart revit and try again.");
-          return Result.Succeeded;
+          return Result.Failed;
         }
 
         try {

@@ -16,6 +16,7 @@ namespace RevitPlugin.Revit.Commands {
       ExternalCommandData commandData,
       ref string message,
       ElementSet elements) {
+      string lockedCentral = "";
       try {
         UIDocument uiDocument = commandData.Application.ActiveUIDocument;
         if (uiDocument == null) {
@@ -57,6 +58,7 @@ namespace RevitPlugin.Revit.Commands {
         // The lock is taken before the links are touched. If it is refused, userId holds the name
         // of the user who owns the lock.
         if (new LockUnlock().LockWithData(cloudPath.CentralFilePath, ref userId).Equals("OK")) {
+          lockedCentral = cloudPath.CentralFilePath;
           if (!Directory.Exists(localPath.LinkFolderPath)) {
             Directory.CreateDirectory(localPath.LinkFolderPath);
           }
@@ -83,6 +85,11 @@ namespace RevitPlugin.Revit.Commands {
         
       }
       catch (Exception ex) {
+        // Releases the central lock taken above unless the background upload, which releases
+        // it, was started.
+        if (lockedCentral != "" && !Utilis.Instance.uploadingLinks) {
+          new LockUnlock().UnLock(lockedCentral);
+        }
         // Clears the flag so a failed run does not block later ones.
         Utilis.Instance.uploadingLinks = false;
         LogManager.Instance.AddExceptionInLog(ex);

@@ -193,7 +193,7 @@ namespace RevitPlugin.UI.View
         {
             try
             {
-                string url = "http://" + host + "/rest/public/1.0/users/sso/" + UserNameWindow.UserName;
+                string url = "https://" + host + "/rest/public/1.0/users/sso/" + UserNameWindow.UserName;
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 request.Method = "GET";
                 WebClient webClient = new WebClient();
@@ -209,6 +209,10 @@ namespace RevitPlugin.UI.View
             {
                 authType = "Not found";
                 RevitPlugin.Utility.LogManager.Instance.AddExceptionInLog(e);
+                // Only the server's answer (e.g. 404 Not found) means no such user; a timeout or a
+                // name that does not resolve goes to the caller's handling.
+                if (!(e is WebException we && we.Status == WebExceptionStatus.ProtocolError))
+                    throw;
             }
             LogManager.Instance.WriteMessage("AuthType   :   " + authType);
         }
@@ -348,13 +352,14 @@ namespace RevitPlugin.UI.View
                 }
                 else
                 {
+                    string tempAuthToken = UserNameWindow.UserName + ":" + txt_password.Password;
+                    AuthorizationHelper.SaveAccessToken(AuthorizationHelper.GetAuthCode(Convert.ToBase64String(Encoding.UTF8.GetBytes(tempAuthToken))));
+                    // Closed only once signed in, so a wrong password can be entered again.
                     var index = Index.GetIndex();
                     index.Dispatcher.Invoke(() =>
                     {
                         index.Close();
                     });
-                    string tempAuthToken = UserNameWindow.UserName + ":" + txt_password.Password;
-                    AuthorizationHelper.SaveAccessToken(AuthorizationHelper.GetAuthCode(Convert.ToBase64String(Encoding.UTF8.GetBytes(tempAuthToken))));
                 }
             }
             catch (Exception ex)
@@ -448,7 +453,7 @@ namespace RevitPlugin.UI.View
                     }
 
                 }
-                else if (UrlView.Contains("error"))
+                else if (UrlView.Contains("error") && !UrlView.Contains("access_denied"))
                 {
                     MessageBox.Show(HttpUtility.ParseQueryString(e.Uri.Query).Get("error"), "Error");
                 }

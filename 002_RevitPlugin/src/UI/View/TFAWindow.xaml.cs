@@ -81,7 +81,7 @@ namespace RevitPlugin.UI.View
                     mainWindow.main_Grid.Children.Add(obj);
                     mainWindow.ShowDialog();
                 }
-                else if (result.Contains("error"))
+                else if (result.Contains("error") && !result.Contains("access_denied"))
                 {
                     MessageBox.Show(HttpUtility.ParseQueryString(e.Uri.Query).Get("error"), "Error");
                 }

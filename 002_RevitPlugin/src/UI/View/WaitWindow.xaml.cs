@@ -54,6 +54,8 @@ namespace RevitPlugin.UI.View
                     Utilis.Instance.canClose = false;
                     e.Cancel = false;
                 }
+                // Raises Closing, so the handler attached by the message constructor runs.
+                base.OnClosing(e);
             }
         }
 
