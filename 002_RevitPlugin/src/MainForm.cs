@@ -214,10 +214,13 @@ namespace RevitPlugin
                         break;
                     }
                 }
-                // When no row is checked, no connectors or parameters are created.
+                // When no row is checked, no connectors or parameters are created, and the template
+                // is rolled back and closed.
                 if (moduleList.Count == 0)
                 {
                     MessageBox.Show("No module selected to insert.");
+                    transaction.RollBack();
+                    m_Doc.Close(false);
                     return;
                 }
                 List<Tuple<Extrusion, connection>> ex = new List<Tuple<Extrusion, connection>>();
@@ -287,13 +290,13 @@ namespace RevitPlugin
 
                             if (connectionProfile == ConnectorProfileType.Rectangular)
                             {
-                                // A rectangular profile takes both height and width. A round
-                                // profile uses Height as the diameter. Any other profile keeps the
-                                // template defaults.
+                                // A rectangular profile takes both height and width, which a pipe
+                                // connector (always round) does not have, so it keeps its default
+                                // size. A round profile uses Height as the diameter.
                                 heightPara = pipeConnector.get_Parameter(BuiltInParameter.CONNECTOR_HEIGHT);
-                                heightPara.Set(item.Item2.Height);
+                                heightPara?.Set(item.Item2.Height);
                                 heightPara = pipeConnector.get_Parameter(BuiltInParameter.CONNECTOR_WIDTH);
-                                heightPara.Set(item.Item2.width);
+                                heightPara?.Set(item.Item2.width);
                             }
                             else if (connectionProfile == ConnectorProfileType.Round)
                             {
@@ -301,16 +304,8 @@ namespace RevitPlugin
                                 heightPara.Set(item.Item2.Height);
                             }
                             heightPara = pipeConnector.get_Parameter(BuiltInParameter.RBS_PIPING_SYSTEM_TYPE_PARAM);
-                            // Supply and exhaust air share one system value, and every other duct
-                            // system type gets the other.
-                            if (dconnectionType == DuctSystemType.SupplyAir || dconnectionType == DuctSystemType.ExhaustAir)
-                            {
-                                heightPara.Set(2);
-                            }
-                            else
-                            {
-                                heightPara.Set(1);
-                            }
+                            // The pipe connector keeps the pipe system type it was created with.
+                            heightPara.Set((int)pconnectionType);
                         }
                         else
                         {
@@ -496,6 +491,8 @@ namespace RevitPlugin
                 if (moduleList.Count == 0)
                 {
                     MessageBox.Show("No module selected to insert.");
+                    transaction.RollBack();
+                    m_Doc.Close(false);
                     return;
                 }
                 List<Tuple<Extrusion, connection>> ex = new List<Tuple<Extrusion, connection>>();
@@ -821,8 +818,9 @@ namespace RevitPlugin
 
         private void GridModule_SelectionChanged(object sender, EventArgs e)
         {
-            // Properties are re-read from the XML whenever the current row differs from curRow.
-            if (GridModule.CurrentRow.Index != curRow)
+            // Properties are re-read from the XML whenever the current row differs from curRow;
+            // while the grid is rebound there is no current row.
+            if (GridModule.CurrentRow != null && GridModule.CurrentRow.Index != curRow)
             {
                 GridProperties.DataSource = propertiesService.getProperties(Convert.ToString(comboBox1.SelectedValue), GridModule.CurrentRow.DataBoundItem as ModuleModel, false);
             }

@@ -75,6 +75,10 @@ namespace RevitPlugin
                 message = ex.ToString();
                 return Result.Failed;
             }
+            finally
+            {
+                transaction?.Dispose();
+            }
 
             // Reached only after the dialog returned something other than OK and the transaction
             // was rolled back.

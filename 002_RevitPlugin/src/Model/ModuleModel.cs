@@ -2,6 +2,7 @@ using RevitPlugin.Base;
 using RevitPlugin.Service;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace RevitPlugin.Model
@@ -68,7 +69,7 @@ namespace RevitPlugin.Model
                     // width both return that value.
                     attributeValue.Add(xmlArea.FirstOrDefault().ChildClasses.FirstOrDefault().Value);
                 }
-                return Convert.ToDouble(attributeValue.First()).MmToFoot();
+                return Convert.ToDouble(attributeValue.First(), CultureInfo.InvariantCulture).MmToFoot();
 
             }
         }
@@ -86,7 +87,7 @@ namespace RevitPlugin.Model
                 {
                     attributeValue.Add(xmlArea.FirstOrDefault().ChildClasses.FirstOrDefault().Value);
                 }
-                return Convert.ToDouble(attributeValue.First()).MmToFoot();
+                return Convert.ToDouble(attributeValue.First(), CultureInfo.InvariantCulture).MmToFoot();
             }
         }
 
@@ -100,7 +101,7 @@ namespace RevitPlugin.Model
                 var x = xmlDirectionalVector.FirstOrDefault().listXMLAttribute.Where(m => m.attributeName == "x").Select(m => m.attributeValue);
                 var y = xmlDirectionalVector.FirstOrDefault().listXMLAttribute.Where(m => m.attributeName == "y").Select(m => m.attributeValue);
                 var z = xmlDirectionalVector.FirstOrDefault().listXMLAttribute.Where(m => m.attributeName == "z").Select(m => m.attributeValue);
-                return new Autodesk.Revit.DB.XYZ(Convert.ToDouble(x.First()), Convert.ToDouble(y.First()), Convert.ToDouble(z.First()));
+                return new Autodesk.Revit.DB.XYZ(Convert.ToDouble(x.First(), CultureInfo.InvariantCulture), Convert.ToDouble(y.First(), CultureInfo.InvariantCulture), Convert.ToDouble(z.First(), CultureInfo.InvariantCulture));
             }
         }
 
@@ -112,7 +113,7 @@ namespace RevitPlugin.Model
                 var x = xmlRotation.FirstOrDefault().listXMLAttribute.Where(m => m.attributeName == "x").Select(m => m.attributeValue);
                 var y = xmlRotation.FirstOrDefault().listXMLAttribute.Where(m => m.attributeName == "y").Select(m => m.attributeValue);
                 var z = xmlRotation.FirstOrDefault().listXMLAttribute.Where(m => m.attributeName == "z").Select(m => m.attributeValue);
-                return new Autodesk.Revit.DB.XYZ(Convert.ToDouble(x.First()), Convert.ToDouble(y.First()), Convert.ToDouble(z.First()));
+                return new Autodesk.Revit.DB.XYZ(Convert.ToDouble(x.First(), CultureInfo.InvariantCulture), Convert.ToDouble(y.First(), CultureInfo.InvariantCulture), Convert.ToDouble(z.First(), CultureInfo.InvariantCulture));
             }
         }
 
@@ -125,7 +126,7 @@ namespace RevitPlugin.Model
                 var z = insertionPoint.FirstOrDefault().listXMLAttribute.Where(m => m.attributeName == "z").Select(m => m.attributeValue);
                 // Only the insertion point is converted from millimetres to feet, because it is a
                 // position, not a direction.
-                return new Autodesk.Revit.DB.XYZ(Convert.ToDouble(x.First()).MmToFoot(), Convert.ToDouble(y.First()).MmToFoot(), Convert.ToDouble(z.First()).MmToFoot());
+                return new Autodesk.Revit.DB.XYZ(Convert.ToDouble(x.First(), CultureInfo.InvariantCulture).MmToFoot(), Convert.ToDouble(y.First(), CultureInfo.InvariantCulture).MmToFoot(), Convert.ToDouble(z.First(), CultureInfo.InvariantCulture).MmToFoot());
             }
         }
 

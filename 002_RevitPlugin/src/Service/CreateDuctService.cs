@@ -37,7 +37,7 @@ namespace RevitPlugin.Service
                     Family f = family.Symbol.Family;
                     // The category is matched by its display name, so equipment in a differently
                     // named category is never treated as the source.
-                    if (f.FamilyCategory.Name == "Mechanical Equipment")
+                    if (f.FamilyCategory.Name == "Mechanical Equipment" && family.MEPModel?.ConnectorManager != null)
                     {
                         connectorSetIterator = family.MEPModel.ConnectorManager.Connectors.ForwardIterator();
                         while (connectorSetIterator.MoveNext())
@@ -46,11 +46,12 @@ namespace RevitPlugin.Service
                             // Only an outgoing supply-air connector qualifies; the break keeps the
                             // first one per instance, but a later equipment instance in the
                             // selection overwrites both connector1 and levelId.
-                            if (connectorIndex.Direction == FlowDirectionType.Out
+                            if (connectorIndex.Domain == Domain.DomainHvac
+                                && connectorIndex.Direction == FlowDirectionType.Out
                                 && connectorIndex.DuctSystemType == DuctSystemType.SupplyAir)
                             {
                                 connector1 = connectorIndex;
-                                levelId = f.LevelId;
+                                levelId = family.LevelId;
                                 break;
                             }
                         }
@@ -68,7 +69,7 @@ namespace RevitPlugin.Service
                 {
                     var family = e as FamilyInstance;
                     Family f = family.Symbol.Family;
-                    if (f.FamilyCategory.Name != "Mechanical Equipment")
+                    if (f.FamilyCategory.Name != "Mechanical Equipment" && family.MEPModel?.ConnectorManager != null)
                     {
                         connectorSetIterator = family.MEPModel.ConnectorManager.Connectors.ForwardIterator();
                         while (connectorSetIterator.MoveNext())
@@ -80,7 +81,7 @@ namespace RevitPlugin.Service
                                 Connector connectorIndex = connectorSetIterator.Current as Connector;
                                 // Tolerance of 0.001 internal units; X and Z may differ, so only Y
                                 // alignment is required.
-                                if (Math.Abs(connectorIndex.Origin.Y - connector1.Origin.Y) < 0.001)
+                                if (connectorIndex.Domain == Domain.DomainHvac && Math.Abs(connectorIndex.Origin.Y - connector1.Origin.Y) < 0.001)
                                 {
                                     connector2 = connectorIndex;
                                     break;

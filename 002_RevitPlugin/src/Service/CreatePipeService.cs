@@ -26,10 +26,10 @@ namespace RevitPlugin.Service
         public static Pipe CreatePipe(Document document, ElementId systemTypeId, ElementId levelId)
         {
 
-            // The as-cast yields null when the active view is not a plan, and GenLevel is then
-            // dereferenced on null.
+            // The as-cast yields null when the active view is not a plan, and the level is then
+            // null; it is not used below.
             ViewPlan activeView = document.ActiveView as ViewPlan;
-            Level level = activeView.GenLevel;
+            Level level = activeView?.GenLevel;
 
             FilteredElementCollector collector
               = new FilteredElementCollector(document);

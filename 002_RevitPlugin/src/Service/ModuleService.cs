@@ -28,8 +28,12 @@ namespace RevitPlugin.Service
         /// </summary>
         internal bool checkForXMLVersion(string xMLpath)
         {
-            // Null is passed as the second argument to readXML throughout this class.
-            var baseXML = xmlService.readXML(xmlService.getXElement(xMLpath), null);
+            // Null is passed as the second argument to readXML throughout this class. A file that
+            // is missing or cannot be parsed gives no element.
+            var xElement = xmlService.getXElement(xMLpath);
+            if (xElement == null)
+                return false;
+            var baseXML = xmlService.readXML(xElement, null);
 
             var versionInXML = xmlService.getXMLModelbyNodeName(baseXML, "revit-xml");
             if (versionInXML == null)
@@ -55,8 +59,9 @@ namespace RevitPlugin.Service
         /// </summary>
         internal List<ModuleModel> GetModuleList(string xMLpath)
         {
-            // xmlModelList is a field, so each call appends to what earlier calls added and
-            // modules from earlier files appear again in the result.
+            // xmlModelList is a field, so it is emptied first and modules from earlier files do not
+            // appear again in the result.
+            xmlModelList.Clear();
             var baseXML = xmlService.readXML(xmlService.getXElement(xMLpath), null);
 
             var getModules = xmlService.getXMLModelbyNodeName(baseXML, "module");

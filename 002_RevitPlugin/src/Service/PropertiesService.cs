@@ -150,13 +150,12 @@ namespace RevitPlugin.Service
             {
                 if (SelectedModuleModel.Module == xmlItem.listXMLAttribute.Find(m => m.attributeName == "refdxf").attributeValue)
                 {
-                    // Only the first "connection" under "connection-data" is examined; a module
-                    // lacking either node throws here.
-                    var connectionData = xmlItem.ChildClasses.Find(m => m.node == "connection-data").ChildClasses.Find(m => m.node == "connection");
+                    // The "connection" under "connection-data" with the connector's id is examined; a
+                    // module lacking "connection-data" throws here.
+                    var connectionData = xmlItem.ChildClasses.Find(m => m.node == "connection-data").ChildClasses.Find(m => m.node == "connection" && m.listXMLAttribute.Find(a => a.attributeName == "id")?.attributeValue == connectorId);
 
-                    // Non-matching connector ids move on to the next module rather than to another
-                    // connection.
-                    if (connectionData.listXMLAttribute.Find(m => m.attributeName == "id").attributeValue != connectorId) continue;
+                    // A module without a connection of that id moves on to the next module.
+                    if (connectionData?.listXMLAttribute.Find(m => m.attributeName == "id").attributeValue != connectorId) continue;
 
                     // ToList never yields null, so an empty parameter set gives an empty result
                     // rather than the log below.
@@ -219,7 +218,7 @@ namespace RevitPlugin.Service
                     {
                         // A module without a "pipe-connection-data" node throws here and, through
                         // the outer catch, stops the scan of later modules.
-                        var connectionData = xmlItem.ChildClasses.Find(m => m.node == "pipe-connection-data").ChildClasses.Find(m => m.node == "connection");
+                        var connectionData = xmlItem.ChildClasses.Find(m => m.node == "pipe-connection-data").ChildClasses.Find(m => m.node == "connection" && m.listXMLAttribute.Find(a => a.attributeName == "id")?.attributeValue == connectorId);
                         if (connectionData != null)
                         {
                             if (connectionData.listXMLAttribute.Find(m => m.attributeName == "id").attributeValue != connectorId) continue;

@@ -152,8 +152,11 @@ namespace RevitPlugin.Service
         internal string getFamilyName(string xMLPath)
         {
             // Takes the first "generalinfo" node and turns commas into spaces in its
-            // "air-handler-unit-term"; a missing node or attribute throws.
-            XMLModel xMLModel = readXML(getXElement(xMLPath));
+            // "air-handler-unit-term"; a missing node or attribute throws, and a file that is
+            // missing or cannot be parsed gives null after getXElement recorded the problem.
+            XElement xElement = getXElement(xMLPath);
+            if (xElement == null) return null;
+            XMLModel xMLModel = readXML(xElement);
             List<XMLModel> xMLmodels = getXMLModelbyNodeName(xMLModel, "generalinfo");
             string familyName = xMLmodels[0].listXMLAttribute.Find(m => m.attributeName == "air-handler-unit-term").attributeValue.Replace(",", " ");
             return familyName;

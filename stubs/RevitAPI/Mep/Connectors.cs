@@ -85,19 +85,25 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>A connector of a placed instance: its family's connector moved to the instance.
-    /// Supply air flows out of the equipment, return and exhaust air into it.</summary>
+    /// Supply (air or water) flows out of the equipment, return and exhaust into it. Only a
+    /// connector of the HVAC domain has a duct system type.</summary>
     public partial class Connector
     {
+        private readonly DuctSystemType ductSystemType;
+
         internal Connector(ConnectorElement element, XYZ location)
         {
             Origin = element.Origin + location;
-            DuctSystemType = element.DuctSystemType;
-            Direction = DuctSystemType == DuctSystemType.SupplyAir ? FlowDirectionType.Out
-                : DuctSystemType == DuctSystemType.ReturnAir || DuctSystemType == DuctSystemType.ExhaustAir ? FlowDirectionType.In : FlowDirectionType.Bidirectional;
+            Domain = element.domain;
+            ductSystemType = element.DuctSystemType;
+            string system = element.systemType ?? "";
+            Direction = system.StartsWith("Supply") ? FlowDirectionType.Out
+                : system.StartsWith("Return") || system == nameof(DuctSystemType.ExhaustAir) ? FlowDirectionType.In : FlowDirectionType.Bidirectional;
         }
 
         public XYZ Origin { get; }
-        public DuctSystemType DuctSystemType { get; }
+        public Domain Domain { get; }
+        public DuctSystemType DuctSystemType => Domain == Domain.DomainHvac ? ductSystemType : throw new InvalidOperationException("The connector is not of the HVAC domain.");
         public FlowDirectionType Direction { get; }
     }
 
@@ -128,7 +134,9 @@ namespace Autodesk.Revit.DB
         internal MEPModel(FamilyInstance instance)
         {
             XYZ location = instance.location ?? XYZ.Zero;
-            ConnectorManager = new ConnectorManager((instance.Symbol?.Family?.connectors ?? new List<ConnectorElement>()).Select(c => new Connector(c, location)));
+            List<ConnectorElement> connectors = instance.Symbol?.Family?.connectors ?? new List<ConnectorElement>();
+            // An instance of a family without connectors (a door, furniture) has no connector manager.
+            ConnectorManager = connectors.Count == 0 ? null : new ConnectorManager(connectors.Select(c => new Connector(c, location)));
         }
 
         public ConnectorManager ConnectorManager { get; }

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
+using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
 using Newtonsoft.Json.Linq;
 using RevitPlugin.Base;
@@ -48,6 +50,7 @@ namespace RevitPlugin.Tests.Mep
                 Assert.Equal(500 * Mm, Value(c[1], "CONNECTOR_WIDTH"), 6);
                 Assert.Equal(32 * Mm, Value(c[2], "CONNECTOR_DIAMETER"), 6);
                 Assert.Equal(2, Value(c[0], "RBS_DUCT_SYSTEM_TYPE_PARAM"));
+                Assert.Equal((int)PipeSystemType.SupplyHydronic, Value(c[2], "RBS_PIPING_SYSTEM_TYPE_PARAM"));
                 Assert.Equal(new[] { -1.0, 0, 0 }, c[0]["direction"].ToObject<double[]>());
                 Assert.Equal(new[] { 0.0, 0, 1 }, c[2]["direction"].ToObject<double[]>());
                 Assert.Equal(1200 * Mm, (double)c[2]["origin"][2], 6);
@@ -60,10 +63,44 @@ namespace RevitPlugin.Tests.Mep
             }
         }
 
+        [Fact]
+        public void Insert_takes_a_rectangular_pipe_connection()
+        {
+            using (var z = new ModuleZip())
+            {
+                string xml = ModuleZip.Xml().Replace(@"id=""3"" connectiontype=""c""", @"id=""3"" connectiontype=""r""").Replace("<size>32</size>", @"<size height=""40"" width=""40"" />");
+                var steps = ModuleZip.Browse(z.Zip(xml)).Append(ModuleZip.Click("button1", m => ModuleZip.Modules(m).Rows.Count > 0));
+                var (result, model) = z.RunCommand(steps.ToArray());
+
+                Assert.Equal(Result.Succeeded, result);
+                Assert.Single(new FilteredElementCollector(model).OfClass(typeof(Family)));
+            }
+        }
+
+        [Fact]
+        public void A_second_browse_lists_the_modules_of_the_new_file_once()
+        {
+            using (var z = new ModuleZip())
+            {
+                int rows = 0;
+                var cancel = ((Func<Form, bool>)(f => f is MainForm m && ModuleZip.Modules(m).Rows.Count > 0), (Action<Form>)(f =>
+                {
+                    rows = ModuleZip.Modules((MainForm)f).Rows.Count;
+                    ModuleZip.Field<Button>(f, "button2").PerformClick();
+                }));
+                var steps = ModuleZip.Browse(z.Zip(ModuleZip.Xml())).Concat(ModuleZip.Browse(z.Zip(ModuleZip.Xml()))).Append(cancel);
+                var (result, model) = z.RunCommand(steps.ToArray());
+
+                Assert.Equal(Result.Cancelled, result);
+                Assert.Equal(1, rows);
+            }
+        }
+
         [Theory]
         [InlineData(null, nameof(ILanguage.xMLFileNotFound))]
         [InlineData(@" version=""1.0""", nameof(ILanguage.xMLFileError))]
         [InlineData("", nameof(ILanguage.xMLFileError))]
+        [InlineData(@" version=""1.1"" <", nameof(ILanguage.xMLFileError))]
         public void Browse_reports_a_zip_without_xml_or_with_another_version(string versionAttribute, string text)
         {
             using (var z = new ModuleZip())
@@ -130,6 +167,59 @@ namespace RevitPlugin.Tests.Mep
             Assert.Equal(system, ConnectorsService.GetDuctSystemType(connection.connectorsType));
             Assert.Equal(height * Mm, connection.Height, 9);
             Assert.Equal(width * Mm, connection.width, 9);
+        }
+
+        [Fact]
+        public void Sizes_directions_and_points_with_a_decimal_point_read_alike_in_every_culture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
+            try
+            {
+                var node = new XMLService().readXML(System.Xml.Linq.XElement.Parse(@"<connection id=""1"" connectiontype=""r"" systemtype=""Inlet"">
+                    <sizeattributes><size height=""300.5"" width=""500.5"" /></sizeattributes>
+                    <directional-vector x=""0.5"" y=""0"" z=""1"" /><rotational-vector x=""0"" y=""0.5"" z=""1"" /><insertion-point x=""-600.5"" y=""0"" z=""400"" /></connection>"));
+                var connection = new connection(node);
+
+                Assert.Equal(300.5 * Mm, connection.Height, 9);
+                Assert.Equal(500.5 * Mm, connection.width, 9);
+                Assert.Equal(0.5, connection.directionalVector.X);
+                Assert.Equal(0.5, connection.rotationalVector.Y);
+                Assert.Equal(-600.5 * Mm, connection.insertionPointVector.X, 9);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Theory]
+        [InlineData(false, "2", "Pressure")]
+        [InlineData(true, "4", "Flow")]
+        public void Connection_properties_are_those_of_the_connection_asked_for(bool pipe, string id, string name)
+        {
+            using (var z = new ModuleZip())
+            {
+                string xml = z.WriteXml(ModuleZip.Xml()
+                    .Replace(@"<insertion-point x=""600"" y=""0"" z=""400"" />", @"<insertion-point x=""600"" y=""0"" z=""400"" /><parameter unit=""Pa"" parameter-name=""Pressure"">50</parameter>")
+                    .Replace("</pipe-connection-data>", @"<connection id=""4"" connectiontype=""c"" connectors=""p"" pipesystemtype=""ReturnHydronic""><sizeattributes><size>32</size></sizeattributes><parameter unit=""l/s"" parameter-name=""Flow"">0.2</parameter></connection></pipe-connection-data>"));
+                ModuleModel module = new ModuleService().GetModuleList(xml).Single();
+                var service = new PropertiesService();
+
+                var properties = pipe ? service.getPipeConnectionProperties(xml, module, id) : service.getConnectionProperties(xml, module, id);
+                Assert.Equal(new[] { name }, properties.Select(p => p.parameterName));
+            }
+        }
+
+        [Fact]
+        public void The_family_name_of_a_missing_file_is_none_and_its_error_is_recorded()
+        {
+            using (var z = new ModuleZip())
+            {
+                var xmlService = new XMLService();
+                Assert.Null(xmlService.getFamilyName(Path.Combine(z.Folder, "missing.xml")));
+                Assert.Equal("File not found", xmlService.getBrokenRulesMessagesWithEnter());
+            }
         }
 
         private static double Value(JToken element, string name) => (double)element["parameters"].Single(p => (string)p["name"] == name)["value"];
