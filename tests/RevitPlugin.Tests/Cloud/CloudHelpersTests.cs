@@ -118,55 +118,34 @@ namespace RevitPlugin.Tests.Cloud
             Assert.Equal(new[] { links + "/A.rvt", links + "/B.rvt" }, helper.GetValue().LinkFilePaths);
         }
 
-        [Fact]
-        public void ReloadingLinksCopiesThemIntoTheLinksFolderAndPointsThemThere()
+        [Theory]
+        [InlineData("Plan.dwg")]
+        [InlineData("Plan.DWG")]
+        [InlineData("Plan.dgn")]
+        public void ReloadingLinksCopiesThemIntoTheLinksFolderAndPointsThemThere(string cad)
         {
             string dir = Path.Combine(Path.GetTempPath(), "xref-" + Guid.NewGuid().ToString("N"));
             string elsewhere = Directory.CreateDirectory(Path.Combine(dir, "elsewhere")).FullName;
             string links = Directory.CreateDirectory(Path.Combine(dir, "Central", "Links")).FullName;
             File.WriteAllText(Path.Combine(elsewhere, "Site.rvt"), "{}");
-            File.WriteAllText(Path.Combine(elsewhere, "Plan.dwg"), "dwg");
+            File.WriteAllText(Path.Combine(elsewhere, cad), "dwg");
             string model = Path.Combine(dir, "Central", "Tower.rvt");
             File.WriteAllText(model, new JObject
             {
                 ["elements"] = new JArray(
                     new JObject { ["class"] = "View", ["id"] = 1, ["name"] = "Plan" },
                     new JObject { ["class"] = "RevitLinkType", ["id"] = 2, ["name"] = "Site.rvt", ["path"] = Path.Combine(elsewhere, "Site.rvt") },
-                    new JObject { ["class"] = "CADLinkType", ["id"] = 3, ["name"] = "Plan.dwg", ["path"] = Path.Combine(elsewhere, "Plan.dwg") })
+                    new JObject { ["class"] = "CADLinkType", ["id"] = 3, ["name"] = cad, ["path"] = Path.Combine(elsewhere, cad) })
             }.ToString());
             Document doc = new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(model);
 
             List<string> names = new XrefHelper(doc).ReloadLinks(links);
 
-            Assert.Equal(new[] { "Site.rvt", "Plan.dwg" }, names);
+            Assert.Equal(new[] { "Site.rvt", cad }, names);
             foreach (long id in new long[] { 2, 3 })
                 Assert.Equal(Path.Combine(links, names[(int)id - 2]), ModelPathUtils.ConvertModelPathToUserVisiblePath(doc.GetElement(new ElementId(id)).GetExternalFileReference().GetAbsolutePath()));
             Assert.Equal(PathType.Relative, ((RevitLinkType)doc.GetElement(new ElementId(2))).PathType);
-            Assert.Equal("dwg", File.ReadAllText(Path.Combine(links, "Plan.dwg")));
-            Directory.Delete(dir, true);
-        }
-
-        [Theory]
-        [InlineData("Plan.DWG")]
-        [InlineData("Plan.dgn")]
-        public void ACadLinkWithAnUpperCaseOrAnotherFormatsExtensionIsReloadedFromTheLinksFolder(string name)
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "xref-" + Guid.NewGuid().ToString("N"));
-            string elsewhere = Directory.CreateDirectory(Path.Combine(dir, "elsewhere")).FullName;
-            string links = Directory.CreateDirectory(Path.Combine(dir, "Central", "Links")).FullName;
-            File.WriteAllText(Path.Combine(elsewhere, name), "cad");
-            string model = Path.Combine(dir, "Central", "Tower.rvt");
-            File.WriteAllText(model, new JObject
-            {
-                ["elements"] = new JArray(
-                    new JObject { ["class"] = "View", ["id"] = 1, ["name"] = "Plan" },
-                    new JObject { ["class"] = "CADLinkType", ["id"] = 3, ["name"] = name, ["path"] = Path.Combine(elsewhere, name) })
-            }.ToString());
-            Document doc = new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(model);
-
-            Assert.Equal(new[] { name }, new XrefHelper(doc).ReloadLinks(links));
-
-            Assert.Contains(ExternalFileUtils.GetAllExternalFileReferences(doc), id => ModelPathUtils.ConvertModelPathToUserVisiblePath(doc.GetElement(id).GetExternalFileReference().GetAbsolutePath()) == Path.Combine(links, name));
+            Assert.Equal("dwg", File.ReadAllText(Path.Combine(links, cad)));
             Directory.Delete(dir, true);
         }
 
