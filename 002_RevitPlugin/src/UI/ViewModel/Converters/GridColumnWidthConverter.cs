@@ -4,7 +4,7 @@ using System.Windows.Data;
 
 namespace RevitPlugin.UI.ViewModel.Converters
 {
-    internal class GridCloumnWidthConverter : IValueConverter
+    internal class GridColumnWidthConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
