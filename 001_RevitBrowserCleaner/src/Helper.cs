@@ -17,7 +17,7 @@ namespace RevitBrowserCleaner
         /// another user's or a 64-bit process, yields an empty string so that process never
         /// matches.
         /// </summary>
-        internal static string GetRevitBrowserSubprocessVersion(Process process)
+        internal static string GetProcessMajorVersion(Process process)
         {
             try
             {
@@ -38,7 +38,7 @@ namespace RevitBrowserCleaner
         internal static bool IsRevitProcessExists(string revitVersion)
         {
             Process[] processes = Process.GetProcessesByName(RevitProcessName);
-            bool exists = processes.Any(x => GetRevitBrowserSubprocessVersion(x) == revitVersion);
+            bool exists = processes.Any(x => GetProcessMajorVersion(x) == revitVersion);
             foreach (Process process in processes) process.Dispose();
             return exists;
         }
@@ -46,7 +46,7 @@ namespace RevitBrowserCleaner
         internal static bool IsRevitBrowserSubprocessExists(string revitVersion)
         {
             Process[] processes = Process.GetProcessesByName(RevitBrowserSubprocessName);
-            bool exists = processes.Any(x => GetRevitBrowserSubprocessVersion(x) == revitVersion);
+            bool exists = processes.Any(x => GetProcessMajorVersion(x) == revitVersion);
             foreach (Process process in processes) process.Dispose();
             return exists;
         }
