@@ -10,7 +10,7 @@ namespace RevitBrowserCleaner
         private const string RevitProcessName = "Revit";
         private const string RevitBrowserSubprocessName = "RevitBrowserSubprocess";
 
-        internal static string GetFileMajorVersion(string fileName) => FileVersionInfo.GetVersionInfo(fileName)?.FileMajorPart.ToString();
+        internal static string GetFileMajorVersion(string fileName) => FileVersionInfo.GetVersionInfo(fileName).FileMajorPart.ToString();
 
         /// <summary>
         /// Reads the version from the process executable; any failure, such as access denied on
@@ -73,7 +73,7 @@ namespace RevitBrowserCleaner
                 if(Directory.Exists(path))
                     Directory.Delete(path, true);
             }
-            catch (Exception e) { return "Exception: " + e?.Message; }
+            catch (Exception e) { return "Exception: " + e.Message; }
             return null;
         }
 
@@ -82,6 +82,6 @@ namespace RevitBrowserCleaner
         /// empty string, which the caller rejects.
         /// </summary>
         internal static string GetRevitVersionFromCommandLine() 
-            => Environment.GetCommandLineArgs().Where(x => x.StartsWith("revitVersion=", StringComparison.OrdinalIgnoreCase)).FirstOrDefault()?.Split('=')?[1];
+            => Environment.GetCommandLineArgs().Where(x => x.StartsWith("revitVersion=", StringComparison.OrdinalIgnoreCase)).FirstOrDefault()?.Split('=')[1];
     }
 }

@@ -66,7 +66,7 @@ namespace RevitBrowserCleaner
         {
             try
             {
-                Console.WriteLine("RevitBrowserCleaner v" + Assembly.GetExecutingAssembly().GetName().Version?.ToString());
+                Console.WriteLine("RevitBrowserCleaner v" + Assembly.GetExecutingAssembly().GetName().Version);
 
                 // A zero timeout makes a second instance report and exit instead of blocking.
                 if(mutex.WaitOne(TimeSpan.Zero, true)) 
@@ -74,7 +74,7 @@ namespace RevitBrowserCleaner
                 else
                     Console.WriteLine("Another instance is already running.");
             }
-            catch(Exception e) { Console.WriteLine("Exception: " + e?.Message); }
+            catch(Exception e) { Console.WriteLine("Exception: " + e.Message); }
         }
     }
 }
