@@ -592,12 +592,12 @@ namespace RevitPlugin.Revit
         {
             try
             {
-                string centarlName = Path.GetFileNameWithoutExtension(centralPath);
-                string localDir = Path.Combine(RevitHelper.GetUserPath(), centarlName);
+                string centralName = Path.GetFileNameWithoutExtension(centralPath);
+                string localDir = Path.Combine(RevitHelper.GetUserPath(), centralName);
                 string centralDir = Path.GetDirectoryName(centralPath);
                 // Example: central "C:\P\Model.rvt" with user "jdoe" gives "<user
                 // path>\Model\Model_jdoe.rvt".
-                string localPath = Path.Combine(localDir, centarlName + "_" + Utilis.Instance.userName + ".rvt");
+                string localPath = Path.Combine(localDir, centralName + "_" + Utilis.Instance.userName + ".rvt");
 
                 ModelPath centralModelPath = ModelPathUtils.ConvertUserVisiblePathToModelPath(centralPath);
                 ModelPath localModelPath = ModelPathUtils.ConvertUserVisiblePathToModelPath(localPath);
@@ -785,7 +785,7 @@ namespace RevitPlugin.Revit
                         Utilis.Instance.transactionCommitted = false;
                         Utilis.Instance.familyLoaded = false;
                         Utilis.Instance.familyLoading = false;
-                        SaveRecedueDatFiles(doc);
+                        SaveResidueDatFiles(doc);
                         e.OverrideResult(1);
                     }
                     if (id.Equals("TaskDialog_No_New_Changes"))
@@ -943,8 +943,8 @@ namespace RevitPlugin.Revit
                     TransactWithCentralOptions transactOptions = new TransactWithCentralOptions();
 
                     RelinquishedItems reqs = WorksharingUtils.RelinquishOwnership(doc, options, transactOptions);
-                    ICollection<ElementId> relelemntsinfo = reqs.GetRelinquishedElements();
-                    ICollection<WorksetId> relstinfo = reqs.GetRelinquishedWorksets();
+                    ICollection<ElementId> relinquishedElements = reqs.GetRelinquishedElements();
+                    ICollection<WorksetId> relinquishedWorksets = reqs.GetRelinquishedWorksets();
 
                     logManager.UploadDownloadSuccessEntry("WorksetRiskIdling posting workset");
                     uiApp.PostCommand(RevitCommandId.LookupPostableCommandId(PostableCommand.Workset));
@@ -1191,7 +1191,7 @@ namespace RevitPlugin.Revit
                     if (e.Status == RevitAPIEventStatus.Succeeded)
                     {
                         Utilis.Instance.familyLoaded = true;
-                        SaveRecedueDatFiles(doc);
+                        SaveResidueDatFiles(doc);
                     }
                     else if (Utilis.Instance.familyLoading)
                     {
@@ -1209,7 +1209,7 @@ namespace RevitPlugin.Revit
         /// Pushes change data without unlocking. The upload is tried up to 11 times: the check c
         /// &gt; 10 runs after each attempt.
         /// </summary>
-        void SaveRecedueDatFiles(Document doc)
+        void SaveResidueDatFiles(Document doc)
         {
             try
             {
@@ -2285,12 +2285,12 @@ namespace RevitPlugin.Revit
                         TransactWithCentralOptions transactOptions = new TransactWithCentralOptions();
 
                         RelinquishedItems reqs = WorksharingUtils.RelinquishOwnership(doc, options, transactOptions);
-                        ICollection<ElementId> relelemntsinfo = reqs.GetRelinquishedElements();
-                        ICollection<WorksetId> relstinfo = reqs.GetRelinquishedWorksets();
+                        ICollection<ElementId> relinquishedElements = reqs.GetRelinquishedElements();
+                        ICollection<WorksetId> relinquishedWorksets = reqs.GetRelinquishedWorksets();
 
 
-                        logManager.WriteMessage("Elements relinquished  " + relelemntsinfo);
-                        logManager.WriteMessage("Workset relinquished  " + relstinfo);
+                        logManager.WriteMessage("Elements relinquished  " + relinquishedElements);
+                        logManager.WriteMessage("Workset relinquished  " + relinquishedWorksets);
                         if (revitHelper.DatFilesUpload(doc.PathName))
                         {
                             // Locks are released only after the change data uploads.
