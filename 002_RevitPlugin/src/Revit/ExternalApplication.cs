@@ -1010,18 +1010,18 @@ namespace RevitPlugin.Revit
 
                 if (doc != null)
                 {
-                    FailuresAccessor lstFailuresMsgs = e.GetFailuresAccessor();
+                    FailuresAccessor failuresAccessor = e.GetFailuresAccessor();
 
                     // These calls' results are discarded.
-                    lstFailuresMsgs.CanCommitPendingTransaction();
+                    failuresAccessor.CanCommitPendingTransaction();
 
-                    lstFailuresMsgs.CanRollBackPendingTransaction();
+                    failuresAccessor.CanRollBackPendingTransaction();
 
-                    lstFailuresMsgs.GetTransactionName();
+                    failuresAccessor.GetTransactionName();
 
                     List<FailureMessageAccessor> lstFMA = new List<FailureMessageAccessor>();
                     // Error messages
-                    foreach (FailureMessageAccessor fma in lstFailuresMsgs.GetFailureMessages())
+                    foreach (FailureMessageAccessor fma in failuresAccessor.GetFailureMessages())
                     {
                         // A permission failure restores the temporary central backup and sets
                         // permissionFailure. DocumentChanged2 then reacts to the rollback that
@@ -1069,7 +1069,7 @@ namespace RevitPlugin.Revit
                     RevitHelper revitHelper = new RevitHelper();
                     LocalDate localDate = new LocalDate();
                     bool lockedworkshared = false;
-                    bool lockedcentralInfo = false;
+                    bool downloaded = false;
                     int c_worksharing = 0;
                     string lockedByWorkshared = "";
 
@@ -1130,11 +1130,11 @@ namespace RevitPlugin.Revit
                         // Up to 10 download attempts. After 10 failures the lock is released and the
                         // load is cancelled, as when the lock cannot be had.
                         int c_download = 0;
-                        while (!lockedcentralInfo)
+                        while (!downloaded)
                         {
                             if (revitHelper.DownloadDatFiles(doc.PathName))
                             {
-                                lockedcentralInfo = true;
+                                downloaded = true;
                                 LogManager.Instance.UploadDownloadSuccessEntry("FamilyLoading Dat Files Download Successfull");
                                 continue;
                             }
@@ -1639,23 +1639,23 @@ namespace RevitPlugin.Revit
                 BasicLocalPaths basicLocalPaths = BasicLocalPaths.Extract(doc.PathName);
                 BasicCloudPaths basicCloudPaths = BasicCloudPaths.Extract(doc.PathName);
 
-                bool uploaded = false;
+                bool downloaded = false;
                 bool unlocked = false;
 
                 int c = 0;
                 int c_unlock = 0;
 
-                while (!uploaded)
+                while (!downloaded)
                 {
                     c++;
-                    uploaded = revitHelper.DownloadDatFiles(doc.PathName);
+                    downloaded = revitHelper.DownloadDatFiles(doc.PathName);
 
                     if (c > 10)
                         break;
                     continue;
                 }
 
-                if (uploaded)
+                if (downloaded)
                 {
                     uiApp.Idling += new EventHandler<IdlingEventArgs>(Idling_OpenWorksetToRestore);
                     logManager.WriteMessage("UploadAndUnlock : Uploaded");
@@ -1771,7 +1771,7 @@ namespace RevitPlugin.Revit
                     BasicLocalPaths basicLocalPaths = BasicLocalPaths.Extract(doc.PathName);
                     BasicCloudPaths basicCloudPaths = BasicCloudPaths.Extract(doc.PathName);
                     ICollection<ElementId> checkOut;
-                    bool checkouted = false;
+                    bool checkoutBlocked = false;
                     checkOut = new List<ElementId>();
                     // Elements deleted since they were recorded are skipped, because GetElement
                     // returns null for them.
@@ -1787,17 +1787,17 @@ namespace RevitPlugin.Revit
                     foreach (var item in checkOut)
                     {
                         string owner = WorksharingUtils.GetWorksharingTooltipInfo(doc, item).Owner;
-                        WorksetId worksetId_1 = doc.GetWorksetId(item);
-                        Workset workset_1 = doc.GetWorksetTable().GetWorkset(worksetId_1);
+                        WorksetId worksetId = doc.GetWorksetId(item);
+                        Workset workset = doc.GetWorksetTable().GetWorkset(worksetId);
                         // An empty owner means no one has borrowed the element.
                         if (owner != "" && owner != Utilis.Instance.userName)
                         {
                             TaskDialog.Show("Revit", "Can't edit the element until " + owner + " resaves the element to central and relinquishes it and you Reload Latest.");
-                            checkouted = true;
+                            checkoutBlocked = true;
                             break;
                         }
                     }
-                    if (!checkouted)
+                    if (!checkoutBlocked)
                     {
                         try
                         {
@@ -1816,10 +1816,10 @@ namespace RevitPlugin.Revit
                         catch (Exception ex)
                         {
                             logManager.AddExceptionInLog(ex);
-                            checkouted = true;
+                            checkoutBlocked = true;
                         }
                     }
-                    if (checkouted)
+                    if (checkoutBlocked)
                     {
                         UploadAndUnlock(doc);
                     }
@@ -1905,7 +1905,7 @@ namespace RevitPlugin.Revit
                     RevitHelper revitHelper = new RevitHelper();
                     LocalDate localDate = new LocalDate();
 
-                    bool uploaded = false;
+                    bool centralCurrent = false;
 
                     string lockedBy = "";
 
@@ -1940,13 +1940,13 @@ namespace RevitPlugin.Revit
                         Utilis.Instance.isSynchronizing = true;
 
                         // The central is downloaded only when the server copy changed since the
-                        // recorded download. uploaded means "the local central is current".
+                        // recorded download. centralCurrent means "the local central is current".
                         if (!lockUnlock.LastModified(downloadInfo.ServerPath).Equals(downloadInfo.LastModified))
                         {
 
 
                             if (egnyteHelper.DownloadFiles(downloadInfo.FileName, downloadInfo.ServerPath))
-                                uploaded = true;
+                                centralCurrent = true;
                             else
                             {
                                 e.Cancel();
@@ -1958,9 +1958,9 @@ namespace RevitPlugin.Revit
                             }
                         }
                         else
-                            uploaded = true;
+                            centralCurrent = true;
 
-                        if (uploaded)
+                        if (centralCurrent)
                         {
                             bool datalock = false;
 
