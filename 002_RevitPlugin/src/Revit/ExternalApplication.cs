@@ -107,7 +107,7 @@ namespace RevitPlugin.Revit
                 // zone. FindSystemTimeZoneById throws when that zone id is not installed, and the
                 // outer catch would then skip the rest of startup.
                 DateTime lastBuild = TimeZoneInfo.ConvertTimeFromUtc(System.IO.File.GetLastWriteTimeUtc(Assembly.GetExecutingAssembly().Location), TimeZoneInfo.FindSystemTimeZoneById("India Standard Time"));
-                logManager.UploadDownloadSuccessEntry($"Assembly Version ({lastBuild.ToString()})");
+                logManager.UploadDownloadSuccessEntry($"Assembly Version ({lastBuild})");
 
                 c_app = application.ControlledApplication;
                 versionName = c_app.VersionName;
@@ -544,7 +544,7 @@ namespace RevitPlugin.Revit
                 if (doc != null && old != null)
                     if (doc.PathName != old.PathName)
                         doc = old;
-                bool bol = Utilis.Instance.IsEgnyteEnabled(doc);
+                Utilis.Instance.IsEgnyteEnabled(doc);
             }
             catch (Exception ex)
             {
