@@ -228,7 +228,7 @@ namespace RevitPlugin.Revit.ApplicationHelper
                 EgnyteHelper egnyteHelper = new EgnyteHelper();
                 RevitHelper revitHelper = new RevitHelper();
                 bool uploaded = false;
-                int var = 0;
+                int attempts = 0;
                 // Uploading is skipped entirely when offline, so the lock stays held and the
                 // updating flags stay set until a later save succeeds.
                 if (!NetworkHelper.TestInternet())
@@ -242,10 +242,10 @@ namespace RevitPlugin.Revit.ApplicationHelper
                 }
                 while (!uploaded)
                 {
-                    var++;
+                    attempts++;
                     // As with downloads, the check comes before the call, so at most nine uploads
                     // are tried.
-                    if (var >= 10) { break; }
+                    if (attempts >= 10) { break; }
                     uploaded = revitHelper.DatFilesUpload(doc.PathName);
                 }
 
@@ -397,7 +397,7 @@ namespace RevitPlugin.Revit.ApplicationHelper
                 EgnyteHelper egnyteHelper = new EgnyteHelper();
                 RevitHelper revitHelper = new RevitHelper();
                 bool uploaded = false;
-                int var = 0;
+                int attempts = 0;
                 if (!NetworkHelper.TestInternet())
                 {
                     TaskDialog opentask = new TaskDialog(StringResources.saveRequests);
@@ -409,8 +409,8 @@ namespace RevitPlugin.Revit.ApplicationHelper
                 }
                 while (!uploaded)
                 {
-                    var++;
-                    if (var >= 10) { break; }
+                    attempts++;
+                    if (attempts >= 10) { break; }
                     uploaded = revitHelper.DatFilesUpload(doc.PathName);
                 }
 
@@ -449,8 +449,8 @@ namespace RevitPlugin.Revit.ApplicationHelper
         public static FailureDefinitionId _failureId = null;
         static AddInId _appId;
         public static UpdaterId _updaterId;
-        FailureDefinitionId _failureId2;
-        FailureDefinitionId _failureId3;
+        FailureDefinitionId _noInternetFailureId;
+        FailureDefinitionId _centralBusyFailureId;
         FailureDefinitionId _failureId4;
         FailureDefinitionId _failureId5;
         LogManager log = LogManager.Instance;
@@ -466,11 +466,11 @@ namespace RevitPlugin.Revit.ApplicationHelper
             // should not run more than once.
             FailureDefinition.CreateFailureDefinition(_failureId, FailureSeverity.Error, StringResources.loginFD);
 
-            _failureId2 = new FailureDefinitionId(new Guid("0C91CDAA-C348-4174-84CE-8DE90DC0D747"));
-            FailureDefinition.CreateFailureDefinition(_failureId2, FailureSeverity.Error, StringResources.noIntFD);
+            _noInternetFailureId = new FailureDefinitionId(new Guid("0C91CDAA-C348-4174-84CE-8DE90DC0D747"));
+            FailureDefinition.CreateFailureDefinition(_noInternetFailureId, FailureSeverity.Error, StringResources.noIntFD);
 
-            _failureId3 = new FailureDefinitionId(new Guid("676D54B0-6D91-4106-87DB-9BD56ADFE272"));
-            FailureDefinition.CreateFailureDefinition(_failureId3, FailureSeverity.Error, StringResources.cntrlBusyFD);
+            _centralBusyFailureId = new FailureDefinitionId(new Guid("676D54B0-6D91-4106-87DB-9BD56ADFE272"));
+            FailureDefinition.CreateFailureDefinition(_centralBusyFailureId, FailureSeverity.Error, StringResources.cntrlBusyFD);
 
             _failureId4 = new FailureDefinitionId(new Guid("8CE8052C-B8F7-4AFD-B6C2-09361E9F078B"));
             FailureDefinition.CreateFailureDefinition(_failureId4, FailureSeverity.Error, StringResources.errorNtHndld);
@@ -509,7 +509,7 @@ namespace RevitPlugin.Revit.ApplicationHelper
                 if (Utilis.Instance.IsEgnyteEnabled(data.GetDocument()) && !Utilis.Instance.updatingWorksets && !Utilis.Instance.editingRequests && !Utilis.Instance.isCentralLocked && !Utilis.Instance.familyLoading && !Utilis.Instance.familyLoaded)
                 {
                     bool executing = Utilis.Instance.executing;
-                    LogManager.Instance.WriteMessage("Updater  Executing   " + Utilis.Instance.executing.ToString());
+                    LogManager.Instance.WriteMessage("Updater  Executing   " + Utilis.Instance.executing);
                     if (!Utilis.Instance.isSynchronizing)
                     {
                         // The executing flag keeps repeated updater calls from locking again once
@@ -542,7 +542,7 @@ namespace RevitPlugin.Revit.ApplicationHelper
                                     bool locked = false;
                                     bool download = false;
                                     LocalDate localDate = new LocalDate();
-                                    int attemps = 0;
+                                    int attempts = 0;
                                     string owner = "";
                                     BasicCloudPaths basicCloudPaths = BasicCloudPaths.Extract(doc.PathName);
                                     BasicLocalPaths basicLocalPaths = BasicLocalPaths.Extract(doc.PathName);
@@ -595,11 +595,11 @@ namespace RevitPlugin.Revit.ApplicationHelper
                                         foreach (ElementId eleID in modifiedElements)
                                         {
                                             WorksharingTooltipInfo worksetInfo = WorksharingUtils.GetWorksharingTooltipInfo(doc, eleID);
-                                            String owner1 = worksetInfo.Owner;
+                                            String elementOwner = worksetInfo.Owner;
                                             WorksetId ws = doc.GetWorksetId(eleID);
                                             if (doc.GetWorksetTable().GetWorkset(ws).Kind == WorksetKind.UserWorkset)
                                                 worksetCounter++;
-                                            if (!owner1.Equals(""))
+                                            if (!elementOwner.Equals(""))
                                                 ownerCounter++;
                                         }
                                         Utilis.Instance.deltaError = 1;
@@ -621,23 +621,23 @@ namespace RevitPlugin.Revit.ApplicationHelper
                                             if (lockStatus.Equals("Locked"))
                                             {
 
-                                                attemps++;
-                                                log.UploadDownloadSuccessEntry("On Updater lockstatus found locked\t:\t" + attemps);
-                                                if (attemps >= 10)
+                                                attempts++;
+                                                log.UploadDownloadSuccessEntry("On Updater lockstatus found locked\t:\t" + attempts);
+                                                if (attempts >= 10)
                                                 {
-                                                    log.UploadDownloadSuccessEntry("On Updater locking attempt expired\t:\t" + attemps);
+                                                    log.UploadDownloadSuccessEntry("On Updater locking attempt expired\t:\t" + attempts);
                                                     Utilis.Instance.executing = false;
                                                     Utilis.Instance.deltaError = 0;
                                                     new RevertChanges().TempRestore(basicLocalPaths.CentralFilePath);
                                                     foreach (ElementId eleId in data.GetModifiedElementIds())
                                                     {
-                                                        FailureMessage fMessage = new FailureMessage(_failureId3);
+                                                        FailureMessage fMessage = new FailureMessage(_centralBusyFailureId);
                                                         fMessage.SetFailingElement(eleId);
                                                         doc.PostFailure(fMessage);
                                                     }
                                                     foreach (ElementId eleId in data.GetDeletedElementIds())
                                                     {
-                                                        FailureMessage fMessage = new FailureMessage(_failureId3);
+                                                        FailureMessage fMessage = new FailureMessage(_centralBusyFailureId);
                                                         fMessage.SetFailingElement(eleId);
                                                         doc.PostFailure(fMessage);
                                                     }
@@ -696,13 +696,13 @@ namespace RevitPlugin.Revit.ApplicationHelper
                                                     new RevertChanges().TempRestore(basicLocalPaths.CentralFilePath);
                                                     foreach (ElementId eleId in data.GetModifiedElementIds())
                                                     {
-                                                        FailureMessage fMessage = new FailureMessage(_failureId2);
+                                                        FailureMessage fMessage = new FailureMessage(_noInternetFailureId);
                                                         fMessage.SetFailingElement(eleId);
                                                         doc.PostFailure(fMessage);
                                                     }
                                                     foreach (ElementId eleId in data.GetDeletedElementIds())
                                                     {
-                                                        FailureMessage fMessage = new FailureMessage(_failureId2);
+                                                        FailureMessage fMessage = new FailureMessage(_noInternetFailureId);
                                                         fMessage.SetFailingElement(eleId);
                                                         doc.PostFailure(fMessage);
                                                     }
@@ -742,13 +742,13 @@ namespace RevitPlugin.Revit.ApplicationHelper
                                                     new RevertChanges().TempRestore(basicLocalPaths.CentralFilePath);
                                                     foreach (ElementId eleId in data.GetModifiedElementIds())
                                                     {
-                                                        FailureMessage fMessage = new FailureMessage(_failureId2);
+                                                        FailureMessage fMessage = new FailureMessage(_noInternetFailureId);
                                                         fMessage.SetFailingElement(eleId);
                                                         doc.PostFailure(fMessage);
                                                     }
                                                     foreach (ElementId eleId in data.GetDeletedElementIds())
                                                     {
-                                                        FailureMessage fMessage = new FailureMessage(_failureId2);
+                                                        FailureMessage fMessage = new FailureMessage(_noInternetFailureId);
                                                         fMessage.SetFailingElement(eleId);
                                                         doc.PostFailure(fMessage);
                                                     }
