@@ -3,7 +3,7 @@ using Autodesk.Revit.UI;
 
 namespace RevitPlugin.Revit.ApplicationHelper {
   public class Availability : IExternalCommandAvailability {
-    public bool IsCommandAvailable(UIApplication a, CategorySet b) {
+    public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories) {
       return true;
     }
   }
@@ -13,9 +13,9 @@ namespace RevitPlugin.Revit.ApplicationHelper {
   /// non-workshared document.
   /// </summary>
   public class BackupRestoreAvailability : IExternalCommandAvailability {
-    public bool IsCommandAvailable(UIApplication a, CategorySet b) {
-      if (a.ActiveUIDocument == null) return true;
-      if (a.ActiveUIDocument.Document.IsWorkshared) return true;
+    public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories) {
+      if (applicationData.ActiveUIDocument == null) return true;
+      if (applicationData.ActiveUIDocument.Document.IsWorkshared) return true;
       return false;
     }
   }

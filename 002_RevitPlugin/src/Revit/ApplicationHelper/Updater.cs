@@ -10,7 +10,7 @@ namespace RevitPlugin.Revit.ApplicationHelper
 {
     public class LogOutButtonAvailability : IExternalCommandAvailability
     {
-        public bool IsCommandAvailable(Autodesk.Revit.UI.UIApplication a, CategorySet b)
+        public bool IsCommandAvailable(Autodesk.Revit.UI.UIApplication applicationData, CategorySet selectedCategories)
         {
             if (RegistryHelper.Instance.GetToken() != "")
             {
@@ -24,9 +24,9 @@ namespace RevitPlugin.Revit.ApplicationHelper
     }
     public class LockButtonAvailability : IExternalCommandAvailability
     {
-        public bool IsCommandAvailable(Autodesk.Revit.UI.UIApplication a, CategorySet b)
+        public bool IsCommandAvailable(Autodesk.Revit.UI.UIApplication applicationData, CategorySet selectedCategories)
         {
-            if (a.ActiveUIDocument != null && Utilis.Instance.IsEgnyteEnabled(a.ActiveUIDocument.Document))
+            if (applicationData.ActiveUIDocument != null && Utilis.Instance.IsEgnyteEnabled(applicationData.ActiveUIDocument.Document))
             {
                 return true;
             }
@@ -39,9 +39,9 @@ namespace RevitPlugin.Revit.ApplicationHelper
 
     public class AvailableNoDocument : IExternalCommandAvailability
     {
-        public bool IsCommandAvailable(UIApplication a, CategorySet b)
+        public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories)
         {
-            if (a.ActiveUIDocument == null)
+            if (applicationData.ActiveUIDocument == null)
             {
                 return true;
             }
