@@ -107,7 +107,7 @@ namespace RevitPlugin.Revit
                 // zone. FindSystemTimeZoneById throws when that zone id is not installed, and the
                 // outer catch would then skip the rest of startup.
                 DateTime lastBuild = TimeZoneInfo.ConvertTimeFromUtc(System.IO.File.GetLastWriteTimeUtc(Assembly.GetExecutingAssembly().Location), TimeZoneInfo.FindSystemTimeZoneById("India Standard Time"));
-                logManager.UploadDownloadSuccessEntry($"Assembly Version ({lastBuild.ToString()})");
+                logManager.UploadDownloadSuccessEntry($"Assembly Version ({lastBuild})");
 
                 c_app = application.ControlledApplication;
                 versionName = c_app.VersionName;
@@ -544,7 +544,7 @@ namespace RevitPlugin.Revit
                 if (doc != null && old != null)
                     if (doc.PathName != old.PathName)
                         doc = old;
-                bool bol = Utilis.Instance.IsEgnyteEnabled(doc);
+                Utilis.Instance.IsEgnyteEnabled(doc);
             }
             catch (Exception ex)
             {
@@ -592,12 +592,12 @@ namespace RevitPlugin.Revit
         {
             try
             {
-                string centarlName = Path.GetFileNameWithoutExtension(centralPath);
-                string localDir = Path.Combine(RevitHelper.GetUserPath(), centarlName);
+                string centralName = Path.GetFileNameWithoutExtension(centralPath);
+                string localDir = Path.Combine(RevitHelper.GetUserPath(), centralName);
                 string centralDir = Path.GetDirectoryName(centralPath);
                 // Example: central "C:\P\Model.rvt" with user "jdoe" gives "<user
                 // path>\Model\Model_jdoe.rvt".
-                string localPath = Path.Combine(localDir, centarlName + "_" + Utilis.Instance.userName + ".rvt");
+                string localPath = Path.Combine(localDir, centralName + "_" + Utilis.Instance.userName + ".rvt");
 
                 ModelPath centralModelPath = ModelPathUtils.ConvertUserVisiblePathToModelPath(centralPath);
                 ModelPath localModelPath = ModelPathUtils.ConvertUserVisiblePathToModelPath(localPath);
@@ -785,7 +785,7 @@ namespace RevitPlugin.Revit
                         Utilis.Instance.transactionCommitted = false;
                         Utilis.Instance.familyLoaded = false;
                         Utilis.Instance.familyLoading = false;
-                        SaveRecedueDatFiles(doc);
+                        SaveResidueDatFiles(doc);
                         e.OverrideResult(1);
                     }
                     if (id.Equals("TaskDialog_No_New_Changes"))
@@ -943,8 +943,8 @@ namespace RevitPlugin.Revit
                     TransactWithCentralOptions transactOptions = new TransactWithCentralOptions();
 
                     RelinquishedItems reqs = WorksharingUtils.RelinquishOwnership(doc, options, transactOptions);
-                    ICollection<ElementId> relelemntsinfo = reqs.GetRelinquishedElements();
-                    ICollection<WorksetId> relstinfo = reqs.GetRelinquishedWorksets();
+                    ICollection<ElementId> relinquishedElements = reqs.GetRelinquishedElements();
+                    ICollection<WorksetId> relinquishedWorksets = reqs.GetRelinquishedWorksets();
 
                     logManager.UploadDownloadSuccessEntry("WorksetRiskIdling posting workset");
                     uiApp.PostCommand(RevitCommandId.LookupPostableCommandId(PostableCommand.Workset));
@@ -1010,18 +1010,18 @@ namespace RevitPlugin.Revit
 
                 if (doc != null)
                 {
-                    FailuresAccessor lstFailuresMsgs = e.GetFailuresAccessor();
+                    FailuresAccessor failuresAccessor = e.GetFailuresAccessor();
 
                     // These calls' results are discarded.
-                    lstFailuresMsgs.CanCommitPendingTransaction();
+                    failuresAccessor.CanCommitPendingTransaction();
 
-                    lstFailuresMsgs.CanRollBackPendingTransaction();
+                    failuresAccessor.CanRollBackPendingTransaction();
 
-                    lstFailuresMsgs.GetTransactionName();
+                    failuresAccessor.GetTransactionName();
 
                     List<FailureMessageAccessor> lstFMA = new List<FailureMessageAccessor>();
                     // Error messages
-                    foreach (FailureMessageAccessor fma in lstFailuresMsgs.GetFailureMessages())
+                    foreach (FailureMessageAccessor fma in failuresAccessor.GetFailureMessages())
                     {
                         // A permission failure restores the temporary central backup and sets
                         // permissionFailure. DocumentChanged2 then reacts to the rollback that
@@ -1069,7 +1069,7 @@ namespace RevitPlugin.Revit
                     RevitHelper revitHelper = new RevitHelper();
                     LocalDate localDate = new LocalDate();
                     bool lockedworkshared = false;
-                    bool lockedcentralInfo = false;
+                    bool downloaded = false;
                     int c_worksharing = 0;
                     string lockedByWorkshared = "";
 
@@ -1130,11 +1130,11 @@ namespace RevitPlugin.Revit
                         // Up to 10 download attempts. After 10 failures the lock is released and the
                         // load is cancelled, as when the lock cannot be had.
                         int c_download = 0;
-                        while (!lockedcentralInfo)
+                        while (!downloaded)
                         {
                             if (revitHelper.DownloadDatFiles(doc.PathName))
                             {
-                                lockedcentralInfo = true;
+                                downloaded = true;
                                 LogManager.Instance.UploadDownloadSuccessEntry("FamilyLoading Dat Files Download Successfull");
                                 continue;
                             }
@@ -1191,7 +1191,7 @@ namespace RevitPlugin.Revit
                     if (e.Status == RevitAPIEventStatus.Succeeded)
                     {
                         Utilis.Instance.familyLoaded = true;
-                        SaveRecedueDatFiles(doc);
+                        SaveResidueDatFiles(doc);
                     }
                     else if (Utilis.Instance.familyLoading)
                     {
@@ -1209,7 +1209,7 @@ namespace RevitPlugin.Revit
         /// Pushes change data without unlocking. The upload is tried up to 11 times: the check c
         /// &gt; 10 runs after each attempt.
         /// </summary>
-        void SaveRecedueDatFiles(Document doc)
+        void SaveResidueDatFiles(Document doc)
         {
             try
             {
@@ -1639,23 +1639,23 @@ namespace RevitPlugin.Revit
                 BasicLocalPaths basicLocalPaths = BasicLocalPaths.Extract(doc.PathName);
                 BasicCloudPaths basicCloudPaths = BasicCloudPaths.Extract(doc.PathName);
 
-                bool uploaded = false;
+                bool downloaded = false;
                 bool unlocked = false;
 
                 int c = 0;
                 int c_unlock = 0;
 
-                while (!uploaded)
+                while (!downloaded)
                 {
                     c++;
-                    uploaded = revitHelper.DownloadDatFiles(doc.PathName);
+                    downloaded = revitHelper.DownloadDatFiles(doc.PathName);
 
                     if (c > 10)
                         break;
                     continue;
                 }
 
-                if (uploaded)
+                if (downloaded)
                 {
                     uiApp.Idling += new EventHandler<IdlingEventArgs>(Idling_OpenWorksetToRestore);
                     logManager.WriteMessage("UploadAndUnlock : Uploaded");
@@ -1771,7 +1771,7 @@ namespace RevitPlugin.Revit
                     BasicLocalPaths basicLocalPaths = BasicLocalPaths.Extract(doc.PathName);
                     BasicCloudPaths basicCloudPaths = BasicCloudPaths.Extract(doc.PathName);
                     ICollection<ElementId> checkOut;
-                    bool checkouted = false;
+                    bool checkoutBlocked = false;
                     checkOut = new List<ElementId>();
                     // Elements deleted since they were recorded are skipped, because GetElement
                     // returns null for them.
@@ -1787,17 +1787,17 @@ namespace RevitPlugin.Revit
                     foreach (var item in checkOut)
                     {
                         string owner = WorksharingUtils.GetWorksharingTooltipInfo(doc, item).Owner;
-                        WorksetId worksetId_1 = doc.GetWorksetId(item);
-                        Workset workset_1 = doc.GetWorksetTable().GetWorkset(worksetId_1);
+                        WorksetId worksetId = doc.GetWorksetId(item);
+                        Workset workset = doc.GetWorksetTable().GetWorkset(worksetId);
                         // An empty owner means no one has borrowed the element.
                         if (owner != "" && owner != Utilis.Instance.userName)
                         {
                             TaskDialog.Show("Revit", "Can't edit the element until " + owner + " resaves the element to central and relinquishes it and you Reload Latest.");
-                            checkouted = true;
+                            checkoutBlocked = true;
                             break;
                         }
                     }
-                    if (!checkouted)
+                    if (!checkoutBlocked)
                     {
                         try
                         {
@@ -1816,10 +1816,10 @@ namespace RevitPlugin.Revit
                         catch (Exception ex)
                         {
                             logManager.AddExceptionInLog(ex);
-                            checkouted = true;
+                            checkoutBlocked = true;
                         }
                     }
-                    if (checkouted)
+                    if (checkoutBlocked)
                     {
                         UploadAndUnlock(doc);
                     }
@@ -1905,7 +1905,7 @@ namespace RevitPlugin.Revit
                     RevitHelper revitHelper = new RevitHelper();
                     LocalDate localDate = new LocalDate();
 
-                    bool uploaded = false;
+                    bool centralCurrent = false;
 
                     string lockedBy = "";
 
@@ -1940,13 +1940,13 @@ namespace RevitPlugin.Revit
                         Utilis.Instance.isSynchronizing = true;
 
                         // The central is downloaded only when the server copy changed since the
-                        // recorded download. uploaded means "the local central is current".
+                        // recorded download. centralCurrent means "the local central is current".
                         if (!lockUnlock.LastModified(downloadInfo.ServerPath).Equals(downloadInfo.LastModified))
                         {
 
 
                             if (egnyteHelper.DownloadFiles(downloadInfo.FileName, downloadInfo.ServerPath))
-                                uploaded = true;
+                                centralCurrent = true;
                             else
                             {
                                 e.Cancel();
@@ -1958,9 +1958,9 @@ namespace RevitPlugin.Revit
                             }
                         }
                         else
-                            uploaded = true;
+                            centralCurrent = true;
 
-                        if (uploaded)
+                        if (centralCurrent)
                         {
                             bool datalock = false;
 
@@ -2285,12 +2285,12 @@ namespace RevitPlugin.Revit
                         TransactWithCentralOptions transactOptions = new TransactWithCentralOptions();
 
                         RelinquishedItems reqs = WorksharingUtils.RelinquishOwnership(doc, options, transactOptions);
-                        ICollection<ElementId> relelemntsinfo = reqs.GetRelinquishedElements();
-                        ICollection<WorksetId> relstinfo = reqs.GetRelinquishedWorksets();
+                        ICollection<ElementId> relinquishedElements = reqs.GetRelinquishedElements();
+                        ICollection<WorksetId> relinquishedWorksets = reqs.GetRelinquishedWorksets();
 
 
-                        logManager.WriteMessage("Elements relinquished  " + relelemntsinfo);
-                        logManager.WriteMessage("Workset relinquished  " + relstinfo);
+                        logManager.WriteMessage("Elements relinquished  " + relinquishedElements);
+                        logManager.WriteMessage("Workset relinquished  " + relinquishedWorksets);
                         if (revitHelper.DatFilesUpload(doc.PathName))
                         {
                             // Locks are released only after the change data uploads.
