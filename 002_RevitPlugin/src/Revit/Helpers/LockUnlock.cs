@@ -96,21 +96,21 @@ namespace RevitPlugin.Revit.Helpers
                 RegistryHelper _registry = RegistryHelper.Instance;
                 // Backslashes are turned into forward slashes so a Windows-style path matches the
                 // server's path form.
-                string domain = fileNameWithPath.Replace("\\", "/");
+                string serverPath = fileNameWithPath.Replace("\\", "/");
                 WebClient wc = new WebClient();
                 string oauthHeader = "OAUTH oauth_token=" + _registry.GetToken() + ", oauth_version = 2.0";
                 wc.Headers.Add("Authorization", oauthHeader);
                 wc.Headers.Add(HttpRequestHeader.ContentType, "application/json");
                 #endregion
 
-                var postData = new { path = domain };
-                var res = JsonConvert.SerializeObject(postData);
+                var postData = new { path = serverPath };
+                var requestBody = JsonConvert.SerializeObject(postData);
                 
 
                 // This is a separate endpoint on the domain's own host, not the host used by the
                 // lock calls. The response must hold a "lock" object with "isLocked", or the casts
                 // throw.
-                JObject root = JsonConvert.DeserializeObject<JObject>(wc.UploadString("https://" + _registry.GetDomain() + ".egnyte.com/rest/public/1.0/fsi", "POST", res));
+                JObject root = JsonConvert.DeserializeObject<JObject>(wc.UploadString("https://" + _registry.GetDomain() + ".egnyte.com/rest/public/1.0/fsi", "POST", requestBody));
                 var isLocked = (bool)((JObject)root.GetValue("lock")).GetValue("isLocked");
 
                 if (isLocked)
@@ -258,7 +258,7 @@ namespace RevitPlugin.Revit.Helpers
                 // false instead of an exception.
                 try
                 {
-                    var response = new EgnyteHelper().GetEgnyteClient().Files.ListFileOrFolder((string)fileNameWithPath).GetAwaiter().GetResult();
+                    var response = new EgnyteHelper().GetEgnyteClient().Files.ListFileOrFolder(fileNameWithPath).GetAwaiter().GetResult();
                     // AsFile is cast to file metadata, so a folder path or a missing file throws
                     // here and is caught below.
                     if (!((Egnyte.Api.Files.FileBasicMetadata)response.AsFile).Locked)
@@ -312,7 +312,7 @@ namespace RevitPlugin.Revit.Helpers
             {
                 try
                 {
-                    var response = new EgnyteHelper().GetEgnyteClient().Files.ListFileOrFolder((string)fileNameWithPath).GetAwaiter().GetResult();
+                    var response = new EgnyteHelper().GetEgnyteClient().Files.ListFileOrFolder(fileNameWithPath).GetAwaiter().GetResult();
                     if (!((Egnyte.Api.Files.FileBasicMetadata)response.AsFile).Locked)
                     {
                         return true;
@@ -409,11 +409,11 @@ namespace RevitPlugin.Revit.Helpers
                 // "Tower_backup/tempDat.zip".
                 string CentralName = centralFileName.Substring(0, centralFileName.Length - 4);
                 string centralPathInCloud = folderPath + "/" + CentralName + ".rvt";
-                string centralBackupInCould = folderPath + "/" + CentralName + "_backup/" + CentralName + ".zip";
+                string centralBackupInCloud = folderPath + "/" + CentralName + "_backup/" + CentralName + ".zip";
                 string tempDatInCloud = folderPath + "/" + CentralName + "_backup/tempDat.zip";
 
                 // All three cloud files must exist. The && stops at the first one that is missing.
-                if (CheckFileExists(centralPathInCloud) && CheckFileExists(centralBackupInCould)
+                if (CheckFileExists(centralPathInCloud) && CheckFileExists(centralBackupInCloud)
                          && CheckFileExists(tempDatInCloud))
                     return true;
             }
