@@ -76,9 +76,9 @@ namespace RevitPlugin.Revit.Helpers
                     return wd.LinkFolderPath;
                 }
             }
-            catch (Exception order)
+            catch (Exception e)
             {
-                LogManager.Instance.AddExceptionInLog(order);
+                LogManager.Instance.AddExceptionInLog(e);
             }
             return "";
         }

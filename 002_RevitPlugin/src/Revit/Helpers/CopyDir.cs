@@ -49,9 +49,9 @@ namespace RevitPlugin.Revit.Helpers
 
                 }
             }
-            catch (Exception order)
+            catch (Exception e)
             {
-                LogManager.Instance.AddExceptionInLog(order);
+                LogManager.Instance.AddExceptionInLog(e);
             }
         }
     }

@@ -108,10 +108,10 @@ namespace RevitPlugin.Revit.Helpers
                     }
                 }
             }
-            catch (Exception order)
+            catch (Exception e)
             {
                 returnVal = false;
-                Utility.LogManager.Instance.AddExceptionInLog(order);
+                Utility.LogManager.Instance.AddExceptionInLog(e);
             }
             return returnVal;
         }

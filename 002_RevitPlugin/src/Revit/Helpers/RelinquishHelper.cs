@@ -101,14 +101,14 @@ namespace RevitPlugin.Revit.Helpers
                         }
                         else if (datLockResult.Equals("Disconnected"))
                         {
-                            TaskDialogResult result2 = (new TaskDialog("Warning!")
+                            TaskDialogResult warningResult = (new TaskDialog("Warning!")
                             {
                                 MainInstruction = StringResources.noIntMI,
                                 MainContent = StringResources.noIntMC,
                                 CommonButtons = TaskDialogCommonButtons.Retry,
                             }).Show();
 
-                            if (TaskDialogResult.Cancel == result2)
+                            if (TaskDialogResult.Cancel == warningResult)
                             {
                                 return false;
                             }
@@ -128,13 +128,13 @@ namespace RevitPlugin.Revit.Helpers
                     // This dialog sets no buttons. If it returns anything but Cancel, execution
                     // falls through with datLock false, so the method returns false without
                     // retrying.
-                    TaskDialogResult result2 = (new TaskDialog("Warning!")
+                    TaskDialogResult warningResult = (new TaskDialog("Warning!")
                     {
                         MainInstruction = StringResources.noIntMI,
                         MainContent = StringResources.noIntMC
                     }).Show();
 
-                    if (TaskDialogResult.Cancel == result2)
+                    if (TaskDialogResult.Cancel == warningResult)
                     {
                         return false;
                     }
@@ -161,10 +161,10 @@ namespace RevitPlugin.Revit.Helpers
                     }
                 }
             }
-            catch (Exception order)
+            catch (Exception e)
             {
                 returnVal = false;
-                Utility.LogManager.Instance.AddExceptionInLog(order);
+                Utility.LogManager.Instance.AddExceptionInLog(e);
             }
             return returnVal;
         }

@@ -31,9 +31,9 @@ namespace RevitPlugin.Revit.Helpers
                     return HasLatestCentral();
                 }
             }
-            catch (Exception sc)
+            catch (Exception e)
             {
-                LogManager.Instance.AddExceptionInLog(sc);
+                LogManager.Instance.AddExceptionInLog(e);
             }
             return false;
         }
@@ -56,9 +56,9 @@ namespace RevitPlugin.Revit.Helpers
                     return true;
                 }
             }
-            catch (Exception order)
+            catch (Exception e)
             {
-                LogManager.Instance.AddExceptionInLog(order);
+                LogManager.Instance.AddExceptionInLog(e);
             }
             return false;
         }
