@@ -26,7 +26,7 @@ namespace RevitPlugin.Revit.Helpers
         {
             // Stores the full path because a relative path passed to these APIs is looked up in
             // the Windows folder.
-            Path = new FileInfo(IniPath).FullName.ToString();
+            Path = new FileInfo(IniPath).FullName;
         }
 
         /// <summary>

@@ -306,9 +306,9 @@ namespace RevitPlugin.Revit.Helpers
                     }
                     // A snapshot of the backup folder's local date is taken after extraction and
                     // stored on the shared state as the "before" value.
-                    LocalDate LocalDate = new LocalDate();
-                    LocalDate.setLocalDate(destinationPath);
-                    Utilis.Instance.localDateBefore = LocalDate;
+                    LocalDate localDate = new LocalDate();
+                    localDate.setLocalDate(destinationPath);
+                    Utilis.Instance.localDateBefore = localDate;
 
                 }
                 return result;
@@ -364,13 +364,13 @@ namespace RevitPlugin.Revit.Helpers
         /// Swaps the active document for another model. Revit cannot close the active document, so
         /// a blank placeholder project is opened first to take over.
         /// </summary>
-        public Document CloseAndOpen(Document currentDocument, string newDocumnetPath)
+        public Document CloseAndOpen(Document currentDocument, string newDocumentPath)
         {
             try
             {
                 Autodesk.Revit.ApplicationServices.Application rApplication = currentDocument.Application;
                 UIApplication rUIApplication = new UIApplication(rApplication);
-                ModelPath newModelPath = ModelPathUtils.ConvertUserVisiblePathToModelPath(newDocumnetPath);
+                ModelPath newModelPath = ModelPathUtils.ConvertUserVisiblePathToModelPath(newDocumentPath);
                 string assemblyFolder = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 // A new metric project is saved next to the add-in assembly as dummy.rvt,
                 // overwriting any earlier one.
@@ -443,7 +443,7 @@ namespace RevitPlugin.Revit.Helpers
                 }
                 // A null value from the ini read throws at Contains and is caught. The default My
                 // Documents path is then returned without a trailing backslash.
-                if (!result[result.Length - 1].ToString().Equals("\\"))
+                if (result[result.Length - 1] != '\\')
                 {
                     result += "\\";
                 }
