@@ -275,11 +275,11 @@ namespace RevitPlugin.Validators
             {
                 LockUnlock lockUnlock = new LockUnlock();
 
-                string parentAsChilPath = _fileViewModel.Path.Substring(0, _fileViewModel.Path.LastIndexOf("/")).
+                string parentAsChildPath = _fileViewModel.Path.Substring(0, _fileViewModel.Path.LastIndexOf("/")).
                     Replace("_backup" + "/" + "Links", ".rvt");
 
-                string grandparentPath = parentAsChilPath.Substring(0, parentAsChilPath.LastIndexOf("/"));
-                string parentName = parentAsChilPath.Substring(parentAsChilPath.LastIndexOf("/") + 1);
+                string grandparentPath = parentAsChildPath.Substring(0, parentAsChildPath.LastIndexOf("/"));
+                string parentName = parentAsChildPath.Substring(parentAsChildPath.LastIndexOf("/") + 1);
 
                 // Removes the ".rvt" extension to get the local project folder name, e.g. "A.rvt"
                 // becomes "A".

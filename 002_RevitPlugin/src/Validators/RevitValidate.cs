@@ -24,8 +24,8 @@ namespace RevitPlugin.Validators
                     return "";
                 }
                 string userPath = RevitHelper.GetUserPath();
-                int pathlen = docPath.LastIndexOf("/") + 1;
-                string name = docPath.Substring(pathlen);
+                int nameStart = docPath.LastIndexOf("/") + 1;
+                string name = docPath.Substring(nameStart);
                 // Removes the four-character ".rvt" extension; the name must be at least four
                 // characters long, or an exception is thrown and "" is returned.
                 name = name.Substring(0, name.Length - 4);
