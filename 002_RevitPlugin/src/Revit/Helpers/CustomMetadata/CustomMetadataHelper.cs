@@ -46,7 +46,7 @@ namespace RevitPlugin.Revit.Helpers.CustomMetadata
 
         private FileMetadata _fileMetadata;
 
-        private string _tokenValue = "OAUTH oauth_token={0}, oauth_version = 2.0";
+        private string _authHeaderFormat = "OAUTH oauth_token={0}, oauth_version = 2.0";
 
         private string _listNamespaceMethod = "/api/v1/properties/namespace";
 
@@ -98,8 +98,8 @@ namespace RevitPlugin.Revit.Helpers.CustomMetadata
 
                     ExtendedWebClient wc = new ExtendedWebClient(uri) { Timeout = 30000 };
 
-                    string tokenValue = string.Format(_tokenValue, regHelper.GetToken());
-                    wc.Headers.Add("Authorization", tokenValue);
+                    string authHeader = string.Format(_authHeaderFormat, regHelper.GetToken());
+                    wc.Headers.Add("Authorization", authHeader);
                     wc.Headers.Add(HttpRequestHeader.ContentType, "application/json");
                     wc.DownloadString(uri);
 
