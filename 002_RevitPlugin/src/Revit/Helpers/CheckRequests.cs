@@ -9,7 +9,7 @@ namespace RevitPlugin.Revit.Helpers
     /// </summary>
     class CheckRequests
     {
-        private static CheckRequests cq;
+        private static CheckRequests instance;
 
         RevitHelper revitHelper = new RevitHelper();
 
@@ -22,11 +22,11 @@ namespace RevitPlugin.Revit.Helpers
 
         public static CheckRequests GetCheckRequests()
         {
-            if (cq == null)
+            if (instance == null)
             {
-                cq = new CheckRequests();
+                instance = new CheckRequests();
             }
-            return cq;
+            return instance;
         }
 
         /// <summary>

@@ -33,12 +33,12 @@ namespace RevitPlugin.Revit.Helpers
                     return true;
                 }
 
-                var uinfoReq = StringResources.UserInfoUrl();
+                var userInfoUrl = StringResources.UserInfoUrl();
 
                 System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
                 // A 10-second limit keeps the fallback paths in LockUnlock from waiting for long.
                 client.Timeout = System.TimeSpan.FromSeconds(10);
-                client.BaseAddress = new System.Uri(uinfoReq);
+                client.BaseAddress = new System.Uri(userInfoUrl);
 
                 var oauthHeader = "OAUTH oauth_token=" + _registry.GetToken() + ", oauth_version = 2.0";
                 client.DefaultRequestHeaders.Add("Authorization", oauthHeader);
@@ -84,11 +84,11 @@ namespace RevitPlugin.Revit.Helpers
                     return true;
                 }
 
-                var uinfoReq = StringResources.UserInfoUrl();
+                var userInfoUrl = StringResources.UserInfoUrl();
 
                 System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
                 client.Timeout = System.TimeSpan.FromSeconds(10);
-                client.BaseAddress = new System.Uri(uinfoReq);
+                client.BaseAddress = new System.Uri(userInfoUrl);
 
                 var oauthHeader = "OAUTH oauth_token=" + _registry.GetToken() + ", oauth_version = 2.0";
                 client.DefaultRequestHeaders.Add("Authorization", oauthHeader);
