@@ -74,7 +74,7 @@ namespace RevitPlugin.UI.ViewModel.Converters
             }
         }
 
-        public static double GetaxWidth(DependencyObject obj)
+        public static double GetMaxWidth(DependencyObject obj)
         {
             return (double)obj.GetValue(MaxWidthProperty);
         }
