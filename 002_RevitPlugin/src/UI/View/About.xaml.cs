@@ -46,21 +46,21 @@ namespace RevitPlugin.UI.View
             return bitmapImage;
         }
 
-        private void Hyperlink_RequestNavigat_Update(object sender, RequestNavigateEventArgs e)
+        private void Hyperlink_RequestNavigate_Update(object sender, RequestNavigateEventArgs e)
         {
             try
             {
-                System.UriBuilder GetUri = new System.UriBuilder(OtaUpdater.cdnPath + "/manifest.json");
+                System.UriBuilder manifestUri = new System.UriBuilder(OtaUpdater.cdnPath + "/manifest.json");
                 WebClient webClient = new WebClient();
-                ManifestData obj = Newtonsoft.Json.JsonConvert.DeserializeObject<ManifestData>(webClient.DownloadString(GetUri.Uri));
-                Process.Start(OtaUpdater.cdnPath + "/" + obj.MsiLatestVersion);
+                ManifestData manifest = Newtonsoft.Json.JsonConvert.DeserializeObject<ManifestData>(webClient.DownloadString(manifestUri.Uri));
+                Process.Start(OtaUpdater.cdnPath + "/" + manifest.MsiLatestVersion);
             }
             catch (Exception exception)
             {
                 LogManager.Instance.AddExceptionInLog(exception);
             }
         }
-        private void Hyperlink_RequestNavigat_Docs(object sender, RequestNavigateEventArgs e)
+        private void Hyperlink_RequestNavigate_Docs(object sender, RequestNavigateEventArgs e)
         {
 
             try
