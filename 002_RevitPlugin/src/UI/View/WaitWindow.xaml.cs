@@ -45,8 +45,8 @@ namespace RevitPlugin.UI.View
                 // window itself stays open.
                 if (Utilis.Instance.closable)
                 {
-                    EgnyteHelper obj = new EgnyteHelper();
-                    obj.StopAsync();
+                    EgnyteHelper egnyteHelper = new EgnyteHelper();
+                    egnyteHelper.StopAsync();
                 }
 
                 if (Utilis.Instance.canClose)
@@ -76,8 +76,8 @@ namespace RevitPlugin.UI.View
             {
                 // Only windows from the message/indeterminate constructor attach this handler, so
                 // those stop transfers on close in addition to OnClosing.
-                EgnyteHelper obj = new EgnyteHelper();
-                obj.StopAsync();
+                EgnyteHelper egnyteHelper = new EgnyteHelper();
+                egnyteHelper.StopAsync();
             }
         }
 
@@ -234,7 +234,7 @@ namespace RevitPlugin.UI.View
                         // time; 1,230,000,000 ticks is 2 m 3 s, shown as "2 m : 3s  ETA". Times of
                         // a day or more lose the whole days.
                         DateTime date = new DateTime(etr);
-                        progressBar1.Value = (double)p;
+                        progressBar1.Value = p;
                         // At 100 or above only "Complete." is shown and the time estimate is
                         // dropped.
                         if (p >= 100)
@@ -251,7 +251,7 @@ namespace RevitPlugin.UI.View
                     else if (Utilis.Instance.fileTpye.Equals("links"))
                     {
                         DateTime date = new DateTime(etr);
-                        progressBar1.Value = (double)p;
+                        progressBar1.Value = p;
                         if (p >= 100)
                         {
                             TBox_Status.Text = "Complete.";
@@ -268,7 +268,7 @@ namespace RevitPlugin.UI.View
                     {
                         //general
                         DateTime date = new DateTime(etr);
-                        progressBar1.Value = (double)p;
+                        progressBar1.Value = p;
                         if (p >= 100)
                         {
                             TBox_Status.Text = "Complete.";
@@ -300,9 +300,9 @@ namespace RevitPlugin.UI.View
                 this.Dispatcher.Invoke(() =>
                 {
                     // p is a fraction from 0 to 1; 0.456 becomes 46 percent.
-                    var f = int.Parse(Math.Round(p * 100).ToString());
-                    progressBar1.Value = f;
-                    TBox_Status.Text = f.ToString() + " % Complete";
+                    var percent = (int)Math.Round(p * 100);
+                    progressBar1.Value = percent;
+                    TBox_Status.Text = percent.ToString() + " % Complete";
                 });
             }
             catch (Exception ex)
