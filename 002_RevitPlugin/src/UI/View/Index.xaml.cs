@@ -57,8 +57,8 @@ namespace RevitPlugin.UI.View
             }
             this.Icon = bitmapImage;
             main_Grid.Children.Clear();
-            UserNameWindow UN = new UserNameWindow();
-            main_Grid.Children.Add(UN);
+            UserNameWindow userNameWindow = new UserNameWindow();
+            main_Grid.Children.Add(userNameWindow);
             this.Closed += new System.EventHandler(close);
         }
         void close(object sender, EventArgs e)

@@ -28,7 +28,6 @@ namespace RevitPlugin.UI.View
         {
             get
             {
-                Image cheverons = new Image();
                 var assembly = System.Reflection.Assembly.GetExecutingAssembly();
                 System.Windows.Media.Imaging.BitmapImage bitmapImage = new System.Windows.Media.Imaging.BitmapImage();
                 using (var fileStream = assembly.GetManifestResourceStream(StringResources.egnyteLogo))

@@ -31,21 +31,20 @@ namespace RevitPlugin.UI.View
 
             InitializeComponent();
             mainUri = url;
-            SsoBrowser.Navigating += new NavigatingCancelEventHandler(OnLoadComplete);
+            SsoBrowser.Navigating += new NavigatingCancelEventHandler(OnBrowserNavigating);
             SsoBrowser.Navigate(mainUri);
         }
 
-        private void OnLoadComplete(object sender, NavigatingCancelEventArgs e)
+        private void OnBrowserNavigating(object sender, NavigatingCancelEventArgs e)
         {
 
             try
             {
-                string UrlView = e.Uri.ToString();
-                string status = string.Empty;
+                string address = e.Uri.ToString();
                 string authToken = string.Empty;
                 LogManager.Instance.WriteMessage("SSOWindow");
                 LogManager.Instance.WriteMessage(e.Uri.GetLeftPart(UriPartial.Path));
-                if (UrlView.Contains("authentication_code"))
+                if (address.Contains("authentication_code"))
                 {
 
                     dynamic doc = this.SsoBrowser.Document;
@@ -64,18 +63,18 @@ namespace RevitPlugin.UI.View
                     }
 
                 }
-                else if (UrlView.Contains("error") && !UrlView.Contains("access_denied"))
+                else if (address.Contains("error") && !address.Contains("access_denied"))
                 {
                     MessageBox.Show(HttpUtility.ParseQueryString(e.Uri.Query).Get("error"), "Error");
                 }
-                else if (UrlView.Contains("access_denied"))
+                else if (address.Contains("access_denied"))
                 {
                     MessageBox.Show(StringResources.noAccess, "Access Denied");
                 }
             }
-            catch (Exception e2)
+            catch (Exception ex)
             {
-                LogManager.Instance.AddExceptionInLog(e2);
+                LogManager.Instance.AddExceptionInLog(ex);
                 MessageBox.Show(Index.GetIndex(), "Something went wrong. Please try again.", StringResources.requestTimeOut);
             }
         }

@@ -31,22 +31,22 @@ namespace RevitPlugin.UI.View
             InitializeComponent();
             // Navigating fires before each page loads, so the outcome markers are read from the
             // target address itself rather than from loaded content.
-            TfaBrowser.Navigating += OnLoadComplete;
+            TfaBrowser.Navigating += OnBrowserNavigating;
             TfaBrowser.Navigate(url);
         }
-        private void OnLoadComplete(object sender, NavigatingCancelEventArgs e)
+        private void OnBrowserNavigating(object sender, NavigatingCancelEventArgs e)
         {
             try
             {
-                string result = e.Uri.ToString();
+                string address = e.Uri.ToString();
                 string accessCode = string.Empty;
                 LogManager.Instance.WriteMessage("TFAWindow");
                 // Only the part before '?' is logged, which keeps query values such as the auth
                 // code out of the log.
-                LogManager.Instance.WriteMessage(result.Split('?')[0]);
+                LogManager.Instance.WriteMessage(address.Split('?')[0]);
                 // The markers are tested in this order and only the first match acts; an address
                 // holding both "#SUCCESS" and "error" counts as success.
-                if (result.Contains("#SUCCESS"))
+                if (address.Contains("#SUCCESS"))
                 {
                     dynamic browser = TfaBrowser.Document;
                     browser.ExecCommand("ClearAuthenticationCache", false, null);
@@ -63,11 +63,11 @@ namespace RevitPlugin.UI.View
                         });
                     }
                 }
-                else if (result.Contains("#FAILURE"))
+                else if (address.Contains("#FAILURE"))
                 {
                     MessageBox.Show("Authentication failed. Please try again");
                 }
-                else if (result.Contains("#EXIT"))
+                else if (address.Contains("#EXIT"))
                 {
                     this.Dispatcher.Invoke(() =>
                     {
@@ -77,15 +77,15 @@ namespace RevitPlugin.UI.View
                     // modally, so this call blocks until that dialog ends.
                     Index mainWindow = Index.GetIndex();
                     mainWindow.main_Grid.Children.Clear();
-                    UserNameWindow obj = new UserNameWindow();
-                    mainWindow.main_Grid.Children.Add(obj);
+                    UserNameWindow userNameWindow = new UserNameWindow();
+                    mainWindow.main_Grid.Children.Add(userNameWindow);
                     mainWindow.ShowDialog();
                 }
-                else if (result.Contains("error") && !result.Contains("access_denied"))
+                else if (address.Contains("error") && !address.Contains("access_denied"))
                 {
                     MessageBox.Show(HttpUtility.ParseQueryString(e.Uri.Query).Get("error"), "Error");
                 }
-                else if (result.Contains("access_denied"))
+                else if (address.Contains("access_denied"))
                 {
                     MessageBox.Show(StringResources.noAccess, "Access Denied");
                 }

@@ -40,7 +40,6 @@ namespace RevitPlugin.UI.View
         {
             get
             {
-                Image logo = new System.Windows.Controls.Image();
                 var assembly = Assembly.GetExecutingAssembly();
                 BitmapImage imageSource = new System.Windows.Media.Imaging.BitmapImage();
                 // OnLoad caching reads the whole stream during EndInit, so the image stays usable
@@ -77,10 +76,10 @@ namespace RevitPlugin.UI.View
                 {
                     // Moves to the domain step by swapping the single child of the shared main
                     // grid.
-                    DomainWindow obj = new DomainWindow();
+                    DomainWindow domainWindow = new DomainWindow();
                     Index mainWindow = Index.GetIndex();
                     mainWindow.main_Grid.Children.Clear();
-                    mainWindow.main_Grid.Children.Add(obj);
+                    mainWindow.main_Grid.Children.Add(domainWindow);
                 }
             }
             catch (Exception ex)
