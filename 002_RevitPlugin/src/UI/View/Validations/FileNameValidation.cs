@@ -14,7 +14,7 @@ namespace RevitPlugin.UI.View.Validations
                 case string pathname:
                     // The string case is reached only for non-null strings, so a null value skips
                     // this check and is reported valid.
-                    var empty = string.IsNullOrWhiteSpace((value ?? "").ToString()) ? new ValidationResult(false, "Field is required.") : ValidationResult.ValidResult;
+                    var empty = string.IsNullOrWhiteSpace(pathname) ? new ValidationResult(false, "Field is required.") : ValidationResult.ValidResult;
                     if (empty.IsValid)
                     {
                         var invalidChars = Path.GetInvalidFileNameChars();

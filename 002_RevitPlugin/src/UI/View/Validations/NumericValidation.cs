@@ -40,11 +40,11 @@ namespace RevitPlugin.UI.View.Validations
             // Expects a string value; Regex names the forbidden pattern, not the allowed one.
             var text = (string)value;
             // The pattern is compiled again on every call and matches without regard to case.
-            var regExPattern = new Regex(Regex, RegexOptions.IgnoreCase);
+            var regex = new Regex(Regex, RegexOptions.IgnoreCase);
 
             // Any match anywhere in the text fails validation; a pattern such as "[^0-9]"
             // therefore allows only digits.
-            if (regExPattern.IsMatch(text))
+            if (regex.IsMatch(text))
             {
                 return new ValidationResult(false, Message);
             }
