@@ -10,31 +10,29 @@ namespace RevitPlugin.UI.ViewModel.Behaviors
     {
         public double MaxTextBlockWidth
         {
-            get { return (double)GetValue(MaxFontSizeProperty); }
-            set { SetValue(MaxFontSizeProperty, value); }
+            get { return (double)GetValue(MaxTextBlockWidthProperty); }
+            set { SetValue(MaxTextBlockWidthProperty, value); }
         }
 
-        public static readonly DependencyProperty MaxFontSizeProperty =
+        public static readonly DependencyProperty MaxTextBlockWidthProperty =
         DependencyProperty.Register("MaxTextBlockWidth", typeof(double), typeof(TextBlockFolderPath), new PropertyMetadata(20d));
 
         protected override void OnAttached()
         {
             AssociatedObject.SizeChanged += (s, e) =>
             {
-                CalculateFontSize();
+                SetTextBlockMaxWidth();
             };
         }
 
-        private void CalculateFontSize()
+        private void SetTextBlockMaxWidth()
         {
-            var maxWidth = MaxTextBlockWidth;
-
             List<TextBlock> textBlocks = VisualHelpers.FindVisualChildren<TextBlock>(AssociatedObject);
 
-            var parrentGrid = VisualHelpers.FindUpVisualTree<System.Windows.Controls.Grid>(AssociatedObject);
+            var parentGrid = VisualHelpers.FindUpVisualTree<System.Windows.Controls.Grid>(AssociatedObject);
 
-            if (parrentGrid != null)
-                textBlocks.First().MaxWidth = parrentGrid.ActualWidth * 0.8;
+            if (parentGrid != null)
+                textBlocks.First().MaxWidth = parentGrid.ActualWidth * 0.8;
         }
     }
 }
