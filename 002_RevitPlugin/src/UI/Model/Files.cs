@@ -37,7 +37,7 @@ namespace RevitPlugin.UI.Model
         public Image L_Img { get; set; }
 
         public Files(string name, string entryId, string checksum, string groupId, DateTime lastModified,
-            bool locked, int numberOfVersions, string path, string size, string uploadedBy, Image img1)
+            bool locked, int numberOfVersions, string path, string size, string uploadedBy, Image img)
         {
             Name = name;
             EntryId = entryId;
@@ -49,7 +49,7 @@ namespace RevitPlugin.UI.Model
             Path = path;
             Size = size;
             UploadedBy = uploadedBy;
-            Img = img1;
+            Img = img;
         }
 
 
