@@ -204,12 +204,12 @@ namespace RevitPlugin.Utility
                 allAssemNames.Add("RevitPlugin.dll");
                 allAssemNames.Add("System.Windows.Interactivity.dll");
 
-                var lastestFld = new DirectoryInfo(latestFolder);
-                var theFiles = lastestFld.GetFiles().Select(x => x.Name).ToList();
+                var latestFld = new DirectoryInfo(latestFolder);
+                var latestFileNames = latestFld.GetFiles().Select(x => x.Name).ToList();
 
                 foreach (var assemName in allAssemNames)
                 {
-                    if (!theFiles.Contains(assemName))
+                    if (!latestFileNames.Contains(assemName))
                     {
                         return false;
                     }

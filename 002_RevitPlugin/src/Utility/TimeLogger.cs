@@ -97,15 +97,15 @@ namespace RevitPlugin.Utility
                 TimeSpan ts = DateTime.Now - _deltaDnldApi;
 
                 string message = "Download delta took    :   " + ts.TotalMilliseconds;
-                string message2 = "";
+                string sizeText = "";
                 // If the file is absent the entry is still written, just without the size part.
                 if (File.Exists(filePath))
                 {
                     string fileSize = new FileInfo(filePath).Length.ToFileSizeString();
-                    message2 += "  File Size   :   " + fileSize;
+                    sizeText += "  File Size   :   " + fileSize;
                 }
 
-                LogTime(message, message2);
+                LogTime(message, sizeText);
             }
             catch (Exception e)
             {
@@ -131,13 +131,13 @@ namespace RevitPlugin.Utility
             {
                 TimeSpan ts = DateTime.Now - _deltaUpldApi;
                 string message = "Upload Delta took    :   " + ts.TotalMilliseconds;
-                string message2 = "";
+                string sizeText = "";
                 if (File.Exists(filePath))
                 {
                     string fileSize = new FileInfo(filePath).Length.ToFileSizeString();
-                    message2 += "  File Size   :   " + fileSize;
+                    sizeText += "  File Size   :   " + fileSize;
                 }
-                LogTime(message, message2);
+                LogTime(message, sizeText);
             }
             catch (Exception e)
             {
@@ -151,7 +151,7 @@ namespace RevitPlugin.Utility
         /// Deletes the log once it passes 20971520 bytes (20 × 1024 × 1024, i.e. 20 MB), so the
         /// next entry starts a fresh file and earlier entries are lost rather than trimmed.
         /// </summary>
-        private static void LogTime(string message, string message2 = "")
+        private static void LogTime(string message, string sizeText = "")
         { 
             try
             {
@@ -172,7 +172,7 @@ namespace RevitPlugin.Utility
                 // The caller's message ends in the duration, so " ms" reads as its unit, e.g.
                 // "Lock API took    :   152.3 ms" followed by the optional size text. The
                 // timestamp uses the current culture's date format.
-                string sMessage = DateTime.Now + "    " + message + " ms  " + message2;
+                string sMessage = DateTime.Now + "    " + message + " ms  " + sizeText;
 
                 //Open the File
                 using (StreamWriter sw = File.AppendText(timeLoggerPath))
