@@ -14,7 +14,7 @@ namespace RevitPlugin.Utility
         {
             File.WriteAllText(basicLocalPaths.InfoFilePath, JsonConvert.SerializeObject(downloadInfo));
             RegistryHelper.Instance.WriteDownloadInfo(downloadInfo.FileName, downloadInfo.ServerPath);
-            RegistryHelper.Instance.WriteLastModifeid(downloadInfo.LastModified);
+            RegistryHelper.Instance.WriteLastModified(downloadInfo.LastModified);
         }
     }
 }

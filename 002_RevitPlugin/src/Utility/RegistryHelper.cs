@@ -329,11 +329,11 @@ namespace RevitPlugin.Utility
         public string GetLastModified()
         {
             RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(StringResources.dwnldFileInfoStorage);
-            string lastSync = "";
+            string lastModified = "";
 
             try
             {
-                lastSync = registryKey.GetValue(StringResources.lastModified).ToString();
+                lastModified = registryKey.GetValue(StringResources.lastModified).ToString();
             }
             catch (SecurityException ex)
             {
@@ -355,7 +355,7 @@ namespace RevitPlugin.Utility
                 registryKey.Close();
             }
 
-            return lastSync;
+            return lastModified;
         }
 
         /// <summary>
@@ -611,7 +611,7 @@ namespace RevitPlugin.Utility
         /// slots, so the most recently checked user is always current and GetCRMCurrentUser and
         /// GetGACurrentUser then read that user's flags.
         /// </summary>
-        public bool CheckUserPrefrencesAvailable(string email)
+        public bool CheckUserPreferencesAvailable(string email)
         {
             RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(StringResources.CurrentUser);
             RegistryKey registrySecondKey = Registry.CurrentUser.CreateSubKey(StringResources.SecondUser);
@@ -726,14 +726,14 @@ namespace RevitPlugin.Utility
         /// The time is stored verbatim as a string; GetLastModified returns exactly this text, so
         /// any parsing is up to the caller.
         /// </summary>
-        public bool WriteLastModifeid(string lastmodified)
+        public bool WriteLastModified(string lastModified)
         {
             RegistryKey registryKey = null;
 
             try
             {
                 registryKey = Registry.CurrentUser.CreateSubKey(StringResources.dwnldFileInfoStorage);
-                registryKey.SetValue(StringResources.lastModified, lastmodified);
+                registryKey.SetValue(StringResources.lastModified, lastModified);
                 LogManager.Instance.UploadDownloadSuccessEntry(StringResources.dwlndInfoAdded);
                 return true;
             }
@@ -835,12 +835,12 @@ namespace RevitPlugin.Utility
         /// Changes only the current slot, so the second user's GA value is unaffected until a swap
         /// brings it forward.
         /// </summary>
-        public void SetGACurrentUser(bool val)
+        public void SetGACurrentUser(bool enabled)
         {
             RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(StringResources.CurrentUser);
             try
             {
-                registryKey.SetValue(StringResources.regGA, val);
+                registryKey.SetValue(StringResources.regGA, enabled);
             }
             catch (SecurityException ex)
             {
