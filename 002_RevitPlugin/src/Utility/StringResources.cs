@@ -45,15 +45,15 @@ namespace RevitPlugin.Utility
         #endregion
         #region LOCATION PART
         /// <summary>
-        /// Despite the name, this returns a folder path and no user name. It is the same folder as
+        /// The per-user RevitTemp folder. It is the same folder as
         /// tempStoragePath without the trailing separator, and MakeTempDir creates it.
         /// </summary>
-        public static string UserName()
+        public static string TempFolderPath()
         {
             // ApplicationData resolves per Windows user, so each user profile gets its own
             // RevitTemp folder.
-            string userPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\RevitTemp";
-            return userPath;
+            string tempFolderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\RevitTemp";
+            return tempFolderPath;
         }
         /// <summary>
         /// Remote destination folder. The leading and trailing slashes let a file name be appended
@@ -523,8 +523,8 @@ namespace RevitPlugin.Utility
             get { return "\\"; }
         }
         /// <summary>
-        /// Must stay the same folder as UserName() with a separator added. ClearTemp lists this
-        /// path, while MakeTempDir creates the one returned by UserName().
+        /// Must stay the same folder as TempFolderPath() with a separator added. ClearTemp lists this
+        /// path, while MakeTempDir creates the one returned by TempFolderPath().
         /// </summary>
         public static string tempStoragePath
         {

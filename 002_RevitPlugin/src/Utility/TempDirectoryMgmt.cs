@@ -51,12 +51,12 @@ namespace RevitPlugin.Utility
         }
         public void MakeTempDir()
         {
-            string userPath = StringResources.UserName();
+            string tempFolderPath = StringResources.TempFolderPath();
             // CreateDirectory already succeeds when the folder exists, so this check only avoids a
             // redundant call.
-            if (!Directory.Exists(userPath))
+            if (!Directory.Exists(tempFolderPath))
             {
-                Directory.CreateDirectory(userPath);
+                Directory.CreateDirectory(tempFolderPath);
             }
         }
     }
