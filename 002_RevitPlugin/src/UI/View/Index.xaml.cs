@@ -59,9 +59,9 @@ namespace RevitPlugin.UI.View
             main_Grid.Children.Clear();
             UserNameWindow userNameWindow = new UserNameWindow();
             main_Grid.Children.Add(userNameWindow);
-            this.Closed += new System.EventHandler(close);
+            this.Closed += new System.EventHandler(Index_Closed);
         }
-        void close(object sender, EventArgs e)
+        void Index_Closed(object sender, EventArgs e)
         {
             index = null;
         }
