@@ -57,11 +57,11 @@ namespace RevitPlugin.UI.View
             }
             this.Icon = bitmapImage;
             main_Grid.Children.Clear();
-            UserNameWindow UN = new UserNameWindow();
-            main_Grid.Children.Add(UN);
-            this.Closed += new System.EventHandler(close);
+            UserNameWindow userNameWindow = new UserNameWindow();
+            main_Grid.Children.Add(userNameWindow);
+            this.Closed += new System.EventHandler(Index_Closed);
         }
-        void close(object sender, EventArgs e)
+        void Index_Closed(object sender, EventArgs e)
         {
             index = null;
         }
