@@ -672,13 +672,13 @@ namespace RevitPlugin.Revit.Helpers
         /// </summary>
         private void Client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            double num = double.Parse(e.BytesReceived.ToString());
-            double num2 = double.Parse(e.TotalBytesToReceive.ToString());
-            int num3 = int.Parse(Math.Truncate(num / num2 * 100.0).ToString());
-            if(num3 >= this.progressValue && num3 <= 100)
+            double bytesReceived = e.BytesReceived;
+            double totalBytes = e.TotalBytesToReceive;
+            int percentage = int.Parse(Math.Truncate(bytesReceived / totalBytes * 100.0).ToString());
+            if(percentage >= this.progressValue && percentage <= 100)
             {
-                this.progressValue = num3;
-                this.wait.setProgressValue(num3, 0L, this.totalFiles);
+                this.progressValue = percentage;
+                this.wait.setProgressValue(percentage, 0L, this.totalFiles);
             }
             // When the total size is unknown TotalBytesToReceive is -1, so this never matches and
             // the download is not counted as complete.
@@ -710,8 +710,8 @@ namespace RevitPlugin.Revit.Helpers
                 progressWindowVM.CloseResult = "";
                 this.etr = DateTime.Now;
                 RegistryHelper registryHelper = RegistryHelper.Instance;
-                string @string = registryHelper.GetToken();
-                string value = "OAUTH oauth_token=" + @string + ", oauth_version = 2.0";
+                string token = registryHelper.GetToken();
+                string value = "OAUTH oauth_token=" + token + ", oauth_version = 2.0";
                 Uri uri = BuildUri.GetUri(registryHelper.GetHost(), "/api/v1/fs-content" + cloudFilePath, null);
 
                 this.client = new ExtendedWebClient(uri);
@@ -734,17 +734,17 @@ namespace RevitPlugin.Revit.Helpers
         {
             try
             {
-                double num = double.Parse(e.BytesSent.ToString());
-                double num2 = double.Parse(e.TotalBytesToSend.ToString());
-                int num3 = int.Parse(Math.Truncate(num / num2 * 100.0).ToString());
+                double bytesSent = e.BytesSent;
+                double totalBytes = e.TotalBytesToSend;
+                int percentage = int.Parse(Math.Truncate(bytesSent / totalBytes * 100.0).ToString());
                 // Time left estimate: bytes remaining divided by bytes sent, times elapsed ticks;
                 // for example 300 of 1000 bytes sent after 3 s gives 7/3 × 3 s = 7 s. Throws when
                 // nothing has been sent yet, which the catch logs.
-                long num4 = Convert.ToInt64((num2 - num) / num * double.Parse((DateTime.Now.Ticks - this.etr.Ticks).ToString()));
-                if (num3 >= this.progressValue && num3 <= 100)
+                long remainingTicks = Convert.ToInt64((totalBytes - bytesSent) / bytesSent * (DateTime.Now.Ticks - this.etr.Ticks));
+                if (percentage >= this.progressValue && percentage <= 100)
                 {
-                    this.progressValue = num3;
-                    ProgressWindowVM.LinkUploadDataContext(this.progressWindow).SetProgressValue(num3, num4, this.currentFile, this.totalFiles);
+                    this.progressValue = percentage;
+                    ProgressWindowVM.LinkUploadDataContext(this.progressWindow).SetProgressValue(percentage, remainingTicks, this.currentFile, this.totalFiles);
                 }
                 if (e.BytesSent == e.TotalBytesToSend)
                 {
