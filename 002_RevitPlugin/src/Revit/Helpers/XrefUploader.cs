@@ -119,7 +119,7 @@ namespace RevitPlugin.Revit.Helpers
                     else
                     {
                         // On cancel the lock on the central model's server path is released here,
-                        // because StartUplpoad, which normally releases it, will never run.
+                        // because StartUpload, which normally releases it, will never run.
                         this.cloudFolderPath = "";
                         this._shouldUploadLinks = false;
                         Utilis.Instance.uploadingLinks = false;
@@ -156,12 +156,12 @@ namespace RevitPlugin.Revit.Helpers
                 {
                     System.IO.Directory.CreateDirectory(this.localFolderPath);
                 }
-                List<string> list = System.IO.Directory.GetFiles(this.localFolderPath).ToList<string>();
+                List<string> localFiles = System.IO.Directory.GetFiles(this.localFolderPath).ToList<string>();
                 // The cloud listing is taken once, before the loop, so every newer-or-not decision
-                // in StartUplpoad compares against this snapshot.
+                // in StartUpload compares against this snapshot.
                 this.listFilesInCloud = this.FileInCloudMetaData();
                 this.files = new Dictionary<string, bool> { };
-                foreach (string file in list)
+                foreach (string file in localFiles)
                 {
                     log.WriteMessage(file);
                     var fileName = Path.GetFileName(file);
@@ -172,7 +172,7 @@ namespace RevitPlugin.Revit.Helpers
                         this.files.Add(file, false);
                     }
                 }
-                System.Threading.Thread thread = new System.Threading.Thread(new System.Threading.ThreadStart(this.StartUplpoad));
+                System.Threading.Thread thread = new System.Threading.Thread(new System.Threading.ThreadStart(this.StartUpload));
                 // STA is needed because the upload thread creates and shows WPF progress windows.
                 thread.SetApartmentState(System.Threading.ApartmentState.STA);
                 thread.IsBackground = true;
@@ -214,7 +214,7 @@ namespace RevitPlugin.Revit.Helpers
         /// Runs on the background thread and keeps taking the first file still marked false until
         /// none remain, processing one upload at a time with a modal progress window per file.
         /// </summary>
-        private void StartUplpoad()
+        private void StartUpload()
         {
             try
             {
@@ -258,7 +258,7 @@ namespace RevitPlugin.Revit.Helpers
                         string file = FirstElem.Key;
                         // The whole file is read into memory before the decision is made, so very
                         // large files cost their full size in memory here.
-                        Stream locaFilefileStream = new MemoryStream(System.IO.File.ReadAllBytes(file));
+                        Stream localFileStream = new MemoryStream(System.IO.File.ReadAllBytes(file));
                         string cloud_filePath = this.cloudFolderPath + "/" + Path.GetFileName(file);
                         bool isFileFound = false;
                         DateTime lastDateModified = default(DateTime);
@@ -412,7 +412,7 @@ namespace RevitPlugin.Revit.Helpers
             List<FileMetadata> result = new List<FileMetadata>();
             try
             {
-                result = this.egnyteClient.Files.ListFileOrFolder(this.cloudFolderPath, true, false, false, false, new int?(), new int?(), null, null).GetAwaiter().GetResult().AsFolder.Files;
+                result = this.egnyteClient.Files.ListFileOrFolder(this.cloudFolderPath, true, false, false, false, null, null, null, null).GetAwaiter().GetResult().AsFolder.Files;
             }
             catch (Exception ex)
             {
@@ -499,7 +499,7 @@ namespace RevitPlugin.Revit.Helpers
                             string path = fileMetadata.Path;
                             string name = fileMetadata.Name;
                             DateTime lastModified = fileMetadata.LastModified;
-                            bool flag = false;
+                            bool downloaded = false;
                             if (File.Exists(Path.Combine(this.localFolderPath, name)))
                             {
                                 DateTime lastDateModifiedLocal = System.IO.File.GetLastWriteTimeUtc(Path.Combine(this.localFolderPath, name));
@@ -507,14 +507,14 @@ namespace RevitPlugin.Revit.Helpers
                                 // local UTC write time.
                                 if (lastModified.CompareTo(lastDateModifiedLocal) == 1)
                                 {
-                                    flag = this.Download(name, path);
+                                    downloaded = this.Download(name, path);
                                 }
                             }
                             else
                             {
-                                flag = this.Download(name, path);
+                                downloaded = this.Download(name, path);
                             }
-                            if (flag)
+                            if (downloaded)
                             {
                                 try
                                 {
@@ -559,7 +559,7 @@ namespace RevitPlugin.Revit.Helpers
             DateTime now = DateTime.Now;
             string httpExResp = null;
             HttpStatusCode HttpCode = HttpStatusCode.OK;
-            bool flag = false;
+            bool downloaded = false;
             this.uploadDownloadComplete = false;
             RevitHelper revitHelper = new RevitHelper();
             TempDirectoryMgmt tempDirectoryMgmt = new TempDirectoryMgmt();
@@ -583,7 +583,7 @@ namespace RevitPlugin.Revit.Helpers
                 this.wait = new WaitWindow("Downloading xref files...", false);
                 this.wait.Close_button.Visibility = Visibility.Hidden;
                 this.wait.ShowDialog();
-                flag = this.uploadDownloadComplete;
+                downloaded = this.uploadDownloadComplete;
             }
             catch (EgnyteApiException ex)
             {
@@ -624,7 +624,7 @@ namespace RevitPlugin.Revit.Helpers
                 }), Array.Empty<object>());
                 throw new EgnyteApiException(httpExResp, null, null);
             }
-            if (!flag)
+            if (!downloaded)
             {
                 this.wait.Dispatcher.Invoke(new Action(() =>
                 {
@@ -635,7 +635,7 @@ namespace RevitPlugin.Revit.Helpers
                 return false;
             }
             TimeSpan t = DateTime.Now - now;
-            LogManager.Instance.UploadDownloadSuccessEntry(StringResources.downloadComplete, (long)fileSize, t);
+            LogManager.Instance.UploadDownloadSuccessEntry(StringResources.downloadComplete, fileSize, t);
             return true;
         }
         /// <summary>
