@@ -135,7 +135,7 @@ namespace RevitPlugin.Revit.Helpers
                         // the last '/'. So links go under that project's Central\Links folder.
                         BasicLocalPaths basicLocalPaths = BasicLocalPaths.Create(_wd.CentralPath.Substring(_wd.CentralPath.LastIndexOf('/') + 1));
                         var destinationDirName = Path.Combine(basicLocalPaths.LinkFolderPath, _fileViewModel.Name);
-                        bool dowloadFile = false;
+                        bool downloadFile = false;
                         FileInfo fileInfo = new FileInfo(destinationDirName);
                         if (fileInfo.Exists)
                         {
@@ -148,7 +148,7 @@ namespace RevitPlugin.Revit.Helpers
                                 // is.
                                 if (fileMetadata.LastModified.CompareTo(fileInfo.LastWriteTimeUtc) == 1)
                                 {
-                                    dowloadFile = true;
+                                    downloadFile = true;
                                 }
                                 else
                                 {
@@ -159,9 +159,9 @@ namespace RevitPlugin.Revit.Helpers
                         else
                         {
                             DirectoryHelper.CreateAllDirectories(basicLocalPaths);
-                            dowloadFile = true;
+                            downloadFile = true;
                         }
-                        if (dowloadFile)
+                        if (downloadFile)
                         {
                             // A leftover temp file with the same name is removed first so the new
                             // download starts clean.
@@ -186,9 +186,9 @@ namespace RevitPlugin.Revit.Helpers
                     }
                 }
             }
-            catch (Exception order)
+            catch (Exception ex)
             {
-                LogManager.Instance.AddExceptionInLog(order);
+                LogManager.Instance.AddExceptionInLog(ex);
             }
             return false;
         }
@@ -242,8 +242,8 @@ namespace RevitPlugin.Revit.Helpers
             client.DownloadFileCompleted += new AsyncCompletedEventHandler(Client_DownloadFileCompleted);
 
             // This is the OAuth 2 header format the Egnyte content endpoint expects.
-            string oath = "OAUTH oauth_token=" + _token + ", oauth_version = 2.0";
-            client.Headers.Add("Authorization", oath);
+            string authHeader = "OAUTH oauth_token=" + _token + ", oauth_version = 2.0";
+            client.Headers.Add("Authorization", authHeader);
             try
             {
                 client.DownloadFileAsync(uri, StringResources.tempPath + name);
@@ -327,8 +327,8 @@ namespace RevitPlugin.Revit.Helpers
                 // Example: 512 of 2048 bytes gives 25. If the total size is unknown,
                 // TotalBytesToReceive is -1 and the value is negative, so the progress bar is not
                 // updated.
-                var bytesIn = double.Parse(e.BytesReceived.ToString());
-                var totalBytes = double.Parse(e.TotalBytesToReceive.ToString());
+                double bytesIn = e.BytesReceived;
+                double totalBytes = e.TotalBytesToReceive;
                 var percentage = bytesIn / totalBytes * 100;
                 int value = int.Parse(Math.Truncate(percentage).ToString());
                 // The bar only moves forward, never backward.
