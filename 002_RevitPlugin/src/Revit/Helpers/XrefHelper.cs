@@ -128,9 +128,9 @@ namespace RevitPlugin.Revit.Helpers
                             {
                                 if ((refMgr.GetLinkedFileStatus() != LinkedFileStatus.Loaded) || System.IO.File.Exists(linkPath))
                                 {
-                                    string tempName = System.IO.Path.GetFileName(linkPath);
-                                    fileNames.Add(tempName);
-                                    string newPath = System.IO.Path.Combine(linkFolder, tempName);
+                                    string fileName = System.IO.Path.GetFileName(linkPath);
+                                    fileNames.Add(fileName);
+                                    string newPath = System.IO.Path.Combine(linkFolder, fileName);
                                     if (!linkPath.Equals(newPath))
                                     {
                                         Extensions.FileCopy(linkPath, newPath);
@@ -285,10 +285,10 @@ namespace RevitPlugin.Revit.Helpers
                     new ElementIsElementTypeFilter(true)));
 
                 ICollection<ElementId> elementIds = collectorFamily.ToElementIds();
-                List<int> list = new List<int>();
+                List<int> usedIds = new List<int>();
                 foreach (ElementId element in elementIds)
                 {
-                    list.Add(element.IntegerValue);
+                    usedIds.Add(element.IntegerValue);
                 }
                 Stopwatch SW = new Stopwatch();
                 SW.Start();
@@ -296,7 +296,7 @@ namespace RevitPlugin.Revit.Helpers
                 int number = rand.Next(9999999);
                 // List.Contains is a linear scan, so each try costs time proportional to the
                 // element count.
-                while (list.Contains(number))
+                while (usedIds.Contains(number))
                 {
                     number = rand.Next(9999999);
                     if (SW.Elapsed > TimeSpan.FromSeconds(10))
