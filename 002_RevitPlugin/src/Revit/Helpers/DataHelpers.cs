@@ -325,8 +325,8 @@ namespace RevitPlugin.Revit.Helpers
                 DateTime now = DateTime.Now;
                 uploadDownloadComplete = false;
                 RevitHelper rvtHelper = new RevitHelper();
-                TempDirectoryMgmt obj = new TempDirectoryMgmt();
-                obj.MakeTempDir();
+                TempDirectoryMgmt tempDirectoryMgmt = new TempDirectoryMgmt();
+                tempDirectoryMgmt.MakeTempDir();
                 long filesize = 0;
                 Utilis.Instance.fileCount = 1;
                 progressValue = 0;
@@ -416,8 +416,8 @@ namespace RevitPlugin.Revit.Helpers
             bool flag = false;
             uploadDownloadComplete = false;
             RevitHelper rvtHelper = new RevitHelper();
-            TempDirectoryMgmt obj = new TempDirectoryMgmt();
-            obj.MakeTempDir();
+            TempDirectoryMgmt tempDirectoryMgmt = new TempDirectoryMgmt();
+            tempDirectoryMgmt.MakeTempDir();
             int filesize = 0;
             Utilis.Instance.fileTpye = "other";
             progressValue = 0;
@@ -518,15 +518,15 @@ namespace RevitPlugin.Revit.Helpers
         {
             try
             {
-                double bytesIn = double.Parse(e.BytesReceived.ToString());
-                double totalBytes = double.Parse(e.TotalBytesToReceive.ToString());
+                double bytesIn = e.BytesReceived;
+                double totalBytes = e.TotalBytesToReceive;
                 int percentage = int.Parse(Math.Truncate(bytesIn / totalBytes * 100).ToString());
                 // Remaining time is scaled from elapsed ticks by the ratio of bytes left to bytes
                 // received: with 25 of 100 bytes in after 10 seconds, the estimate is 75/25 * 10 s
                 // = 30 s, returned as ticks. When no bytes have arrived yet the ratio is not
                 // finite and the conversion throws, which the empty catch swallows, so that event
                 // draws no progress.
-                long eta = Convert.ToInt64(((totalBytes - bytesIn) / bytesIn) * double.Parse((DateTime.Now.Ticks - etr.Ticks).ToString()));
+                long eta = Convert.ToInt64(((totalBytes - bytesIn) / bytesIn) * (DateTime.Now.Ticks - etr.Ticks));
                 // Progress only moves forward and never goes past 100, so an out-of-order or
                 // repeated event cannot make the bar jump back.
                 if (percentage >= progressValue && percentage <= 100)
@@ -556,8 +556,8 @@ namespace RevitPlugin.Revit.Helpers
                 DateTime now = DateTime.Now;
                 uploadDownloadComplete = false;
                 RevitHelper rvtHelper = new RevitHelper();
-                TempDirectoryMgmt obj = new TempDirectoryMgmt();
-                obj.MakeTempDir();
+                TempDirectoryMgmt tempDirectoryMgmt = new TempDirectoryMgmt();
+                tempDirectoryMgmt.MakeTempDir();
                 long filesize = 0;
                 Utilis.Instance.fileCount = 2;
                 // The last four characters of the name are swapped for ".zip": "Tower.rvt" gives
@@ -771,12 +771,12 @@ namespace RevitPlugin.Revit.Helpers
         {
             try
             {
-                double bytesIn = double.Parse(e.BytesSent.ToString());
-                double totalBytes = double.Parse(e.TotalBytesToSend.ToString());
-                int percentage = int.Parse(Math.Truncate(bytesIn / totalBytes * 100).ToString());
+                double bytesSent = e.BytesSent;
+                double totalBytes = e.TotalBytesToSend;
+                int percentage = int.Parse(Math.Truncate(bytesSent / totalBytes * 100).ToString());
                 // The same estimate as for downloads: remaining bytes divided by sent bytes,
                 // multiplied by elapsed ticks since etr was reset at upload start.
-                long eta = Convert.ToInt64(((totalBytes - bytesIn) / bytesIn) * double.Parse((DateTime.Now.Ticks - etr.Ticks).ToString()));
+                long eta = Convert.ToInt64(((totalBytes - bytesSent) / bytesSent) * (DateTime.Now.Ticks - etr.Ticks));
                 if (percentage >= progressValue && percentage <= 100)
                 {
                     progressValue = percentage;
