@@ -55,8 +55,8 @@ namespace RevitPlugin.Revit.Helpers
         /// </summary>
         public override bool Equals(object obj)
         {
-            LocalDate _obj = (LocalDate)obj;
-            if ((this.Eperms_date == _obj.Eperms_date) && (this.Deltas_date == _obj.Deltas_date) && (this.Wperms_date == _obj.Wperms_date) && (this.Requests_date == _obj.Requests_date) && (this.Users_date == _obj.Users_date))
+            LocalDate other = (LocalDate)obj;
+            if ((this.Eperms_date == other.Eperms_date) && (this.Deltas_date == other.Deltas_date) && (this.Wperms_date == other.Wperms_date) && (this.Requests_date == other.Requests_date) && (this.Users_date == other.Users_date))
                 return true;
             else
                 return false;
@@ -240,13 +240,13 @@ namespace RevitPlugin.Revit.Helpers
         }
         void DoOtherWork()
         {
-            Boolean _boolean = true;
-            while (_boolean)
+            Boolean waiting = true;
+            while (waiting)
             {
                 if (udStatus)
                 {
                     udStatus = false;
-                    _boolean = false;
+                    waiting = false;
                 }
             }
             udStatus = true;
@@ -374,8 +374,8 @@ namespace RevitPlugin.Revit.Helpers
                     // The zipped backup data is fetched before the model is moved into place. If
                     // the zip download fails, the temp model is deleted and the central file is
                     // left as it was.
-                    bool temp = DownloadZip(name, path);
-                    if (temp)
+                    bool zipDownloaded = DownloadZip(name, path);
+                    if (zipDownloaded)
                     {
                         TimeSpan execTime = DateTime.Now - now;
                         // The model goes to a temp path first and is copied into the central
@@ -413,7 +413,7 @@ namespace RevitPlugin.Revit.Helpers
             DateTime now = DateTime.Now;
             string errorMessage = null;
             HttpStatusCode errorCode = HttpStatusCode.OK;
-            bool flag = false;
+            bool downloaded = false;
             uploadDownloadComplete = false;
             RevitHelper rvtHelper = new RevitHelper();
             TempDirectoryMgmt tempDirectoryMgmt = new TempDirectoryMgmt();
@@ -443,7 +443,7 @@ namespace RevitPlugin.Revit.Helpers
                 wait12.ShowDialog();
                 UI.View.Index.filePath = StringResources.projectZip + "\\temp\\" + name;
                 UI.View.Index.fileName = name;
-                flag = uploadDownloadComplete;
+                downloaded = uploadDownloadComplete;
             }
             catch (EgnyteApiException e)
             {
@@ -475,7 +475,7 @@ namespace RevitPlugin.Revit.Helpers
                 throw new EgnyteApiException(errorMessage);
             }
             
-                if (!flag)
+                if (!downloaded)
                 {
                     wait12?.Dispatcher.Invoke(() => wait12.Close());
                     TaskDialog.Show("Download Failed", StringResources.downloatNotCmplt);
@@ -609,7 +609,7 @@ namespace RevitPlugin.Revit.Helpers
 
         public bool Upload(string filePath, string serverPath)
         {
-            bool flag = false;
+            bool uploaded = false;
             DateTime now = DateTime.Now;
             try
             {
@@ -627,20 +627,20 @@ namespace RevitPlugin.Revit.Helpers
                     {
                         webClient.UploadData(uri, file);
                     }
-                    flag = true;
+                    uploaded = true;
                 }
-                return flag;
+                return uploaded;
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
             }
-            return flag;
+            return uploaded;
         }
         public bool Downloads(string filePath, string serverPath)
         {
             DateTime now = DateTime.Now;
-            bool flag = false;
+            bool downloaded = false;
             RevitHelper rvtHelper = new RevitHelper();
             RegistryHelper regHelper = RegistryHelper.Instance;
             string token = regHelper.GetToken();
@@ -656,18 +656,18 @@ namespace RevitPlugin.Revit.Helpers
                 // writing it. A failure is only logged and returns false.
                 var Response = client.DownloadData(uri);
                 File.WriteAllBytes(filePath, Response);
-                flag = true;
+                downloaded = true;
             }
             catch (Exception e)
             {
                 LogManager.Instance.AddExceptionInLog(e);
             }
-            if (flag)
+            if (downloaded)
             {
                 TimeSpan execTime = DateTime.Now - now;
                 LogManager.Instance.UploadDownloadSuccessEntry(StringResources.downloadComplete, File.ReadAllBytes(filePath).Length, execTime);
             }
-            return flag;
+            return downloaded;
         }
 
         public void ShowTaskDialog(string title,string mainInstruction,string mainContent)
