@@ -307,9 +307,9 @@ namespace RevitPlugin.Revit.Commands
 					{
 						remember = true;
 						TimeSpan diff = TimeSpan.FromSeconds(lockTime1) - TimeSpan.FromSeconds(time);
-						string message = diff.Minutes.ToString();
+						string minutes = diff.Minutes.ToString();
 						var relockTask = new TaskDialog("Unlock Central");
-						relockTask.MainInstruction = string.Format("The Lock on the central model is going to expire in about {0} minutes. Do you want to extend the lock time?", message);
+						relockTask.MainInstruction = string.Format("The Lock on the central model is going to expire in about {0} minutes. Do you want to extend the lock time?", minutes);
 						relockTask.CommonButtons = TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No;
 						TaskDialogResult tResult = relockTask.Show();
 						if (TaskDialogResult.Yes == tResult)
@@ -369,8 +369,8 @@ namespace RevitPlugin.Revit.Commands
 					string deltaDocName = Utilis.Instance.deltaLockDocName;
 					string deltaServerPath = Utilis.Instance.deltaLockServerPath;
 					RevitHelper revitHelper = new RevitHelper();
-					var x = revitHelper.DatFilesUpload(uiApp.ActiveUIDocument.Document.PathName);
-					log.UploadDownloadSuccessEntry("CentralLockButtonClass.CentralLockExpiryCheck  :   uploaded :   " + x.ToString());
+					var uploaded = revitHelper.DatFilesUpload(uiApp.ActiveUIDocument.Document.PathName);
+					log.UploadDownloadSuccessEntry("CentralLockButtonClass.CentralLockExpiryCheck  :   uploaded :   " + uploaded.ToString());
 					TaskDialog.Show("Lock Central", "The Central Model lock expired.");
 				}
 
