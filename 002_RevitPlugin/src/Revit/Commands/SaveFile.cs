@@ -462,7 +462,7 @@ namespace RevitPlugin.Revit.Commands {
           // Revit cannot close the active document. A blank project is saved next to the plugin
           // assembly and activated so the central can be closed, then the new local is opened and
           // the placeholder is closed and deleted.
-          Document d = app.NewProjectDocument(UnitSystem.Metric);
+          Document placeholderDoc = app.NewProjectDocument(UnitSystem.Metric);
           SaveAsOptions sao = new SaveAsOptions();
           sao.OverwriteExistingFile = true;
           string newDocPath = exePath + "\\" + title + ".rvt";
@@ -470,7 +470,7 @@ namespace RevitPlugin.Revit.Commands {
             newDocPath = exePath + "\\" + title;
           }
 
-          d.SaveAs(newDocPath, sao);
+          placeholderDoc.SaveAs(newDocPath, sao);
           UIDocument initialDocument = u.OpenAndActivateDocument(newDocPath);
           doc.Close(false);
           OpenOptions openOptions = new OpenOptions();
