@@ -55,8 +55,8 @@ namespace RevitPlugin.Revit.Helpers
         /// </summary>
         public override bool Equals(object obj)
         {
-            LocalDate _obj = (LocalDate)obj;
-            if ((this.Eperms_date == _obj.Eperms_date) && (this.Deltas_date == _obj.Deltas_date) && (this.Wperms_date == _obj.Wperms_date) && (this.Requests_date == _obj.Requests_date) && (this.Users_date == _obj.Users_date))
+            LocalDate other = (LocalDate)obj;
+            if ((this.Eperms_date == other.Eperms_date) && (this.Deltas_date == other.Deltas_date) && (this.Wperms_date == other.Wperms_date) && (this.Requests_date == other.Requests_date) && (this.Users_date == other.Users_date))
                 return true;
             else
                 return false;
@@ -240,13 +240,13 @@ namespace RevitPlugin.Revit.Helpers
         }
         void DoOtherWork()
         {
-            Boolean _boolean = true;
-            while (_boolean)
+            Boolean waiting = true;
+            while (waiting)
             {
                 if (udStatus)
                 {
                     udStatus = false;
-                    _boolean = false;
+                    waiting = false;
                 }
             }
             udStatus = true;
@@ -325,8 +325,8 @@ namespace RevitPlugin.Revit.Helpers
                 DateTime now = DateTime.Now;
                 uploadDownloadComplete = false;
                 RevitHelper rvtHelper = new RevitHelper();
-                TempDirectoryMgmt obj = new TempDirectoryMgmt();
-                obj.MakeTempDir();
+                TempDirectoryMgmt tempDirectoryMgmt = new TempDirectoryMgmt();
+                tempDirectoryMgmt.MakeTempDir();
                 long filesize = 0;
                 Utilis.Instance.fileCount = 1;
                 progressValue = 0;
@@ -374,8 +374,8 @@ namespace RevitPlugin.Revit.Helpers
                     // The zipped backup data is fetched before the model is moved into place. If
                     // the zip download fails, the temp model is deleted and the central file is
                     // left as it was.
-                    bool temp = DownloadZip(name, path);
-                    if (temp)
+                    bool zipDownloaded = DownloadZip(name, path);
+                    if (zipDownloaded)
                     {
                         TimeSpan execTime = DateTime.Now - now;
                         // The model goes to a temp path first and is copied into the central
@@ -413,11 +413,11 @@ namespace RevitPlugin.Revit.Helpers
             DateTime now = DateTime.Now;
             string errorMessage = null;
             HttpStatusCode errorCode = HttpStatusCode.OK;
-            bool flag = false;
+            bool downloaded = false;
             uploadDownloadComplete = false;
             RevitHelper rvtHelper = new RevitHelper();
-            TempDirectoryMgmt obj = new TempDirectoryMgmt();
-            obj.MakeTempDir();
+            TempDirectoryMgmt tempDirectoryMgmt = new TempDirectoryMgmt();
+            tempDirectoryMgmt.MakeTempDir();
             int filesize = 0;
             Utilis.Instance.fileTpye = "other";
             progressValue = 0;
@@ -443,7 +443,7 @@ namespace RevitPlugin.Revit.Helpers
                 wait12.ShowDialog();
                 UI.View.Index.filePath = StringResources.projectZip + "\\temp\\" + name;
                 UI.View.Index.fileName = name;
-                flag = uploadDownloadComplete;
+                downloaded = uploadDownloadComplete;
             }
             catch (EgnyteApiException e)
             {
@@ -475,7 +475,7 @@ namespace RevitPlugin.Revit.Helpers
                 throw new EgnyteApiException(errorMessage);
             }
             
-                if (!flag)
+                if (!downloaded)
                 {
                     wait12?.Dispatcher.Invoke(() => wait12.Close());
                     TaskDialog.Show("Download Failed", StringResources.downloatNotCmplt);
@@ -518,15 +518,15 @@ namespace RevitPlugin.Revit.Helpers
         {
             try
             {
-                double bytesIn = double.Parse(e.BytesReceived.ToString());
-                double totalBytes = double.Parse(e.TotalBytesToReceive.ToString());
+                double bytesIn = e.BytesReceived;
+                double totalBytes = e.TotalBytesToReceive;
                 int percentage = int.Parse(Math.Truncate(bytesIn / totalBytes * 100).ToString());
                 // Remaining time is scaled from elapsed ticks by the ratio of bytes left to bytes
                 // received: with 25 of 100 bytes in after 10 seconds, the estimate is 75/25 * 10 s
                 // = 30 s, returned as ticks. When no bytes have arrived yet the ratio is not
                 // finite and the conversion throws, which the empty catch swallows, so that event
                 // draws no progress.
-                long eta = Convert.ToInt64(((totalBytes - bytesIn) / bytesIn) * double.Parse((DateTime.Now.Ticks - etr.Ticks).ToString()));
+                long eta = Convert.ToInt64(((totalBytes - bytesIn) / bytesIn) * (DateTime.Now.Ticks - etr.Ticks));
                 // Progress only moves forward and never goes past 100, so an out-of-order or
                 // repeated event cannot make the bar jump back.
                 if (percentage >= progressValue && percentage <= 100)
@@ -556,8 +556,8 @@ namespace RevitPlugin.Revit.Helpers
                 DateTime now = DateTime.Now;
                 uploadDownloadComplete = false;
                 RevitHelper rvtHelper = new RevitHelper();
-                TempDirectoryMgmt obj = new TempDirectoryMgmt();
-                obj.MakeTempDir();
+                TempDirectoryMgmt tempDirectoryMgmt = new TempDirectoryMgmt();
+                tempDirectoryMgmt.MakeTempDir();
                 long filesize = 0;
                 Utilis.Instance.fileCount = 2;
                 // The last four characters of the name are swapped for ".zip": "Tower.rvt" gives
@@ -609,7 +609,7 @@ namespace RevitPlugin.Revit.Helpers
 
         public bool Upload(string filePath, string serverPath)
         {
-            bool flag = false;
+            bool uploaded = false;
             DateTime now = DateTime.Now;
             try
             {
@@ -627,20 +627,20 @@ namespace RevitPlugin.Revit.Helpers
                     {
                         webClient.UploadData(uri, file);
                     }
-                    flag = true;
+                    uploaded = true;
                 }
-                return flag;
+                return uploaded;
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
             }
-            return flag;
+            return uploaded;
         }
         public bool Downloads(string filePath, string serverPath)
         {
             DateTime now = DateTime.Now;
-            bool flag = false;
+            bool downloaded = false;
             RevitHelper rvtHelper = new RevitHelper();
             RegistryHelper regHelper = RegistryHelper.Instance;
             string token = regHelper.GetToken();
@@ -656,18 +656,18 @@ namespace RevitPlugin.Revit.Helpers
                 // writing it. A failure is only logged and returns false.
                 var Response = client.DownloadData(uri);
                 File.WriteAllBytes(filePath, Response);
-                flag = true;
+                downloaded = true;
             }
             catch (Exception e)
             {
                 LogManager.Instance.AddExceptionInLog(e);
             }
-            if (flag)
+            if (downloaded)
             {
                 TimeSpan execTime = DateTime.Now - now;
                 LogManager.Instance.UploadDownloadSuccessEntry(StringResources.downloadComplete, File.ReadAllBytes(filePath).Length, execTime);
             }
-            return flag;
+            return downloaded;
         }
 
         public void ShowTaskDialog(string title,string mainInstruction,string mainContent)
@@ -771,12 +771,12 @@ namespace RevitPlugin.Revit.Helpers
         {
             try
             {
-                double bytesIn = double.Parse(e.BytesSent.ToString());
-                double totalBytes = double.Parse(e.TotalBytesToSend.ToString());
-                int percentage = int.Parse(Math.Truncate(bytesIn / totalBytes * 100).ToString());
+                double bytesSent = e.BytesSent;
+                double totalBytes = e.TotalBytesToSend;
+                int percentage = int.Parse(Math.Truncate(bytesSent / totalBytes * 100).ToString());
                 // The same estimate as for downloads: remaining bytes divided by sent bytes,
                 // multiplied by elapsed ticks since etr was reset at upload start.
-                long eta = Convert.ToInt64(((totalBytes - bytesIn) / bytesIn) * double.Parse((DateTime.Now.Ticks - etr.Ticks).ToString()));
+                long eta = Convert.ToInt64(((totalBytes - bytesSent) / bytesSent) * (DateTime.Now.Ticks - etr.Ticks));
                 if (percentage >= progressValue && percentage <= 100)
                 {
                     progressValue = percentage;
