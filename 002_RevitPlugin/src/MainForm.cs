@@ -39,7 +39,7 @@ namespace RevitPlugin
 
         private Extrusion extrusion;
         private CombinableElementArray m_combineElements;
-        public Transaction transcationMain { get; set; }
+        public Transaction transactionMain { get; set; }
         private double flow = 547;
         private int curRow = -1;
         public MainForm()
@@ -420,12 +420,12 @@ namespace RevitPlugin
                     familySymbols = m_Doc_Main.GetElement(s) as FamilySymbol;
                     break;
                 }
-                // transcationMain is never assigned in this class, so the caller must set it and
+                // transactionMain is never assigned in this class, so the caller must set it and
                 // start it on the main document before Insert is clicked. It is committed only
                 // when the loaded family gives a symbol.
                 if (familySymbols != null)
                 {
-                    transcationMain.Commit();
+                    transactionMain.Commit();
                     this.Close();
                     DialogResult = DialogResult.OK;
                 }
@@ -624,7 +624,7 @@ namespace RevitPlugin
                 }
                 if (familySymbols != null)
                 {
-                    transcationMain.Commit();
+                    transactionMain.Commit();
                     this.Close();
                     DialogResult = DialogResult.OK;
                 }

@@ -26,7 +26,7 @@ namespace RevitPlugin
 
                 using (MainForm frm = new MainForm(commandData.Application))
                 {
-                    frm.transcationMain = transaction;
+                    frm.transactionMain = transaction;
 
                     if (frm.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
