@@ -106,20 +106,20 @@ namespace RevitPlugin
                 comboBox1.DisplayMember = "Text";
                 comboBox1.ValueMember = "Value";
                 //From the xml file, value and path is set in combo box
-                var o = fileDetailList.Where(m => m.isXML == true).Select(m => new ComboBoxElements
+                var xmlFiles = fileDetailList.Where(m => m.isXML == true).Select(m => new ComboBoxElements
                 {
                     Text = m.fileName,
                     Value = m.filePath
                 }).ToList();
-                comboBox1.DataSource = o;
+                comboBox1.DataSource = xmlFiles;
                 if (moduleService != null)
                 {
-                    if (o.Count == 0)
+                    if (xmlFiles.Count == 0)
                     {
                         moduleService.addBrokenRule(Helper.CurrentLanguage.xMLFileNotFound, ErrorTypeEnums.IO);
                         MessageBox.Show(moduleService.getBrokenRulesMessagesWithEnter());
                     }
-                    else if (!moduleService.checkForXMLVersion(o.First().Value))
+                    else if (!moduleService.checkForXMLVersion(xmlFiles.First().Value))
                     {
                         moduleService.addBrokenRule(Helper.CurrentLanguage.xMLFileError, ErrorTypeEnums.IO);
                         MessageBox.Show(moduleService.getBrokenRulesMessagesWithEnter());
@@ -127,11 +127,11 @@ namespace RevitPlugin
                     else
                     {
                         //Fills the modeule grid from the xml file
-                        GridModule.DataSource = moduleService.GetModuleList(o.First().Value);
+                        GridModule.DataSource = moduleService.GetModuleList(xmlFiles.First().Value);
                         //By default first row is selected
                         GridModule.Rows[0].Selected = true;
                         //Properties grid will be populated
-                        GridProperties.DataSource = propertiesService.getProperties(o.First().Value, GridModule.Rows[0].DataBoundItem as ModuleModel, false);
+                        GridProperties.DataSource = propertiesService.getProperties(xmlFiles.First().Value, GridModule.Rows[0].DataBoundItem as ModuleModel, false);
                         // The handler is attached only after the grid is bound and row 0 is
                         // selected, so loading does not fetch properties twice.
                         GridModule.SelectionChanged += GridModule_SelectionChanged;
@@ -300,7 +300,7 @@ namespace RevitPlugin
                             }
                             else if (connectionProfile == ConnectorProfileType.Round)
                             {
-                                heightPara = heightPara = pipeConnector.get_Parameter(BuiltInParameter.CONNECTOR_DIAMETER);
+                                heightPara = pipeConnector.get_Parameter(BuiltInParameter.CONNECTOR_DIAMETER);
                                 heightPara.Set(item.Item2.Height);
                             }
                             heightPara = pipeConnector.get_Parameter(BuiltInParameter.RBS_PIPING_SYSTEM_TYPE_PARAM);
@@ -328,7 +328,7 @@ namespace RevitPlugin
                             }
                             else if (connectionProfile == ConnectorProfileType.Round)
                             {
-                                heightPara = heightPara = ductConnector.get_Parameter(BuiltInParameter.CONNECTOR_DIAMETER);
+                                heightPara = ductConnector.get_Parameter(BuiltInParameter.CONNECTOR_DIAMETER);
                                 heightPara.Set(item.Item2.Height);
                             }
 
@@ -550,7 +550,7 @@ namespace RevitPlugin
                         }
                         else if (connectionProfile == ConnectorProfileType.Round)
                         {
-                            heightPara = heightPara = ductConnector.get_Parameter(BuiltInParameter.CONNECTOR_DIAMETER);
+                            heightPara = ductConnector.get_Parameter(BuiltInParameter.CONNECTOR_DIAMETER);
                             heightPara.Set(e.Item2.Height);
                         }
                         heightPara = ductConnector.get_Parameter(BuiltInParameter.RBS_DUCT_SYSTEM_TYPE_PARAM);
@@ -762,7 +762,7 @@ namespace RevitPlugin
                 while (containName.ContainsKey(v))
                 {
                     loop++;
-                    v = Convert.ToString(p.parameterName) + loop;
+                    v = p.parameterName + loop;
                 }
 
 
@@ -792,8 +792,8 @@ namespace RevitPlugin
                 FamilyParameter parameter = familyManager.AddParameter(v, parameterGroups, parameterType, p.isInstanceParameter);
                 // Value and unit are stored together as text. Example: value 550 with units "mm"
                 // gives "550 mm".
-                familyManager.Set(parameter, String.Format("{0} {1}", Convert.ToString(p.value), p.Units).TrimStringTab());
-                containName.Add(v, Convert.ToString(p.value).TrimStringTab());
+                familyManager.Set(parameter, String.Format("{0} {1}", p.value, p.Units).TrimStringTab());
+                containName.Add(v, p.value.TrimStringTab());
             }
         }
 
