@@ -25,7 +25,7 @@ namespace RevitPlugin
         /// This is taken from the family document's FamilyCreate on each insert and used to build
         /// the connector extrusions.
         /// </summary>
-        private Autodesk.Revit.Creation.FamilyItemFactory f;
+        private Autodesk.Revit.Creation.FamilyItemFactory familyFactory;
         internal FamilySymbol familySymbols;
         private FileDetailsList fileDetailList;
 
@@ -172,12 +172,12 @@ namespace RevitPlugin
                     view = view1;
                     break;
                 }
-                // b ends up holding the bounding box of the imported drawing. Its Min.Z is reused
+                // importBounds ends up holding the bounding box of the imported drawing. Its Min.Z is reused
                 // when placing every connector plane.
-                BoundingBoxXYZ b = new BoundingBoxXYZ();
-                b.Min = new Autodesk.Revit.DB.XYZ(0, 0, 0);
-                b.Max = new Autodesk.Revit.DB.XYZ(0, 0, 0);
-                f = m_Doc.FamilyCreate;
+                BoundingBoxXYZ importBounds = new BoundingBoxXYZ();
+                importBounds.Min = new Autodesk.Revit.DB.XYZ(0, 0, 0);
+                importBounds.Max = new Autodesk.Revit.DB.XYZ(0, 0, 0);
+                familyFactory = m_Doc.FamilyCreate;
 
 
                     // The break after the first checked row means at most one module is imported
@@ -192,24 +192,24 @@ namespace RevitPlugin
                             OrientToView = true,
                             Unit = ImportUnit.Millimeter
                         };
-                        ElementId familyLoaded = null;
+                        ElementId importedId = null;
                         var path = Path.Combine(fileDetailList.TempPath, dr.Cells["Module"].Value.ToString());
                         // The drawing is read in millimetres, centred, and oriented to the first
-                        // view found. familyLoaded receives the id of the new import instance.
-                        m_Doc.Import(path, options, view, out familyLoaded);
+                        // view found. importedId receives the id of the new import instance.
+                        m_Doc.Import(path, options, view, out importedId);
                         moduleList.Add(dr.DataBoundItem as ModuleModel);
                        
-                        Autodesk.Revit.DB.Element imported_instance = m_Doc.GetElement(familyLoaded);
-                        b = imported_instance.get_BoundingBox(view);
+                        Autodesk.Revit.DB.Element imported_instance = m_Doc.GetElement(importedId);
+                        importBounds = imported_instance.get_BoundingBox(view);
                         // The drawing is unpinned before the move so it is not held in place, then
                         // pinned again so it cannot be dragged inside the family.
                         if (imported_instance.Pinned)
                             imported_instance.Pinned = false;
                         // This moves the drawing so its lowest point rests on Z = 0. Example:
-                        // b.Min.Z = -2.3 gives a move of +2.3 feet, since Revit works internally
+                        // importBounds.Min.Z = -2.3 gives a move of +2.3 feet, since Revit works internally
                         // in feet. The same offset is reused for the connector planes below.
-                        Autodesk.Revit.DB.XYZ translate = new Autodesk.Revit.DB.XYZ(0, 0, -b.Min.Z);
-                        Autodesk.Revit.DB.ElementTransformUtils.MoveElement(m_Doc, familyLoaded, translate);
+                        Autodesk.Revit.DB.XYZ translate = new Autodesk.Revit.DB.XYZ(0, 0, -importBounds.Min.Z);
+                        Autodesk.Revit.DB.ElementTransformUtils.MoveElement(m_Doc, importedId, translate);
                         imported_instance.Pinned = true;
                         break;
                     }
@@ -223,7 +223,7 @@ namespace RevitPlugin
                     m_Doc.Close(false);
                     return;
                 }
-                List<Tuple<Extrusion, connection>> ex = new List<Tuple<Extrusion, connection>>();
+                List<Tuple<Extrusion, connection>> extrusions = new List<Tuple<Extrusion, connection>>();
                 Autodesk.Revit.Creation.Application application = m_Doc.Application.Create;
                 if (moduleList.Count >= 1)
                 {
@@ -237,11 +237,11 @@ namespace RevitPlugin
                             CurveArrArray curveArrArray = application.NewCurveArrArray();
                             CurveArray curveArray = application.NewCurveArray();
                             // The normal is flipped to point down for circular connectors that
-                            // face straight up, and the origin is lifted by -b.Min.Z, the same
+                            // face straight up, and the origin is lifted by -importBounds.Min.Z, the same
                             // offset applied to the imported drawing, so connectors stay aligned
-                            // with it. Example: with b.Min.Z = -0.5 an insertion point of (1, 2,
+                            // with it. Example: with importBounds.Min.Z = -0.5 an insertion point of (1, 2,
                             // 0) becomes (1, 2, 0.5).
-                            Plane plane = Plane.CreateByNormalAndOrigin((c.directionalVector.Z == 1 && c.ConnectorGeometryType == EnumConnectorGeometryType.Circle) ? new XYZ(0, 0, -1) : c.directionalVector, c.insertionPointVector + new XYZ(0, 0, -b.Min.Z));
+                            Plane plane = Plane.CreateByNormalAndOrigin((c.directionalVector.Z == 1 && c.ConnectorGeometryType == EnumConnectorGeometryType.Circle) ? new XYZ(0, 0, -1) : c.directionalVector, c.insertionPointVector + new XYZ(0, 0, -importBounds.Min.Z));
                             if (c.ConnectorGeometryType == EnumConnectorGeometryType.Circle || c.ConnectorGeometryType == EnumConnectorGeometryType.Oval)
                             {
                                 double radius = c.width;
@@ -253,15 +253,15 @@ namespace RevitPlugin
                             else
                                 curveArray.Append(Arc.Create(plane, 0.1, 0, 2 * Math.PI));
                             curveArrArray.Append(curveArray);
-                            extrusion = f.NewExtrusion(false, curveArrArray, SketchPlane.Create(m_Doc, plane), 0.1);
+                            extrusion = familyFactory.NewExtrusion(false, curveArrArray, SketchPlane.Create(m_Doc, plane), 0.1);
                             extrusion.Pinned = true;
-                            ex.Add(new Tuple<Extrusion, connection>(extrusion, c));
+                            extrusions.Add(new Tuple<Extrusion, connection>(extrusion, c));
                         }
                     }
                     Options geometryOption = uIApplication.Application.Create.NewGeometryOptions();
                     geometryOption.View = view;
                     geometryOption.ComputeReferences = true;
-                    foreach (Tuple<Extrusion, connection> item in ex)
+                    foreach (Tuple<Extrusion, connection> item in extrusions)
                     {
 
                         List<PlanarFace> planefaces = GetPlanarFaces(item.Item1, uIApplication.Application, m_Doc, view);
@@ -388,15 +388,15 @@ namespace RevitPlugin
             {
                 String fName = xmlservice.getFamilyName(comboBox1.SelectedValue.ToString());
                 Random ran = new Random();
-                var r = Path.GetTempPath();
-                string c = "test";
+                var tempRoot = Path.GetTempPath();
+                string folderPrefix = "test";
                 // This builds a random folder name under the temp path. Example: NextDouble 0.4821
                 // prints as "0.4821", Trim('0') leaves ".4821", and Trim('.') leaves "4821",
                 // giving the folder "test4821". The file name adds a yyyyMMdd-HHmmss timestamp to
                 // the family name.
-                string w = ran.NextDouble().ToString().Trim('0');
-                var p = c + w.Trim('.');
-                var temporaryPath = Path.Combine(r, p, (fName + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".rfa"));
+                string randomDigits = ran.NextDouble().ToString().Trim('0');
+                var folderName = folderPrefix + randomDigits.Trim('.');
+                var temporaryPath = Path.Combine(tempRoot, folderName, (fName + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".rfa"));
                 if (Directory.Exists(Path.GetDirectoryName(temporaryPath)))
                 {
                     // Directory.Delete without the recursive flag removes only an empty folder and
@@ -411,9 +411,9 @@ namespace RevitPlugin
                 m_Doc.SaveAs(temporaryPath);
 
 
-                IFamilyLoadOptions Opt = new FamilyLoadOptions();
+                IFamilyLoadOptions loadOptions = new FamilyLoadOptions();
                 Family family;
-                m_Doc_Main.LoadFamily(temporaryPath, Opt, out family);
+                m_Doc_Main.LoadFamily(temporaryPath, loadOptions, out family);
                 // Only the first family symbol is kept.
                 foreach (ElementId s in family.GetFamilySymbolIds())
                 {
@@ -457,10 +457,10 @@ namespace RevitPlugin
                     view = view1;
                     break;
                 }
-                BoundingBoxXYZ b = new BoundingBoxXYZ();
-                b.Min = new Autodesk.Revit.DB.XYZ(0, 0, 0);
-                b.Max = new Autodesk.Revit.DB.XYZ(0, 0, 0);
-                f = m_Doc.FamilyCreate;
+                BoundingBoxXYZ importBounds = new BoundingBoxXYZ();
+                importBounds.Min = new Autodesk.Revit.DB.XYZ(0, 0, 0);
+                importBounds.Max = new Autodesk.Revit.DB.XYZ(0, 0, 0);
+                familyFactory = m_Doc.FamilyCreate;
 
 
                 foreach (DataGridViewRow dr in GridModule.Rows)
@@ -473,17 +473,17 @@ namespace RevitPlugin
                             OrientToView = true,
                             Unit = ImportUnit.Millimeter
                         };
-                        ElementId familyLoaded = null;
+                        ElementId importedId = null;
                         var path = Path.Combine(fileDetailList.TempPath, dr.Cells["Module"].Value.ToString());
-                        m_Doc.Import(path, options, view, out familyLoaded);
+                        m_Doc.Import(path, options, view, out importedId);
                         moduleList.Add(dr.DataBoundItem as ModuleModel);
 
-                        Autodesk.Revit.DB.Element imported_instance = m_Doc.GetElement(familyLoaded);
-                        b = imported_instance.get_BoundingBox(view);
+                        Autodesk.Revit.DB.Element imported_instance = m_Doc.GetElement(importedId);
+                        importBounds = imported_instance.get_BoundingBox(view);
                         if (imported_instance.Pinned)
                             imported_instance.Pinned = false;
-                        Autodesk.Revit.DB.XYZ translate = new Autodesk.Revit.DB.XYZ(0, 0, -b.Min.Z);
-                        Autodesk.Revit.DB.ElementTransformUtils.MoveElement(m_Doc, familyLoaded, translate);
+                        Autodesk.Revit.DB.XYZ translate = new Autodesk.Revit.DB.XYZ(0, 0, -importBounds.Min.Z);
+                        Autodesk.Revit.DB.ElementTransformUtils.MoveElement(m_Doc, importedId, translate);
                         imported_instance.Pinned = true;
                         break;
                     }
@@ -495,7 +495,7 @@ namespace RevitPlugin
                     m_Doc.Close(false);
                     return;
                 }
-                List<Tuple<Extrusion, connection>> ex = new List<Tuple<Extrusion, connection>>();
+                List<Tuple<Extrusion, connection>> extrusions = new List<Tuple<Extrusion, connection>>();
                 Autodesk.Revit.Creation.Application application = m_Doc.Application.Create;
                 if (moduleList.Count >= 1)
                 {
@@ -506,7 +506,7 @@ namespace RevitPlugin
                         {
                             CurveArrArray curveArrArray = application.NewCurveArrArray();
                             CurveArray curveArray = application.NewCurveArray();
-                            Plane plane = Plane.CreateByNormalAndOrigin((c.directionalVector.Z == 1 && c.ConnectorGeometryType == EnumConnectorGeometryType.Circle) ? new XYZ(0, 0, -1) : c.directionalVector, c.insertionPointVector + new XYZ(0, 0, -b.Min.Z));
+                            Plane plane = Plane.CreateByNormalAndOrigin((c.directionalVector.Z == 1 && c.ConnectorGeometryType == EnumConnectorGeometryType.Circle) ? new XYZ(0, 0, -1) : c.directionalVector, c.insertionPointVector + new XYZ(0, 0, -importBounds.Min.Z));
                             if (c.ConnectorGeometryType == EnumConnectorGeometryType.Circle || c.ConnectorGeometryType == EnumConnectorGeometryType.Oval)
                             {
                                 double radius = c.width;
@@ -515,15 +515,15 @@ namespace RevitPlugin
                             else
                                 curveArray.Append(Arc.Create(plane, 0.1, 0, 2 * Math.PI));
                             curveArrArray.Append(curveArray);
-                            extrusion = f.NewExtrusion(false, curveArrArray, SketchPlane.Create(m_Doc, plane), 0.1);
+                            extrusion = familyFactory.NewExtrusion(false, curveArrArray, SketchPlane.Create(m_Doc, plane), 0.1);
                             extrusion.Pinned = true;
-                            ex.Add(new Tuple<Extrusion, connection>(extrusion, c));
+                            extrusions.Add(new Tuple<Extrusion, connection>(extrusion, c));
                         }
                     }
                     Options geometryOption = uIApplication.Application.Create.NewGeometryOptions();
                     geometryOption.View = view;
                     geometryOption.ComputeReferences = true;
-                    foreach (Tuple<Extrusion, connection> e in ex)
+                    foreach (Tuple<Extrusion, connection> e in extrusions)
                     {
 
                         List<PlanarFace> planefaces = GetPlanarFaces(e.Item1, uIApplication.Application, m_Doc, view);
@@ -598,11 +598,11 @@ namespace RevitPlugin
             {
                 String fName = xmlservice.getFamilyName(comboBox1.SelectedValue.ToString());
                 Random ran = new Random();
-                var r = Path.GetTempPath();
-                string c = "test";
-                string w = ran.NextDouble().ToString().Trim('0');
-                var p = c + w.Trim('.');
-                var temporaryPath = Path.Combine(r, p, (fName + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".rfa"));
+                var tempRoot = Path.GetTempPath();
+                string folderPrefix = "test";
+                string randomDigits = ran.NextDouble().ToString().Trim('0');
+                var folderName = folderPrefix + randomDigits.Trim('.');
+                var temporaryPath = Path.Combine(tempRoot, folderName, (fName + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".rfa"));
                 if (Directory.Exists(Path.GetDirectoryName(temporaryPath)))
                 {
                     System.IO.Directory.Delete(Path.GetDirectoryName(temporaryPath));
@@ -614,9 +614,9 @@ namespace RevitPlugin
                 m_Doc.SaveAs(temporaryPath);
 
 
-                IFamilyLoadOptions Opt = new FamilyLoadOptions();
+                IFamilyLoadOptions loadOptions = new FamilyLoadOptions();
                 Family family;
-                m_Doc_Main.LoadFamily(temporaryPath, Opt, out family);
+                m_Doc_Main.LoadFamily(temporaryPath, loadOptions, out family);
                 foreach (ElementId s in family.GetFamilySymbolIds())
                 {
                     familySymbols = m_Doc_Main.GetElement(s) as FamilySymbol;
@@ -706,8 +706,8 @@ namespace RevitPlugin
         {
             Autodesk.Revit.DB.View view = null;
             List<Element> listViews = new List<Element>();
-            FilteredElementCollector colllector = new FilteredElementCollector(m_Doc);
-            listViews.AddRange(colllector.OfClass(typeof(Autodesk.Revit.DB.View)).ToElements());
+            FilteredElementCollector collector = new FilteredElementCollector(m_Doc);
+            listViews.AddRange(collector.OfClass(typeof(Autodesk.Revit.DB.View)).ToElements());
             foreach (Autodesk.Revit.DB.View v in listViews)
             {
                 if (!v.IsTemplate && v.ViewType == ViewType.FloorPlan && v.Name == "Ref. Level")
