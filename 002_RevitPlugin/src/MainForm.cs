@@ -672,11 +672,11 @@ namespace RevitPlugin
         /// This returns the last planar face found, or null. References are not computed here, so
         /// the face cannot host a connector.
         /// </summary>
-        private Autodesk.Revit.DB.PlanarFace GetConnectors(Autodesk.Revit.DB.Extrusion ext)
+        private Autodesk.Revit.DB.PlanarFace GetLastPlanarFace(Autodesk.Revit.DB.Extrusion ext)
         {
             Options option = uIApplication.Application.Create.NewGeometryOptions();
             option.View = m_Doc.ActiveView;
-            Autodesk.Revit.DB.PlanarFace listPlanarFace = null;
+            Autodesk.Revit.DB.PlanarFace planarFace = null;
             // Geometry 
             GeometryElement geomElement = ext.get_Geometry(option);
 
@@ -690,13 +690,13 @@ namespace RevitPlugin
                     {
                         if (faceAsset is Autodesk.Revit.DB.PlanarFace)
                         {
-                            listPlanarFace = faceAsset as Autodesk.Revit.DB.PlanarFace;
+                            planarFace = faceAsset as Autodesk.Revit.DB.PlanarFace;
                         }
                     }
                 }
             }
 
-            return listPlanarFace;
+            return planarFace;
         }
         /// <summary>
         /// This returns the first non-template floor plan named "Ref. Level", or null when the
@@ -728,16 +728,16 @@ namespace RevitPlugin
         private void AddParameters(String DWGFileName, List<PropertiesModel> propertyModelList)
         {
             FamilyManager familyManager = m_Doc.FamilyManager;
-            XMLService fName = new XMLService();
+            XMLService xmlService = new XMLService();
             Dictionary<String, String> containName = new Dictionary<String, String>();
-            familyManager.NewType(fName.getFamilyName(comboBox1.SelectedValue.ToString()));
+            familyManager.NewType(xmlService.getFamilyName(comboBox1.SelectedValue.ToString()));
 
             //addParameters
 
-            String val = DateTime.Now.ToString("yyyy-MM-dd");
+            String importDate = DateTime.Now.ToString("yyyy-MM-dd");
             FamilyParameter iTime = familyManager.AddParameter("ImportTime", BuiltInParameterGroup.INVALID, ParameterType.Text, false);
 
-            familyManager.Set(iTime, val);
+            familyManager.Set(iTime, importDate);
 
             // Manufacturer and Model are looked up by name, so the template must already define
             // them.
@@ -748,21 +748,21 @@ namespace RevitPlugin
 
             FamilyParameter model = familyManager.get_Parameter("Model");
 
-            familyManager.Set(model, fName.getFamilyName(comboBox1.SelectedValue.ToString()));
-            containName.Add("Model", fName.getFamilyName(comboBox1.SelectedValue.ToString()));
+            familyManager.Set(model, xmlService.getFamilyName(comboBox1.SelectedValue.ToString()));
+            containName.Add("Model", xmlService.getFamilyName(comboBox1.SelectedValue.ToString()));
 
             int loop = 0;
             foreach (PropertiesModel p in propertyModelList)
             {
                 loop = 0;
-                String v = p.parameterName.Trim().TrimStringTab();
+                String uniqueName = p.parameterName.Trim().TrimStringTab();
                 // A repeated name gets a counter suffix. Example: two properties called "Weight"
                 // become "Weight" and "Weight1", and an XML property called "Model" becomes
                 // "Model1".
-                while (containName.ContainsKey(v))
+                while (containName.ContainsKey(uniqueName))
                 {
                     loop++;
-                    v = p.parameterName + loop;
+                    uniqueName = p.parameterName + loop;
                 }
 
 
@@ -789,11 +789,11 @@ namespace RevitPlugin
                 {
                     parameterType = ParameterType.Text;
                 }
-                FamilyParameter parameter = familyManager.AddParameter(v, parameterGroups, parameterType, p.isInstanceParameter);
+                FamilyParameter parameter = familyManager.AddParameter(uniqueName, parameterGroups, parameterType, p.isInstanceParameter);
                 // Value and unit are stored together as text. Example: value 550 with units "mm"
                 // gives "550 mm".
                 familyManager.Set(parameter, String.Format("{0} {1}", p.value, p.Units).TrimStringTab());
-                containName.Add(v, p.value.TrimStringTab());
+                containName.Add(uniqueName, p.value.TrimStringTab());
             }
         }
 
