@@ -14,7 +14,7 @@ namespace RevitPlugin.Base
             checkLogFileExist();
             // The timestamp is taken once, so every rule written in one call carries the same
             // time.
-            string sLogFormat = DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.ToLongTimeString().ToString() + " ==> ";
+            string sLogFormat = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + " ==> ";
 
             // The writer is opened in append mode, so earlier entries are kept. If WriteLine
             // throws, Close is not reached and the file stays open until the writer is collected.
@@ -29,7 +29,7 @@ namespace RevitPlugin.Base
         internal static void logError(string Message, ErrorTypeEnums ErrorType)
         {
             checkLogFileExist();
-            string sLogFormat = DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.ToLongTimeString().ToString() + " ==> ";
+            string sLogFormat = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + " ==> ";
 
             StreamWriter sw = new StreamWriter(filepath, true);
             sw.WriteLine(sLogFormat + "ErrorType " + ErrorType + "---- Message " + Message);

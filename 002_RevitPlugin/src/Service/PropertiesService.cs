@@ -264,7 +264,7 @@ namespace RevitPlugin.Service
             {
                 // Unlike the other methods, failures here never reach the caller, who gets a
                 // possibly empty list.
-                ErrorLog.logError("Exception generated : " + e.Message.ToString(), ErrorTypeEnums.File);
+                ErrorLog.logError("Exception generated : " + e.Message, ErrorTypeEnums.File);
             }
 
             return propertyModelList;
