@@ -645,9 +645,9 @@ namespace RevitPlugin
                     Autodesk.Revit.DB.Architecture.Room arcRoom = parentRoom as Autodesk.Revit.DB.Architecture.Room;
                     if (arcRoom != null)
                         return arcRoom.Number;
-                    Autodesk.Revit.DB.Mechanical.Space mspaceObj = parentRoom as Autodesk.Revit.DB.Mechanical.Space;
-                    if (mspaceObj != null)
-                        return mspaceObj.Number;
+                    Autodesk.Revit.DB.Mechanical.Space mepSpace = parentRoom as Autodesk.Revit.DB.Mechanical.Space;
+                    if (mepSpace != null)
+                        return mepSpace.Number;
                 }
             }
             else if (matchedSplit)
@@ -727,11 +727,11 @@ namespace RevitPlugin
             actual = actual ?? "";
             expected = expected ?? "";
 
-            double n1 = 0;
-            double n2 = 0;
+            double actualNumber = 0;
+            double expectedNumber = 0;
             // Numbers are compared only when both sides parse with the current culture; otherwise
             // GreaterThan and LessThan compare text, where "10" sorts before "9".
-            bool isNumeric = double.TryParse(actual, out n1) && double.TryParse(expected, out n2);
+            bool isNumeric = double.TryParse(actual, out actualNumber) && double.TryParse(expected, out expectedNumber);
 
             switch (op)
             {
@@ -748,10 +748,10 @@ namespace RevitPlugin
                 case FilterOperator.BeginsWith:
                     return actual.StartsWith(expected, StringComparison.OrdinalIgnoreCase);
                 case FilterOperator.GreaterThan:
-                    if (isNumeric) return n1 > n2;
+                    if (isNumeric) return actualNumber > expectedNumber;
                     return string.Compare(actual, expected, StringComparison.OrdinalIgnoreCase) > 0;
                 case FilterOperator.LessThan:
-                    if (isNumeric) return n1 < n2;
+                    if (isNumeric) return actualNumber < expectedNumber;
                     return string.Compare(actual, expected, StringComparison.OrdinalIgnoreCase) < 0;
                 default:
                     return true;
