@@ -199,12 +199,12 @@ namespace RevitPlugin
                         ViewSchedule vs = ViewSchedule.CreateSchedule(_doc, cat.Category.Id);
                         foreach (SchedulableField sf in vs.Definition.GetSchedulableFields())
                         {
-                            string p = sf.GetName(_doc);
+                            string fieldName = sf.GetName(_doc);
                             // Instance fields are tagged as text and every other field type as
                             // numeric; the tag comes from the field kind, not from the parameter's
                             // storage type.
                             string type = (sf.FieldType == ScheduleFieldType.Instance) ? "文本" : "数值";
-                            AddParamInfo(paramDict, p, type, false, cat.OriginalName);
+                            AddParamInfo(paramDict, fieldName, type, false, cat.OriginalName);
                         }
                     }
                     catch
@@ -410,7 +410,7 @@ namespace RevitPlugin
 
         private void InitializeCategorySelector(List<BuiltInCategory> preSelectedCats)
         {
-            var allCategorys = new Dictionary<ElementId, Category>();
+            var allCategories = new Dictionary<ElementId, Category>();
             var modelCategoryIds = new HashSet<ElementId>();
 
             // 1. 扫描当前模型
@@ -421,7 +421,7 @@ namespace RevitPlugin
                 // also records which categories are present locally.
                 if (el.Category != null && el.Category.AllowsBoundParameters && el.Category.CategoryType == CategoryType.Model)
                 {
-                    if (!allCategorys.ContainsKey(el.Category.Id)) allCategorys[el.Category.Id] = el.Category;
+                    if (!allCategories.ContainsKey(el.Category.Id)) allCategories[el.Category.Id] = el.Category;
                     modelCategoryIds.Add(el.Category.Id);
                 }
             }
@@ -438,14 +438,14 @@ namespace RevitPlugin
                     {
                         if (el.Category != null && el.Category.AllowsBoundParameters && el.Category.CategoryType == CategoryType.Model)
                         {
-                            if (!allCategorys.ContainsKey(el.Category.Id)) allCategorys[el.Category.Id] = el.Category;
+                            if (!allCategories.ContainsKey(el.Category.Id)) allCategories[el.Category.Id] = el.Category;
                         }
                     }
                 }
             }
 
             var displayItems = new List<CategoryOption>();
-            foreach (var kvp in allCategorys)
+            foreach (var kvp in allCategories)
             {
                 var cat = kvp.Value;
                 // A category seen only in linked documents is labelled "(仅链接)", while OriginalName
@@ -615,7 +615,7 @@ namespace RevitPlugin
                                 string paramName = kvp.Key;
                                 // "类别" and "ID" columns are never written back to the model.
                                 if (paramName == "类别" || paramName == "ID") continue;
-                                string val = worksheet.Cells[r, kvp.Value].Text;
+                                string cellText = worksheet.Cells[r, kvp.Value].Text;
                                 Parameter p = el.LookupParameter(paramName);
                                 // When the instance has no parameter of that name, the type's
                                 // parameter is tried, so a type value written here affects every
@@ -627,7 +627,7 @@ namespace RevitPlugin
                                     // string, numbers as the display text they were exported as; a write
                                     // the parameter refuses is logged, and an element counts as modified
                                     // if any one write succeeds.
-                                    try { if (!(p.StorageType == StorageType.String ? p.Set(val) : p.SetValueString(val))) throw new InvalidOperationException(); elementModified = true; } catch { logInfo.AppendLine($"第 {r} 行: 参数 [{paramName}] 写入错误。"); }
+                                    try { if (!(p.StorageType == StorageType.String ? p.Set(cellText) : p.SetValueString(cellText))) throw new InvalidOperationException(); elementModified = true; } catch { logInfo.AppendLine($"第 {r} 行: 参数 [{paramName}] 写入错误。"); }
                                 }
                             }
                             if (elementModified) successCount++;

@@ -26,12 +26,12 @@ namespace RevitPlugin.Base
         /// </summary>
         public static string convertListToString(this List<string> Lstr,int i)
         {
-            StringBuilder str1 = new StringBuilder();
+            StringBuilder builder = new StringBuilder();
             Lstr.ForEach(m =>
             {
-                str1.Append(m).Append(",");
+                builder.Append(m).Append(",");
             });
-            return str1.ToString();
+            return builder.ToString();
         }
         public static void CatchError(this string error)
         {
