@@ -28,30 +28,30 @@ namespace RevitPlugin.Service
 
             ICollection<ElementId> selectedElements = uiDocument.Selection.GetElementIds();
             var doc = uiDocument.Document;
-            foreach (ElementId eletentId in selectedElements)
+            foreach (ElementId elementId in selectedElements)
             {
-                Autodesk.Revit.DB.Element e = doc.GetElement(eletentId);
+                Autodesk.Revit.DB.Element e = doc.GetElement(elementId);
                 if (e is FamilyInstance)
                 {
-                    var family = e as FamilyInstance;
-                    Family f = family.Symbol.Family;
+                    var familyInstance = e as FamilyInstance;
+                    Family family = familyInstance.Symbol.Family;
                     // The category is matched by its display name, so equipment in a differently
                     // named category is never treated as the source.
-                    if (f.FamilyCategory.Name == "Mechanical Equipment" && family.MEPModel?.ConnectorManager != null)
+                    if (family.FamilyCategory.Name == "Mechanical Equipment" && familyInstance.MEPModel?.ConnectorManager != null)
                     {
-                        connectorSetIterator = family.MEPModel.ConnectorManager.Connectors.ForwardIterator();
+                        connectorSetIterator = familyInstance.MEPModel.ConnectorManager.Connectors.ForwardIterator();
                         while (connectorSetIterator.MoveNext())
                         {
-                            Connector connectorIndex = connectorSetIterator.Current as Connector;
+                            Connector connector = connectorSetIterator.Current as Connector;
                             // Only an outgoing supply-air connector qualifies; the break keeps the
                             // first one per instance, but a later equipment instance in the
                             // selection overwrites both connector1 and levelId.
-                            if (connectorIndex.Domain == Domain.DomainHvac
-                                && connectorIndex.Direction == FlowDirectionType.Out
-                                && connectorIndex.DuctSystemType == DuctSystemType.SupplyAir)
+                            if (connector.Domain == Domain.DomainHvac
+                                && connector.Direction == FlowDirectionType.Out
+                                && connector.DuctSystemType == DuctSystemType.SupplyAir)
                             {
-                                connector1 = connectorIndex;
-                                levelId = family.LevelId;
+                                connector1 = connector;
+                                levelId = familyInstance.LevelId;
                                 break;
                             }
                         }
@@ -62,28 +62,28 @@ namespace RevitPlugin.Service
 
             // Runs after the first loop because the Y comparison needs connector1 to be settled
             // before any candidate is tested.
-            foreach (ElementId eletentId in selectedElements)
+            foreach (ElementId elementId in selectedElements)
             {
-                Autodesk.Revit.DB.Element e = doc.GetElement(eletentId);
+                Autodesk.Revit.DB.Element e = doc.GetElement(elementId);
                 if (e is FamilyInstance)
                 {
-                    var family = e as FamilyInstance;
-                    Family f = family.Symbol.Family;
-                    if (f.FamilyCategory.Name != "Mechanical Equipment" && family.MEPModel?.ConnectorManager != null)
+                    var familyInstance = e as FamilyInstance;
+                    Family family = familyInstance.Symbol.Family;
+                    if (family.FamilyCategory.Name != "Mechanical Equipment" && familyInstance.MEPModel?.ConnectorManager != null)
                     {
-                        connectorSetIterator = family.MEPModel.ConnectorManager.Connectors.ForwardIterator();
+                        connectorSetIterator = familyInstance.MEPModel.ConnectorManager.Connectors.ForwardIterator();
                         while (connectorSetIterator.MoveNext())
                         {
                             // Once connector2 is set, later instances still iterate but take
                             // nothing, so the first aligned connector in selection order wins.
                             if (connector2 == null && connector1 != null)
                             {
-                                Connector connectorIndex = connectorSetIterator.Current as Connector;
+                                Connector connector = connectorSetIterator.Current as Connector;
                                 // Tolerance of 0.001 internal units; X and Z may differ, so only Y
                                 // alignment is required.
-                                if (connectorIndex.Domain == Domain.DomainHvac && Math.Abs(connectorIndex.Origin.Y - connector1.Origin.Y) < 0.001)
+                                if (connector.Domain == Domain.DomainHvac && Math.Abs(connector.Origin.Y - connector1.Origin.Y) < 0.001)
                                 {
-                                    connector2 = connectorIndex;
+                                    connector2 = connector;
                                     break;
                                 }
                             }

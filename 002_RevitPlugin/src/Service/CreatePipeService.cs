@@ -102,15 +102,15 @@ namespace RevitPlugin.Service
                 return null;
             }
 
-            var xyz1 = new XYZ(0, 0, 0);
-            var xyz2 = new XYZ(0 + 100, 0, 0);
+            var startPoint = new XYZ(0, 0, 0);
+            var endPoint = new XYZ(0 + 100, 0, 0);
 
             // Starting a transaction here means this overload must not be called while another
             // transaction is already open on the document.
             using (var t = new Autodesk.Revit.DB.Transaction(document))
             {
                 t.Start("Create pipe using Pipe.Create");
-                Pipe pipe = Pipe.Create(document, pipingSystemType.Id, pipeType.Id, level.Id, xyz1, xyz2);
+                Pipe pipe = Pipe.Create(document, pipingSystemType.Id, pipeType.Id, level.Id, startPoint, endPoint);
                 t.Commit();
                 return pipe;
             }
