@@ -64,9 +64,9 @@ namespace RevitPlugin.Service
             xmlModelList.Clear();
             var baseXML = xmlService.readXML(xmlService.getXElement(xMLpath), null);
 
-            var getModules = xmlService.getXMLModelbyNodeName(baseXML, "module");
+            var modules = xmlService.getXMLModelbyNodeName(baseXML, "module");
 
-            foreach (var itemXML in getModules)
+            foreach (var itemXML in modules)
                 xmlModelList.Add(itemXML);
 
             // Type 0 maps to Unit and every other integer to Component; a module missing the type
