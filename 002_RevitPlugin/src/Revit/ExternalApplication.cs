@@ -1936,7 +1936,7 @@ namespace RevitPlugin.Revit
 
                     if (status.Equals("OK"))
                     {
-                        Utilis.Instance.lockedPath1 = basicCloudPaths.CentralFilePath;
+                        Utilis.Instance.lockedCentralPath = basicCloudPaths.CentralFilePath;
                         Utilis.Instance.isSynchronizing = true;
 
                         // The central is downloaded only when the server copy changed since the
@@ -1951,7 +1951,7 @@ namespace RevitPlugin.Revit
                             {
                                 e.Cancel();
                                 lockUnlock.UnLock(basicCloudPaths.CentralFilePath);
-                                Utilis.Instance.lockedPath1 = "";
+                                Utilis.Instance.lockedCentralPath = "";
                                 egnyteHelper.ShowTaskDialog(StringResources.syncFail, StringResources.cntrlNtDnldMI, StringResources.cntrlNtDnldMC);
                                 Utilis.Instance.isSynchronizing = false;
                                 logManager.UploadDownloadSuccessEntry("Central file download failed. Synchronization unsuccessfull");
@@ -1967,7 +1967,7 @@ namespace RevitPlugin.Revit
                             int c = 0;
 
                             // Up to 10 attempts to lock the change data. On the 11th pass the sync
-                            // is cancelled, with the central lock still recorded in lockedPath1.
+                            // is cancelled, with the central lock still recorded in lockedCentralPath.
                             while (!datalock)
                             {
                                 c++;
@@ -1996,9 +1996,9 @@ namespace RevitPlugin.Revit
                                 Utilis.Instance.transactionCommitted = false;
                                 Utilis.Instance.familyLoaded = false;
                                 Utilis.Instance.familyLoading = false;
-                                // lockedPath1 and lockedPath2 record what to release if Revit
+                                // lockedCentralPath and lockedDatPath record what to release if Revit
                                 // later reports this sync as failed or cancelled.
-                                Utilis.Instance.lockedPath2 = basicCloudPaths.DatFilePath;
+                                Utilis.Instance.lockedDatPath = basicCloudPaths.DatFilePath;
                                 LogManager.Instance.UploadDownloadSuccessEntry("On Synchronizing Dat Files lock successfull");
 
                                 if (!revitHelper.DownloadDatFiles(doc.PathName))
@@ -2008,8 +2008,8 @@ namespace RevitPlugin.Revit
                                         lockUnlock.UnLock(basicCloudPaths.CentralFilePath);
                                         lockUnlock.UnLock(basicCloudPaths.DatFilePath);
                                     }
-                                    Utilis.Instance.lockedPath1 = "";
-                                    Utilis.Instance.lockedPath2 = "";
+                                    Utilis.Instance.lockedCentralPath = "";
+                                    Utilis.Instance.lockedDatPath = "";
                                     egnyteHelper.ShowTaskDialog(StringResources.syncFailed, StringResources.cntrlNtDnldMI, StringResources.cntrlNtDnldMCd);
                                     e.Cancel();
                                     logManager.UploadDownloadSuccessEntry("Dat files download failed. Synchronization unsuccessfull");
@@ -2133,7 +2133,7 @@ namespace RevitPlugin.Revit
                             {
                                 if (lockUnlock.UnLock(basicCloudPaths.DatFilePath))
                                 {
-                                    Utilis.Instance.lockedPath2 = "";
+                                    Utilis.Instance.lockedDatPath = "";
 
                                     logManager.UploadDownloadSuccessEntry("DocumentSynchronizedWithCentral Dat Files Unlocked");
                                 }
@@ -2166,7 +2166,7 @@ namespace RevitPlugin.Revit
                                 {
                                     lockUnlock.UnLock(basicCloudPaths.CentralFilePath);
                                 }
-                                Utilis.Instance.lockedPath1 = "";
+                                Utilis.Instance.lockedCentralPath = "";
                             }
                             else
                             {
@@ -2186,17 +2186,17 @@ namespace RevitPlugin.Revit
                     if (e.Status == RevitAPIEventStatus.Failed || e.Status == RevitAPIEventStatus.Cancelled)
                     {
                         Utilis.Instance.isSynchronizing = false;
-                        if (!Utilis.Instance.lockedPath1.Equals(""))
+                        if (!Utilis.Instance.lockedCentralPath.Equals(""))
                         {
-                            lockUnlock.UnLock(Utilis.Instance.lockedPath1);
-                            Utilis.Instance.lockedPath1 = "";
+                            lockUnlock.UnLock(Utilis.Instance.lockedCentralPath);
+                            Utilis.Instance.lockedCentralPath = "";
                         }
 
 
-                        if (!Utilis.Instance.lockedPath2.Equals(""))
+                        if (!Utilis.Instance.lockedDatPath.Equals(""))
                         {
-                            lockUnlock.UnLock(Utilis.Instance.lockedPath2);
-                            Utilis.Instance.lockedPath2 = "";
+                            lockUnlock.UnLock(Utilis.Instance.lockedDatPath);
+                            Utilis.Instance.lockedDatPath = "";
                         }
                         logManager.UploadDownloadSuccessEntry("DocumentSynchronizingWithCentral Failed");
                         BasicCloudPaths basicCloudPaths = BasicCloudPaths.Extract(e.Document.PathName);

@@ -775,7 +775,7 @@ namespace RevitPlugin.Utility
         {
             get { return " Download Complete "; }
         }
-        public static string downloatNotCmplt
+        public static string downloadNotComplete
         {
             get { return " File download not completed. Please Check Your internet connection and try again. "; }
         }

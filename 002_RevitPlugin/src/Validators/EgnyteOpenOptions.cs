@@ -34,7 +34,7 @@ namespace RevitPlugin.Validators
         /// <summary>
         /// One shared instance, kept until Clear is called.
         /// </summary>
-        public static EgnyteOpenOptions GetOpenoptions()
+        public static EgnyteOpenOptions GetOpenOptions()
         {
             if (openOptions == null)
             {

@@ -6,7 +6,7 @@ namespace RevitPlugin.Validators
     {
         static EgnyteSaveOptions options;
 
-        public int MaxBaxkup { get; set; }
+        public int MaxBackup { get; set; }
 
         public bool Compact { get; set; }
 
@@ -18,7 +18,7 @@ namespace RevitPlugin.Validators
         /// </summary>
         private EgnyteSaveOptions()
         {
-            MaxBaxkup = 20;
+            MaxBackup = 20;
             Compact = false;
             OpenWorksetsDefault = SimpleWorksetConfiguration.AllWorksets;
         }

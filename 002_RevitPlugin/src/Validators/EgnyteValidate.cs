@@ -291,7 +291,7 @@ namespace RevitPlugin.Validators
                 {
                     // These values hand the local link file to the open command that runs after
                     // both windows close.
-                    Utilis.Instance.fileTpye = "link";
+                    Utilis.Instance.fileType = "link";
                     Utilis.Instance.filePath = path;
                     Index.GetIndex().Dispatcher.Invoke(() =>
                     {

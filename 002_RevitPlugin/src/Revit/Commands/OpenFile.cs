@@ -48,7 +48,7 @@ namespace RevitPlugin.Revit.Commands {
         isDownloaded = false;
         Utilis.Instance.currentOpenWindow = "Open";
         Utilis.Instance.localOpenMode = "";
-        Utilis.Instance.fileTpye = "";
+        Utilis.Instance.fileType = "";
         EgnyteConnect ec = new EgnyteConnect();
         ec.DataContext = EgnyteConnectViewModel.OpenDataContext();
         new WindowInteropHelper(ec).Owner = Process.GetCurrentProcess().MainWindowHandle;
@@ -71,15 +71,15 @@ namespace RevitPlugin.Revit.Commands {
     }
 
     /// <summary>
-    /// Opens what EgnyteValidate left on this machine: a local link (fileTpye "link"), a plain
-    /// download (fileTpye "other", Index.filePath), or the downloaded central (Index.filePath).
+    /// Opens what EgnyteValidate left on this machine: a local link (fileType "link"), a plain
+    /// download (fileType "other", Index.filePath), or the downloaded central (Index.filePath).
     /// </summary>
     public void Open(UIApplication uiApp) {
-      if (Utilis.Instance.fileTpye.Equals("link")) {
+      if (Utilis.Instance.fileType.Equals("link")) {
         uiApp.OpenAndActivateDocument(Utilis.Instance.filePath);
         return;
       }
-      if (Utilis.Instance.fileTpye.Equals("other")) {
+      if (Utilis.Instance.fileType.Equals("other")) {
         uiApp.OpenAndActivateDocument(Index.filePath);
         return;
       }

@@ -327,7 +327,7 @@ namespace RevitPlugin.Revit.Commands {
           EgnyteSaveOptions egnyteSaveOptions = EgnyteSaveOptions.GetEgnyteSaveOptions();
           WSAO.OpenWorksetsDefault = egnyteSaveOptions.OpenWorksetsDefault;
           SAO.SetWorksharingOptions(WSAO);
-          SAO.MaximumBackups = egnyteSaveOptions.MaxBaxkup;
+          SAO.MaximumBackups = egnyteSaveOptions.MaxBackup;
           SAO.Compact = egnyteSaveOptions.Compact;
           dc.SaveAs(centralModelPath, SAO);
           // Releases every element and workset borrowed during the save, so the central holds no

@@ -393,7 +393,7 @@ namespace RevitPlugin.Revit.Helpers
                 else
                 {
                     wait12.Dispatcher.Invoke(() => wait12.Close());
-                    TaskDialog.Show("Download Failed", StringResources.downloatNotCmplt);
+                    TaskDialog.Show("Download Failed", StringResources.downloadNotComplete);
                     LogManager.Instance.UploadDownloadSuccessEntry("Download Failed" + "\t" + ":" + "\t" + path);
                     return false;
                 }            
@@ -419,7 +419,7 @@ namespace RevitPlugin.Revit.Helpers
             TempDirectoryMgmt tempDirectoryMgmt = new TempDirectoryMgmt();
             tempDirectoryMgmt.MakeTempDir();
             int filesize = 0;
-            Utilis.Instance.fileTpye = "other";
+            Utilis.Instance.fileType = "other";
             progressValue = 0;
             RegistryHelper regHelper = RegistryHelper.Instance;
             string token = regHelper.GetToken();
@@ -478,7 +478,7 @@ namespace RevitPlugin.Revit.Helpers
                 if (!downloaded)
                 {
                     wait12?.Dispatcher.Invoke(() => wait12.Close());
-                    TaskDialog.Show("Download Failed", StringResources.downloatNotCmplt);
+                    TaskDialog.Show("Download Failed", StringResources.downloadNotComplete);
                     LogManager.Instance.UploadDownloadSuccessEntry("Download Failed" + "\t" + ":" + "\t" + path);
                     return false;
                 }
@@ -586,7 +586,7 @@ namespace RevitPlugin.Revit.Helpers
                 if (uploadDownloadComplete == false)
                 {
                     wait12.Dispatcher.Invoke(() => wait12.Close());
-                    TaskDialog.Show("Download Failed", StringResources.downloatNotCmplt);
+                    TaskDialog.Show("Download Failed", StringResources.downloadNotComplete);
                     LogManager.Instance.UploadDownloadSuccessEntry("Download Failed" + "\t" + ":" + "\t" + zipDownloadPath);
                     return false;
                 }

@@ -101,7 +101,7 @@ namespace RevitPlugin.Revit.Helpers
                         }
                         else if (++downloadCount >= 10)
                         {
-                            TaskDialog.Show("Warning", Utility.StringResources.downloatNotCmplt);
+                            TaskDialog.Show("Warning", Utility.StringResources.downloadNotComplete);
                             lu.UnLock(bcp.DatFilePath);
                             break;
                         }

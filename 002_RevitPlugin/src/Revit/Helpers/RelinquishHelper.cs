@@ -153,7 +153,7 @@ namespace RevitPlugin.Revit.Helpers
                         }
                         else if (++downloadCount >= 10)
                         {
-                            TaskDialog.Show("Warning", StringResources.downloatNotCmplt);
+                            TaskDialog.Show("Warning", StringResources.downloadNotComplete);
                             lu.UnLock(bcp.DatFilePath);
                             lu.UnLock(bcp.CentralFilePath);
                             break;

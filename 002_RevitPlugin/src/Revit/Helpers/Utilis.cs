@@ -68,10 +68,10 @@ namespace RevitPlugin.Revit.Helpers
 
         public string centralPath = String.Empty;
         public string centralName = String.Empty;
-        public string fileTpye = String.Empty;
+        public string fileType = String.Empty;
         public string filePath = String.Empty;
-        public string lockedPath1 = String.Empty;
-        public string lockedPath2 = String.Empty;
+        public string lockedCentralPath = String.Empty;
+        public string lockedDatPath = String.Empty;
         public string serverPath = String.Empty;
 
         public string centralLockPath = String.Empty;

@@ -230,7 +230,7 @@ namespace RevitPlugin.Revit.Helpers
 
             int fileSize = 0;
 
-            Utilis.Instance.fileTpye = "links";
+            Utilis.Instance.fileType = "links";
             progressValue = 0;
 
             RegistryHelper registryHelper = RegistryHelper.Instance;
@@ -283,7 +283,7 @@ namespace RevitPlugin.Revit.Helpers
             else if (!returnValue)
             {
                 wait.CloseWindow();
-                TaskDialog.Show("Download Failed", StringResources.downloatNotCmplt);
+                TaskDialog.Show("Download Failed", StringResources.downloadNotComplete);
                 LogManager.Instance.UploadDownloadSuccessEntry("Download Failed\t:\t" + path);
                 return false;
             }

@@ -565,7 +565,7 @@ namespace RevitPlugin.Revit.Helpers
             TempDirectoryMgmt tempDirectoryMgmt = new TempDirectoryMgmt();
             tempDirectoryMgmt.MakeTempDir();
             int fileSize = 0;
-            Utilis.Instance.fileTpye = "links";
+            Utilis.Instance.fileType = "links";
             this.progressValue = 0;
             RegistryHelper registryHelper = RegistryHelper.Instance;
             string access_token = registryHelper.GetToken();
@@ -630,7 +630,7 @@ namespace RevitPlugin.Revit.Helpers
                 {
                     this.wait.Close();
                 }), Array.Empty<object>());
-                TaskDialog.Show("Download Failed", StringResources.downloatNotCmplt);
+                TaskDialog.Show("Download Failed", StringResources.downloadNotComplete);
                 LogManager.Instance.UploadDownloadSuccessEntry("Download Failed\t:\t" + path);
                 return false;
             }

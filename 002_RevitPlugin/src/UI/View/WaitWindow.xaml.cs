@@ -226,9 +226,9 @@ namespace RevitPlugin.UI.View
             {
                 try
                 {
-                    // fileTpye picks the status layout: "other" shows no file count, "links" shows
+                    // fileType picks the status layout: "other" shows no file count, "links" shows
                     // count out of totalFiles, anything else shows count out of a fixed 2.
-                    if (Utilis.Instance.fileTpye.Equals("other"))
+                    if (Utilis.Instance.fileType.Equals("other"))
                     {
                         // etr is read as ticks, so its hour/minute/second parts form the remaining
                         // time; 1,230,000,000 ticks is 2 m 3 s, shown as "2 m : 3s  ETA". Times of
@@ -248,7 +248,7 @@ namespace RevitPlugin.UI.View
                                 (date.Minute > 0 ? date.Minute + " m : " : "") + date.Second + "s  ETA";
                         }
                     }
-                    else if (Utilis.Instance.fileTpye.Equals("links"))
+                    else if (Utilis.Instance.fileType.Equals("links"))
                     {
                         DateTime date = new DateTime(etr);
                         progressBar1.Value = p;

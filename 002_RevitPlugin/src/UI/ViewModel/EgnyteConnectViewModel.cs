@@ -100,20 +100,20 @@ namespace RevitPlugin.UI.ViewModel
 
         public bool AuditChecked
         {
-            get { return EgnyteOpenOptions.GetOpenoptions().Audit; }
-            set { EgnyteOpenOptions.GetOpenoptions().Audit = value; OnPropertyChange("AuditChecked"); }
+            get { return EgnyteOpenOptions.GetOpenOptions().Audit; }
+            set { EgnyteOpenOptions.GetOpenOptions().Audit = value; OnPropertyChange("AuditChecked"); }
         }
 
         public bool LocalChecked
         {
-            get { return EgnyteOpenOptions.GetOpenoptions().CreateNewLocal; }
-            set { EgnyteOpenOptions.GetOpenoptions().CreateNewLocal = value; OnPropertyChange("LocalChecked"); }
+            get { return EgnyteOpenOptions.GetOpenOptions().CreateNewLocal; }
+            set { EgnyteOpenOptions.GetOpenOptions().CreateNewLocal = value; OnPropertyChange("LocalChecked"); }
         }
 
         public bool DetachChecked
         {
-            get { return EgnyteOpenOptions.GetOpenoptions().Detach; }
-            set { EgnyteOpenOptions.GetOpenoptions().Detach = value; OnPropertyChange("DetachChecked"); }
+            get { return EgnyteOpenOptions.GetOpenOptions().Detach; }
+            set { EgnyteOpenOptions.GetOpenOptions().Detach = value; OnPropertyChange("DetachChecked"); }
         }
 
         public static EgnyteConnectViewModel GetDataContext()

@@ -26,7 +26,7 @@ namespace RevitPlugin.Revit.Helpers.CustomMetadata
         public Revitworksharedata Revitplugindata { get; set; }
 
     }
-    public class CustomMetadaResponse
+    public class CustomMetadataResponse
     {
         [JsonProperty("results", NullValueHandling = NullValueHandling.Ignore)]
         public List<Result> Results { get; set; }
@@ -232,7 +232,7 @@ namespace RevitPlugin.Revit.Helpers.CustomMetadata
                 ExtendedWebClient wc = ExtendedWebClient.GetClient(uri);
 
                 string result = wc.DownloadString(uri);
-                CustomMetadaResponse response = JsonConvert.DeserializeObject<CustomMetadaResponse>(result);
+                CustomMetadataResponse response = JsonConvert.DeserializeObject<CustomMetadataResponse>(result);
                 if (response == null)
                 {
                     return null;
