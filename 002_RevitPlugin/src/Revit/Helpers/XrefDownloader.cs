@@ -174,7 +174,7 @@ namespace RevitPlugin.Revit.Helpers
                                 Directory.CreateDirectory(basicLocalPaths.LinkFolderPath);
                                 // The old local copy is deleted before the temp file is copied
                                 // over, then the write time is set to the server's time. That
-                                // keeps the newer-than check at line 486 accurate on the next
+                                // keeps the newer-than check above accurate on the next
                                 // open.
                                 fileInfo.Delete();
                                 (StringResources.tempPath + fileMetadata.Name).FileCopy(Path.Combine(basicLocalPaths.LinkFolderPath, fileMetadata.Name));

@@ -300,7 +300,7 @@ namespace RevitPlugin.UI.View
                 this.Dispatcher.Invoke(() =>
                 {
                     // p is a fraction from 0 to 1; 0.456 becomes 46 percent.
-                    var percent = (int)Math.Round(p * 100);
+                    var percent = int.Parse(Math.Round(p * 100).ToString());
                     progressBar1.Value = percent;
                     TBox_Status.Text = percent.ToString() + " % Complete";
                 });
