@@ -288,7 +288,7 @@ namespace RevitPlugin.Revit.Helpers
         public static string per = "";
         public static ExtendedWebClient client = null;
 
-        private WaitWindow wait12;
+        private WaitWindow waitWindow;
         private ProgressWindow _progressWindow;
         private ProgressWindowVM _dataContext;
         private bool uploadDownloadComplete = false;
@@ -358,13 +358,13 @@ namespace RevitPlugin.Revit.Helpers
                 // wait window opens.
                 if (!NetworkHelper.TestInternet()) return false;
                 client.DownloadFileAsync(uri, tempFilePath);
-                wait12 = new WaitWindow("Downloading revit (.rvt) file...");
+                waitWindow = new WaitWindow("Downloading revit (.rvt) file...");
                 etr = DateTime.Now;
                 // During synchronization the close button is hidden, so the user cannot abandon
                 // the download partway.
                 if (Utilis.Instance.isSynchronizing)
-                    wait12.Close_button.Visibility = System.Windows.Visibility.Hidden;
-                wait12.ShowDialog();
+                    waitWindow.Close_button.Visibility = System.Windows.Visibility.Hidden;
+                waitWindow.ShowDialog();
                 UI.View.Index.filePath = blp.CentralFilePath;
                 // The check runs only after ShowDialog returns, which happens when the completion
                 // handler closes the window or the user closes it.
@@ -392,7 +392,7 @@ namespace RevitPlugin.Revit.Helpers
                 }
                 else
                 {
-                    wait12.Dispatcher.Invoke(() => wait12.Close());
+                    waitWindow.Dispatcher.Invoke(() => waitWindow.Close());
                     TaskDialog.Show("Download Failed", StringResources.downloadNotComplete);
                     LogManager.Instance.UploadDownloadSuccessEntry("Download Failed" + "\t" + ":" + "\t" + path);
                     return false;
@@ -401,7 +401,7 @@ namespace RevitPlugin.Revit.Helpers
             catch (Exception e)
             {
                 // The wait window is null when the failure came before it was made.
-                wait12?.Dispatcher.Invoke(() => wait12.Close());
+                waitWindow?.Dispatcher.Invoke(() => waitWindow.Close());
                 TaskDialog.Show("Warning", e.Message);
                 LogManager.Instance.UploadDownloadSuccessEntry("Wiat window download" + "\t" + ":" + "\t" + e.Message + "\t" + e.StackTrace);
             }
@@ -438,9 +438,9 @@ namespace RevitPlugin.Revit.Helpers
                     Directory.CreateDirectory(StringResources.projectZip + "\\temp\\");
                 }
                 client.DownloadFileAsync(uri, StringResources.projectZip + "\\temp\\" + name);
-                wait12 = new WaitWindow("Downloading revit (.rvt) file...");
+                waitWindow = new WaitWindow("Downloading revit (.rvt) file...");
                 etr = DateTime.Now;
-                wait12.ShowDialog();
+                waitWindow.ShowDialog();
                 UI.View.Index.filePath = StringResources.projectZip + "\\temp\\" + name;
                 UI.View.Index.fileName = name;
                 downloaded = uploadDownloadComplete;
@@ -450,19 +450,19 @@ namespace RevitPlugin.Revit.Helpers
                 LogManager.Instance.AddExceptionInLog(e);
                 errorMessage = e.Message;
                 errorCode = e.StatusCode;
-                wait12.Dispatcher.Invoke(() => wait12.Close());
+                waitWindow.Dispatcher.Invoke(() => waitWindow.Close());
             }
             catch (HttpRequestException e)
             {
                 LogManager.Instance.AddExceptionInLog(e);
                 errorMessage = e.Message;
                 errorCode = HttpStatusCode.BadRequest;
-                wait12.Close();
+                waitWindow.Close();
             }
             catch (Exception e)
             {
                 // The wait window is null when the failure came before it was made.
-                wait12?.Dispatcher.Invoke(() => wait12.Close());
+                waitWindow?.Dispatcher.Invoke(() => waitWindow.Close());
                 TaskDialog.Show("Warning", e.Message);
                 LogManager.Instance.UploadDownloadSuccessEntry("Wiat window download" + "\t" + ":" + "\t" + e.Message + "\t" + e.StackTrace);
             }
@@ -471,13 +471,13 @@ namespace RevitPlugin.Revit.Helpers
             // falls through to the flag check below.
             if (errorMessage != null && errorCode!=HttpStatusCode.OK)
             {
-                wait12.Dispatcher.Invoke(() => wait12.Close());
+                waitWindow.Dispatcher.Invoke(() => waitWindow.Close());
                 throw new EgnyteApiException(errorMessage);
             }
             
                 if (!downloaded)
                 {
-                    wait12?.Dispatcher.Invoke(() => wait12.Close());
+                    waitWindow?.Dispatcher.Invoke(() => waitWindow.Close());
                     TaskDialog.Show("Download Failed", StringResources.downloadNotComplete);
                     LogManager.Instance.UploadDownloadSuccessEntry("Download Failed" + "\t" + ":" + "\t" + path);
                     return false;
@@ -504,7 +504,7 @@ namespace RevitPlugin.Revit.Helpers
                 // Closing the wait window is what unblocks ShowDialog in the download method. The
                 // close is marshalled to the window's dispatcher because this handler may not run
                 // on the UI thread.
-                wait12.Dispatcher.Invoke(() => wait12.Close());
+                waitWindow.Dispatcher.Invoke(() => waitWindow.Close());
                 progressValue = 0;
                 client.Dispose();
                 client.CancelAsync();
@@ -532,7 +532,7 @@ namespace RevitPlugin.Revit.Helpers
                 if (percentage >= progressValue && percentage <= 100)
                 {
                     progressValue = percentage;
-                    wait12.setProgressValue(percentage, eta, 2);
+                    waitWindow.setProgressValue(percentage, eta, 2);
                 }
 
                 // Reaching the full byte count is what lets the completion handler mark the
@@ -579,13 +579,13 @@ namespace RevitPlugin.Revit.Helpers
                 client.Headers.Add("Authorization", header);
 
                 client.DownloadFileAsync(uri, StringResources.projectZip + zipFileName);
-                wait12 = new WaitWindow("Downloading Backup files...");
+                waitWindow = new WaitWindow("Downloading Backup files...");
                 etr = DateTime.Now;
-                wait12.ShowDialog();
+                waitWindow.ShowDialog();
 
                 if (uploadDownloadComplete == false)
                 {
-                    wait12.Dispatcher.Invoke(() => wait12.Close());
+                    waitWindow.Dispatcher.Invoke(() => waitWindow.Close());
                     TaskDialog.Show("Download Failed", StringResources.downloadNotComplete);
                     LogManager.Instance.UploadDownloadSuccessEntry("Download Failed" + "\t" + ":" + "\t" + zipDownloadPath);
                     return false;
@@ -600,7 +600,7 @@ namespace RevitPlugin.Revit.Helpers
             }
             catch (Exception e)
             {
-              wait12?.Dispatcher.Invoke(() => wait12.Close());
+              waitWindow?.Dispatcher.Invoke(() => waitWindow.Close());
               TaskDialog.Show("Warning", e.Message);
               LogManager.Instance.UploadDownloadSuccessEntry("Wiat window download" + "\t" + ":" + "\t" + e.Message + "\t" + e.StackTrace);
             }
