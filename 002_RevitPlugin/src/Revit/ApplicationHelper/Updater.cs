@@ -497,7 +497,7 @@ namespace RevitPlugin.Revit.ApplicationHelper
                     if (Commands.CentralLockButtonClass.stopWatch.IsRunning)
                     {
                         TimeSpan ts = Commands.CentralLockButtonClass.stopWatch.Elapsed;
-                        if (ts.TotalSeconds >= Commands.CentralLockButtonClass.lockTime1)
+                        if (ts.TotalSeconds >= Commands.CentralLockButtonClass.lockExpiry)
                         {
                             Commands.CentralLockButtonClass.Instance.LockExpire(uiApp, "Updater");
                         }

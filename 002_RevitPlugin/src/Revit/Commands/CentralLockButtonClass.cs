@@ -27,7 +27,7 @@ namespace RevitPlugin.Revit.Commands
 		/// LockUpdateChecker threshold. The 30 s gap between 7200 and 7230 lets the unlock sync
 		/// finish while the server lock still holds.
 		/// </summary>
-		public static int lockTime1 = 7200, lockTime2 = 6900, lockTime3 = 7230, lockTime4 = 7190;
+		public static int lockExpiry = 7200, lockWarning = 6900, lockDuration = 7230, lockCheckThreshold = 7190;
 		public CentralLockButtonClass()
 		{
 
@@ -115,7 +115,7 @@ namespace RevitPlugin.Revit.Commands
 					if (ExternalApplication.Instance.GetCentralLockButton.Equals("Lock Central"))
 					{
 						log.UploadDownloadSuccessEntry("CentralLockButtonClass.Execute  :   Lock Central");
-						string CentralRes = lockUnlock.LockWithData(cloudPaths.CentralFilePath, ref LockedBy, lockTime3);
+						string CentralRes = lockUnlock.LockWithData(cloudPaths.CentralFilePath, ref LockedBy, lockDuration);
 						if (CentralRes.Equals("Locked"))
 						{
 							log.UploadDownloadSuccessEntry("CentralLockButtonClass.Execute  :   Locked");
@@ -152,7 +152,7 @@ namespace RevitPlugin.Revit.Commands
 									break;
 								}
 								LockedBy = "";
-								deltaLocked = lockUnlock.LockWithData(cloudPaths.DatFilePath, ref LockedBy, lockTime3).Equals("OK");
+								deltaLocked = lockUnlock.LockWithData(cloudPaths.DatFilePath, ref LockedBy, lockDuration).Equals("OK");
 							}
 							if (deltaLocked)
 							{
@@ -251,7 +251,7 @@ namespace RevitPlugin.Revit.Commands
 
 		private void LockUpdateChecker()
 		{
-			// Loops with no wait until unlocked or past lockTime4; it is private and nothing shown
+			// Loops with no wait until unlocked or past lockCheckThreshold; it is private and nothing shown
 			// calls it.
 			while (true)
 			{
@@ -261,7 +261,7 @@ namespace RevitPlugin.Revit.Commands
 
 					if (Utilis.Instance.isCentralLocked)
 					{
-						if (stopWatch.Elapsed.TotalSeconds > lockTime4)
+						if (stopWatch.Elapsed.TotalSeconds > lockCheckThreshold)
 						{
 							EgnyteHelper egnyteHelper = new EgnyteHelper();
 							egnyteHelper.GetEgnyteClient();
@@ -303,10 +303,10 @@ namespace RevitPlugin.Revit.Commands
 				{
 					Double time = stopWatch.Elapsed.TotalSeconds;
 					// Window 6900 to 7200 s; remember makes the prompt appear only once per lock.
-					if (time > lockTime2 && (time < lockTime1) && !remember)
+					if (time > lockWarning && (time < lockExpiry) && !remember)
 					{
 						remember = true;
-						TimeSpan diff = TimeSpan.FromSeconds(lockTime1) - TimeSpan.FromSeconds(time);
+						TimeSpan diff = TimeSpan.FromSeconds(lockExpiry) - TimeSpan.FromSeconds(time);
 						string minutes = diff.Minutes.ToString();
 						var relockTask = new TaskDialog("Unlock Central");
 						relockTask.MainInstruction = string.Format("The Lock on the central model is going to expire in about {0} minutes. Do you want to extend the lock time?", minutes);
@@ -323,11 +323,11 @@ namespace RevitPlugin.Revit.Commands
 							uiApp.PostCommand(RevitCommandId.LookupCommandId("CustomCtrl_%CustomCtrl_%Egnyte%Egnyte Panel%ToggleLock"));
 						}
 					}
-					if (time >= lockTime1)
+					if (time >= lockExpiry)
 					{
 						// Between 7200 and 7230 s the server lock still holds, so the normal
 						// unlock path is posted to sync and release properly.
-						if (time < lockTime3)
+						if (time < lockDuration)
 						{
 							stopWatch.Reset();
 							uiApp.Idling -= new EventHandler<Autodesk.Revit.UI.Events.IdlingEventArgs>(CentralLockExpiryCheck);
